@@ -57,7 +57,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         if (deployStack > 0)
         {
             float need = DeployInfraNeed(deployStack);
-            float cov = covBuf[(int)Domain.Infra]; bool good = cov >= need;
+            float cov = covBuf[(int)PeakCategory.Infra]; bool good = cov >= need;
             DrawLabel(new Rect(x + 14, dy, 110, 14), "Pipeline health", new Color(0.8f, 0.85f, 0.95f), 11, FontStyle.Bold, TextAnchor.MiddleLeft);
             var bar2 = new Rect(x + 120, dy + 2, 150, 10); DrawRect(bar2, new Color(0, 0, 0, 0.35f));
             // Green above 0.6, amber above 0.3, red otherwise.
@@ -94,7 +94,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         // 1.8×2×1.5×1.6 = 8.64.
         float growth = 1.8f * (libs / 12f) * (1f + 0.5f * dsens) * (1f + Mathf.Clamp01(wave / 30f) * 0.6f);
         float need = DepHygieneNeed();
-        float cov = covBuf[(int)Domain.Security];
+        float cov = covBuf[(int)PeakCategory.Security];
         // The bot only counts when someone can triage it: Security coverage of at least 1.0, or a
         // DO or SEC role.
         bool bot = depBotOwned && (cov >= 1f || HaveRole("DO") || HaveRole("SEC"));
@@ -225,7 +225,7 @@ public partial class VibeTowerDefense : MonoBehaviour
     /// </summary>
     private void KillSwitch()
     {
-        if (rolloutTier != 2 || !launched || covBuf[(int)Domain.Infra] < 2f || killSwitchUsedThisWave) return;
+        if (rolloutTier != 2 || !launched || covBuf[(int)PeakCategory.Infra] < 2f || killSwitchUsedThisWave) return;
         int active = 0;
         foreach (var e in enemies) if (e.alive && (e.kind == infLoop || e.kind == race)) active++;
         // Rolls back half the live regressions, rounded with Mathf.RoundToInt's

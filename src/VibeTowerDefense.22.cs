@@ -467,7 +467,7 @@ public partial class VibeTowerDefense : MonoBehaviour
     /// All four strips lie inside r, so the outline never grows the rect; the corners are painted
     /// twice.
     /// </summary>
-    void DrawOutline(Rect r, Color c, float t)
+    void DrawOutline(Rect r, Color c, float t = 1f)
     {
         DrawRect(new Rect(r.x, r.y, r.width, t), c);
         DrawRect(new Rect(r.x, r.yMax - t, r.width, t), c);
@@ -475,7 +475,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         DrawRect(new Rect(r.xMax - t, r.y, t, r.height), c);
     }
 
-    void DrawLabel(Rect r, string text, Color c, int size, FontStyle fs = FontStyle.Normal, TextAnchor a = TextAnchor.MiddleCenter)
+    void DrawLabel(Rect r, string text, Color c, int size = 11, FontStyle fs = FontStyle.Normal, TextAnchor a = TextAnchor.MiddleCenter)
     {
         labelStyle.fontSize = Mathf.Max(8, size); labelStyle.normal.textColor = c; labelStyle.fontStyle = fs; labelStyle.alignment = a; labelStyle.wordWrap = false; labelStyle.clipping = TextClipping.Clip;
         // Shared style mutated on every call, so each field is set each time; otherwise a previous

@@ -305,4 +305,36 @@ public partial class VibeTowerDefense : MonoBehaviour
         f.con = con + " (+" + f.bugs + " bugs)";
         return f;
     }
+    /// <summary>
+    /// The current mission's backlog. Tier 0 is the required MVP; standard features build on the
+    /// MVP, advanced ones (from mission 2) and hardening ones (from mission 4) on a named feature.
+    /// AI features come with the AI missions. The order never changes for a mission, since a save
+    /// stores features by index.
+    /// </summary>
+    void BuildMissionFeatures()
+    {
+        int m = endless ? missions.Length : selMission;
+        bool ai = curMission.aiActNeedsSecurity || curMission.tag == "AI SaaS";
+        List<Feature> list = new List<Feature> {
+            MakeTieredFeature("User Accounts (MVP)", "Sign-up & login", "Auth edge cases", "FSE", exploit, 0),
+            MakeTieredFeature("Core Workflow (MVP)", "The actual product", "Many code paths", "FSE", nullRef, 0),
+            MakeTieredFeature("Dark Mode", "Users love it", "Rushed CSS", "QA", nullRef, 1),
+            MakeTieredFeature("Payments", "New revenue", "Security surface", "SEC", exploit, 1, true),
+            MakeTieredFeature("Realtime Sync", "Sticky", "Race conditions", "FSE", race, 1),
+            MakeTieredFeature("Referral Program", "Viral growth", "Load spike", "DO", latency, 1),
+        };
+        if (ai) list.Add(MakeTieredFeature("AI Assistant", "Modern", "Hallucinations", "PE", hallucination, 1));
+        if (m >= 1)
+        {
+            list.Add(MakeTieredFeature("Subscriptions", "Recurring revenue", "Billing edge cases", "SEC", exploit, 2, true, "Payments"));
+            list.Add(MakeTieredFeature("Analytics Dashboard", "Investors love data", "Scope creep", "AN", bottleneck, 2, true, "Realtime Sync"));
+            if (ai) list.Add(MakeTieredFeature("AI Recommendations", "Personal feeds", "Model drift", "PE", modelDrift, 2, false, "AI Assistant"));
+        }
+        if (m >= 3)
+        {
+            list.Add(MakeTieredFeature("Autoscaling", "Survives the rush", "Config drift", "DO", configDrift, 3, false, "Referral Program"));
+            list.Add(MakeTieredFeature("Audit Trail", "Compliance-ready", "Data migrations", "DBA", dataLoss, 3, true, "Subscriptions"));
+        }
+        features = list.ToArray();
+    }
 }

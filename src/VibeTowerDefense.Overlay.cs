@@ -314,7 +314,7 @@ public partial class VibeTowerDefense
             if (pw == null || pw.Length < 2) continue;
             if (pi >= active)
             {
-                var lock2 = new Color(0.34f, 0.4f, 0.52f, 0.22f), lockEdge = new Color(0.45f, 0.55f, 0.70f, 0.30f);
+                var lock2 = new Color(0.34f, 0.4f, 0.52f, 0.22f); var lockEdge = new Color(0.45f, 0.55f, 0.70f, 0.30f);
                 for (int i = 0; i < pw.Length - 1; i++) { DrawLine(pw[i], pw[i + 1], cell * 0.86f, lock2); DrawDisc(pw[i], cell * 0.43f, lock2); }
                 DrawDisc(pw[pw.Length - 1], cell * 0.43f, lock2);
                 var depth = new Color(0.95f, 0.72f, 0.25f, 0.32f);
