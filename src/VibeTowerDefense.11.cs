@@ -384,6 +384,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                 else if (qualityPanelOpen) qualityPanelOpen = false;
                 else if (tokenPanelOpen) tokenPanelOpen = false;
                 else if (appPanelOpen) appPanelOpen = false;
+                else if (pipelinePanelOpen || depPanelOpen || legalPanelOpen || rolloutPanelOpen || selectedTower != null) CloseOverlays();
                 else app = AppState.Menu;
             }
 

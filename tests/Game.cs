@@ -37,6 +37,13 @@ class Game
     /// <summary>The text of each screen line that contains what.</summary>
     public string[] Lines(string what) => Screen.Split('\n').Where(l => l.Contains(what)).ToArray();
 
+    /// <summary>Clicks the centre of the first button whose text is exactly text.</summary>
+    public void Button(string text)
+    {
+        var b = Lines("button").First(l => l.EndsWith(" " + text)).Split(' ').Skip(1).Take(4).Select(float.Parse).ToArray();
+        Do("click " + (b[0] + b[2] / 2) + " " + (b[1] + b[3] / 2));
+    }
+
     /// <summary>A private field of the game, for a value that no screen shows.</summary>
     public T Get<T>(string field) => (T)typeof(VibeTowerDefense).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Script);
 
