@@ -205,7 +205,8 @@ int tsz = Mathf.Clamp(Mathf.FloorToInt((r.width - 6f) / Mathf.Max(1f, tt.name.Le
 DrawLabel(new Rect(r.x + 2f, r.y + r.height * 0.5f, r.width - 4f, r.height * 0.24f), tt.name, affordable ? Color.white : new Color(0.65f, 0.66f, 0.72f), tsz, FontStyle.Bold, TextAnchor.MiddleCenter);
 DrawLabel(new Rect(r.x + 2f, r.y + r.height * 0.72f, r.width - 4f, r.height * 0.26f), isFree ? "FREE" : FormatMoney(cost), isFree ? new Color(0.5f, 0.97f, 0.65f) : (affordable ? new Color(0.55f, 0.95f, 0.6f) : new Color(0.95f, 0.5f, 0.5f)), 14, FontStyle.Bold, TextAnchor.MiddleCenter);
 DrawLabel(new Rect(r.x + 4f, r.y + 1f, 18f, 14f), (i + 1).ToString(), new Color(0.6f, 0.62f, 0.7f), 11, FontStyle.Bold, TextAnchor.MiddleLeft);
-if (e.type == EventType.MouseDown && e.button == 0 && hov)
+// Once the run is over the cards take no clicks, so the cutscene's Skip chip above them works.
+if (e.type == EventType.MouseDown && e.button == 0 && hov && !gameOver && !won)
 {
 selectedIndex = i; e.Use();
 }
