@@ -142,12 +142,11 @@ namespace UnityEngine
         float[] data;
         public string name { get; private set; }
         public int samples => data.Length;
-        public int frequency { get; private set; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             if (lengthSamples <= 0) throw new ArgumentException("Length of created clip must be larger than 0");
-            return new AudioClip { name = name, frequency = frequency, data = new float[lengthSamples * channels] };
+            return new AudioClip { name = name, data = new float[lengthSamples * channels] };
         }
         public bool SetData(float[] d, int offset) { Array.Copy(d, 0, data, offset, Math.Min(d.Length, data.Length - offset)); return true; }
         public bool GetData(float[] d, int offset) { Array.Copy(data, offset, d, 0, Math.Min(d.Length, data.Length - offset)); return true; }

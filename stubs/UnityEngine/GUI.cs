@@ -61,7 +61,6 @@ namespace UnityEngine
     public class GUIContent
     {
         public string text;
-        public GUIContent() { }
         public GUIContent(string text) { this.text = text; }
         public static GUIContent none => new GUIContent("");
     }
@@ -146,7 +145,6 @@ namespace UnityEngine
         static bool Over(Rect r, Event e) => r.Contains(e.mousePosition) && ToScreen(r).Contains(e.screenMouse);
 
         public static void Label(Rect r, string text, GUIStyle style) { Record("label", text, r); }
-        public static void Label(Rect r, string text) { Record("label", text, r); }
 
         public static void DrawTexture(Rect r, Texture t) { Record("texture", null, r); }
         public static void DrawTexture(Rect r, Texture t, ScaleMode mode) { Record("texture", null, r); }
