@@ -117,4 +117,16 @@ public class MissionTests
         Assert.Equal(money, g.Get<int>("money"));
         Assert.Equal(2, g.Lines(" FSE").Count(l => l.EndsWith(" 36 17 FSE")));
     }
+
+    [Fact]
+    public void SavedAgentKeepsItsPromptEngAndLevel()
+    {
+        var g = new Game().Start("PetVibe", "AI-first");
+        g.Do("press GOT IT\npress Done planning\nclick 510 163\npress Place\nclick 510 327\nclick 510 327\npress Upgrade prompt\npress Save");
+        g = g.Restart();
+        g.Do("press Continue saved run\npress Done planning\nclick 510 327");
+        Assert.Contains("by Prompt Eng · L1", g.Screen);
+        g.Do("key Escape\nclick 510 163");
+        Assert.Contains("AGENT ARMY  1/1", g.Screen);
+    }
 }
