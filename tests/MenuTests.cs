@@ -67,9 +67,9 @@ public class MenuTests
         File.WriteAllText(g.Prefs, "{\"vtd_scores\":\"950\\tTaskFlow\\n420\\tPetVibe\\n\"}");
         g = g.Restart();
         g.Do("press Top Scores");
-        var rows = g.Lines("#1").Concat(g.Lines("#2")).Concat(g.Lines("950")).Concat(g.Lines("TaskFlow")).ToArray();
-        Assert.Equal(4, rows.Length);
-        Assert.True(g.Screen.IndexOf("TaskFlow") < g.Screen.IndexOf("PetVibe"));
+        string s = g.Screen;
+        Assert.Contains("TOP SCORES", s);
+        Assert.True(s.IndexOf("#1") < s.IndexOf("950") && s.IndexOf("950") < s.IndexOf("TaskFlow") && s.IndexOf("TaskFlow") < s.IndexOf("#2") && s.IndexOf("#2") < s.IndexOf("420"), s);
     }
 
     [Fact]

@@ -29,7 +29,7 @@ namespace UnityEngine
         void GuiPass(Event e)
         {
             if (e.type == EventType.Repaint) GUI.drawing.Clear();
-            foreach (var c in gameObject.components)
+            foreach (var c in gameObject.components.ToArray())
             {
                 Event.current = e;
                 e.screenMouse = mouse;
