@@ -38,9 +38,12 @@ class Game
     public string[] Lines(string what) => Screen.Split('\n').Where(l => l.Contains(what)).ToArray();
 
     /// <summary>Clicks the centre of the first button whose text is exactly text.</summary>
-    public void Button(string text)
+    public void Button(string text) => Click(Lines("button").First(l => l.EndsWith(" " + text)));
+
+    /// <summary>Clicks the centre of what a screen line shows.</summary>
+    public void Click(string line)
     {
-        var b = Lines("button").First(l => l.EndsWith(" " + text)).Split(' ').Skip(1).Take(4).Select(float.Parse).ToArray();
+        var b = line.Split(' ').Skip(1).Take(4).Select(float.Parse).ToArray();
         Do("click " + (b[0] + b[2] / 2) + " " + (b[1] + b[3] / 2));
     }
 

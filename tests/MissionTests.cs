@@ -6,7 +6,7 @@ using Xunit;
 public class MissionTests
 {
     // The centre of a grid cell on a 1280 x 720 screen: 41 px cells from (285, 61).
-    static string Cell(int col, int row) => (305 + 41 * col) + " " + (81 + 41 * row);
+    internal static string Cell(int col, int row) => (305 + 41 * col) + " " + (81 + 41 * row);
 
     /// <summary>PetVibe with both MVP features planned and two Full-Stack Engs, one sprint run.</summary>
     static Game FirstSprint()

@@ -52,6 +52,46 @@ public class RunTests
     }
 
     [Fact]
+    public void WinningUnlocksTheNextMissionForGood()
+    {
+        // PetVibe to the last sprint: two DBAs pay the tech debt down, a team that covers each
+        // bug type is hired as the money comes in, and the MVP launches after the first sprint
+        // with every marketing and sales channel and the perks that the money allows.
+        var g = new Game().Start();
+        g.Do("press GOT IT\npress Build now\npress Build now\npress Done planning\nkey Tab\nkey Tab");
+        var team = new System.Collections.Generic.Queue<(int key, int col, int row)>(new[] {
+            (2, 12, 8), (2, 9, 8), (7, 4, 2), (7, 4, 5), (1, 4, 3), (3, 4, 6), (5, 7, 2), (4, 7, 5), (1, 7, 3), (2, 7, 6),
+            (3, 10, 2), (5, 10, 5), (4, 10, 3), (1, 10, 6), (2, 13, 2), (3, 13, 5), (5, 13, 3), (4, 13, 6) });
+        bool Over() => g.Get<bool>("won") || g.Get<bool>("gameOver");
+        while (!Over())
+        {
+            while (team.Count > 0 && g.Get<int>("money") > 40000)
+            {
+                var (key, col, row) = team.Dequeue();
+                g.Do("key Alpha" + key + "\nclick " + MissionTests.Cell(col, row) + "\nclick 150 30");
+            }
+            g.Do("key Space\nwait 1");
+            while (g.Get<object>("phase").ToString() != "Prep" && !Over()) g.Do("wait 1");
+            if (g.Get<bool>("launched")) continue;
+            g.Do("press Done planning\npress LAUNCH TO PROD\npress PEOPLE\npress Marketing >");
+            // each channel once, where it stood before the first click
+            foreach (var l in g.Lines(" Enable")) g.Click(l);
+            g.Do("key Escape\npress Sales >");
+            foreach (var l in g.Lines(" Enable")) g.Click(l);
+            g.Do("key Escape\npress Benefits >");
+            g.Button("$6K"); g.Button("$9K"); g.Button("$5K");
+            g.Do("key Escape");
+        }
+        Assert.True(g.Get<bool>("won"), g.Get<string>("overMsg"));
+        Assert.Contains("next mission unlocked", g.Screen);
+        g.Do("press Skip >>");
+        Assert.Contains("SCORE  " + g.Get<int>("finalScore") + "     ★ NEW BEST!", g.Screen);
+        g.Do("press Back to menu");
+        g = g.Restart();
+        Assert.Single(g.Lines("click to brief"), l => l.StartsWith("label 474 246"));
+    }
+
+    [Fact]
     public void MusicAndEffectsAreSynthesisedAndPlayed()
     {
         var g = new Game();
