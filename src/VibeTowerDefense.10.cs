@@ -170,7 +170,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
     void ToggleTask(Feature f) {
         // Progress and rolled effort are remembered on removal, so re-committing the feature
         // resumes where it stopped instead of re-rolling.
-        for (int i = 0; i < activeTasks.Count; i++) if (activeTasks[i].FeatureRef == f) { wipProgMemo[f] = activeTasks[i].progress; wipEffMemo[f] = activeTasks[i].actualEffort; activeTasks.RemoveAt(i); return; }
+        for (int i = 0; i < activeTasks.Count; i++) if (activeTasks[i].FeatureRef == f && !activeTasks[i].isDataFirst) { wipProgMemo[f] = activeTasks[i].progress; wipEffMemo[f] = activeTasks[i].actualEffort; activeTasks.RemoveAt(i); return; }
         if (!DepMet(f)) { SetToast("Locked — finish " + DepLabel(f) + " first; then " + f.name + " unlocks. You can't build on a foundation that isn't there yet."); return; }
         float prior = wipProgMemo.TryGetValue(f, out var pr) ? pr : 0f;
         // A remembered effort is reused only if positive; otherwise a fresh roll is taken, from 1×

@@ -237,7 +237,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                     // starting before the route's start.
                     float off = (k - (e.kind.splitN - 1) / 2f) * cell * 0.5f;
                     float nd = Mathf.Max(0f, e.dist - off);
-                    splitPending.Add(new Enemy { kind = e.kind.splitInto, maxHp = e.kind.splitInto.hp, hp = e.kind.splitInto.hp, dist = nd, pos = PointAlong(nd) });
+                    splitPending.Add(new Enemy { kind = e.kind.splitInto, maxHp = e.kind.splitInto.hp, hp = e.kind.splitInto.hp, dist = nd, pathIdx = e.pathIdx, pos = PointAlongIdx(e.pathIdx, nd) });
                 }
             }
         }

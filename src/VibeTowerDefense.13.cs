@@ -294,7 +294,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         // Shown only above level 0, so this button can't push promptLevel negative.
         if (t.promptLevel > 0 && GUI.Button(new Rect(x, y + 116f, w, 26f), "Downgrade prompt (frees GPU)")) { t.promptLevel--; }
         // Decommissioning frees the cell and returns no money.
-        if (GUI.Button(new Rect(x, panelRect.yMax - SPRINT_LEN, w, 28f), "Decommission agent")) { occupied.Remove(t.cell); towers.Remove(t); selectedTower = null; }
+        if (GUI.Button(new Rect(x, panelRect.yMax - 34f, w, 28f), "Decommission agent")) { occupied.Remove(t.cell); towers.Remove(t); selectedTower = null; }
     }
     void DrawTowerLabels()
     {

@@ -216,7 +216,7 @@ public partial class VibeTowerDefense : MonoBehaviour
                 // The tint applies only to the ✕ button. It is reset on the next line so later
                 // buttons draw normally.
                 GUI.backgroundColor = new Color(0.9f, SKILL_GAP_MUL, 0.5f);
-                if (GUI.Button(new Rect(pRow.xMax - 28f, pRow.y + 3f, 22f, 22f), "✕")) { if (isT) ToggleTask(task.FeatureRef); else activeContracts.Remove(ctr); GUI.EndScrollView(); return; }
+                if (GUI.Button(new Rect(pRow.xMax - 28f, pRow.y + 3f, 22f, 22f), "✕")) { if (isT && task.isDataFirst) activeTasks.Remove(task); else if (isT) ToggleTask(task.FeatureRef); else activeContracts.Remove(ctr); GUI.EndScrollView(); return; }
                 GUI.backgroundColor = Color.white;
                 cy += 30f;
             }

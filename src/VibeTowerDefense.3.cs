@@ -121,7 +121,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         if (RamFree() < c.ramNeed)
             return "need " + c.ramNeed + " GB RAM (only " + Mathf.Max(0, RamFree()) + " free) — buy RAM or Cloud";
         if (serverCapacity < c.serverNeed)
-            return "need " + c.cpuNeed + " vCPU — buy CPU in Server/Infra or Cloud";
+            return "need " + c.serverNeed + " vCPU — buy CPU in Server/Infra or Cloud";
         return "disk full " + liveContracts.Count + "/" + diskCapacity + " — buy Disk in Server/Infra or Cloud";
     }
     void DevelopTasks(float dt)

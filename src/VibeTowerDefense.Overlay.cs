@@ -12,7 +12,7 @@ public partial class VibeTowerDefense
         float cy = viewHeight / 2f;
         // This is the share of production sprints without a leak. For example, 10 sprints with 2
         // leaking give 80. The prodSprints > 0 test keeps the division away from zero.
-        int uptime = prodSprints > 0 ? Mathf.RoundToInt(100f * (prodSprints - prodLeakSprints) / prodSprints) : (launched ? START_USERS : 0);
+        int uptime = prodSprints > 0 ? Mathf.RoundToInt(100f * (prodSprints - prodLeakSprints) / prodSprints) : (launched ? 100 : 0);
         DrawLabel(new Rect(0, cy - 214f, viewWidth, 60), title, col, 48, FontStyle.Bold, TextAnchor.MiddleCenter);
         DrawLabel(new Rect(0, cy - 166f, viewWidth, 40), sub, new Color(0.92f, 0.92f, 0.96f), 17, FontStyle.Normal, TextAnchor.MiddleCenter);
         string line = endless
@@ -248,7 +248,7 @@ public partial class VibeTowerDefense
         if (t > 0.5f)
         {
             float ta = Mathf.Clamp01((t - 0.5f) / 0.5f);
-            int bigF = Mathf.RoundToInt(Mathf.Lerp(SPRINT_LEN, 52f, ta));
+            int bigF = Mathf.RoundToInt(Mathf.Lerp(34f, 52f, ta));
             DrawLabel(new Rect(0, viewHeight * 0.1f, viewWidth, 64f), head, new Color(ac.r, ac.g, ac.b, ta), bigF, FontStyle.Bold, TextAnchor.MiddleCenter);
             DrawLabel(new Rect(0, viewHeight * 0.1f + 58f, viewWidth, 26f), win ? "next mission unlocked" : "this is what cutting corners costs", new Color(0.85f, 0.88f, 0.95f, ta * 0.8f), 15, FontStyle.Italic, TextAnchor.MiddleCenter);
         }

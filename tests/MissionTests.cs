@@ -1,5 +1,7 @@
 using System.Collections;
 using System.Linq;
+using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 // Jobs 6-10 and 14: brief a mission, plan, hire, run a sprint, launch, save and continue.
@@ -51,6 +53,15 @@ public class MissionTests
         Assert.DoesNotContain("LOCKED", s);
         Assert.Contains("Dark Mode  (eff", s);
         Assert.NotEmpty(g.Lines("button").Where(l => l.EndsWith(" Commit")));
+        // a build queued behind a data-first pass, then taken off again: the pass stays
+        g = new Game().Start();
+        g.Do("press GOT IT");
+        g.Button("◇ Data-first");
+        g.Button("Queue build");
+        Assert.Single(g.Lines("Core Workflow (MVP)  (FSE)"));
+        g.Do("click 924 310");
+        Assert.Single(g.Lines("◇ Data-first: Core Workflow (MVP)"));
+        Assert.Empty(g.Lines("Core Workflow (MVP)  (FSE)"));
     }
 
     [Fact]
@@ -85,7 +96,29 @@ public class MissionTests
         Assert.Matches(@"stability [1-9]\d%", s);
         Assert.Matches(@"salaries -\$[1-9]", s);
         Assert.True(g.Get<int>("lastPayroll") > 0);
+        // on ShopZilla's second route, from sprint 12, a Heisenbug splits into Glitches on that route
+        PlayerPrefs.SetInt("vtd_unlocked", 5);
+        PlayerPrefs.Save();
+        g = g.Restart().Start("ShopZilla");
+        var game = typeof(VibeTowerDefense);
+        game.GetField("wave", Private).SetValue(g.Script, 12);
+        var spawn = game.GetMethod("SpawnEnemy", Private);
+        for (int i = 0; i < 2; i++) spawn.Invoke(g.Script, new[] { g.Get<object>("heisenbug") });
+        object bug = g.Get<IList>("enemies")[1];
+        Assert.Equal(1, Field(bug, "pathIdx"));
+        bug.GetType().GetField("dist").SetValue(bug, 200f);
+        game.GetMethod("Damage", Private).Invoke(g.Script, new[] { bug, 1000f });
+        var glitches = g.Get<IList>("splitPending");
+        Assert.Equal(2, glitches.Count);
+        foreach (object gl in glitches)
+        {
+            Assert.Equal(1, Field(gl, "pathIdx"));
+            Assert.Equal(game.GetMethod("PointAlongIdx", Private).Invoke(g.Script, new object[] { 1, Field(gl, "dist") }), Field(gl, "pos"));
+        }
     }
+
+    const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+    static object Field(object o, string name) => o.GetType().GetField(name).GetValue(o);
 
     [Fact]
     public void LaunchTurnsPreLaunchIntoUsersAndRevenue()
