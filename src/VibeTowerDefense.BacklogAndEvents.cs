@@ -56,17 +56,17 @@ public partial class VibeTowerDefense : MonoBehaviour {
                          default: return 0.20f; } // wide
     }
 
-    // Difficulty cone: no spread before mission 2, widening toward NIGHT_FACTOR at higher tiers (endless counts as tier 8).
+    // Difficulty cone: no spread before mission 2, widening toward 1.18 at higher tiers (endless counts as tier 8).
     float Cone() {
         int tier = endless ? 8 : selMission;
         if (tier < 2) return 1f;
         float k = Mathf.Clamp01((tier - 2) / 8f);
         // k runs from 0 at tier 2 to 1 at tier 10; endless gives k = 0.75. The result is always
         // kept within 0.9..1.6.
-        return Mathf.Clamp(Mathf.Lerp(1.05f, NIGHT_FACTOR, k) + Gauss() * Mathf.Lerp(RARE_BUG_BASE, MX_VIBE_EXPERT, k), 0.9f, 1.6f);
+        return Mathf.Clamp(Mathf.Lerp(1.05f, 1.18f, k) + Gauss() * Mathf.Lerp(0.04f, 0.18f, k), 0.9f, 1.6f);
     }
     // Training time shrinks with level.
-    float TrainTime(Tower t) => 5f * (MX_SPECIALIST - 0.3f * t.level);
+    float TrainTime(Tower t) => 5f * (1.7f - 0.3f * t.level);
     string NeededRole() {
         // Roles needed by contracts are reported before roles needed by features; feature tasks
         // are skipped in endless mode.
@@ -77,7 +77,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
     // Average mood of hired devs mapped to a 0.7..1.15 multiplier.
     float TeamMoraleMult() { float sum = 0f; int n = 0; if (towers != null) foreach (var t in towers) if (t.hireLeft <= 0f) { sum += t.mood; n++; } if (n == 0) return 1f; return Mathf.Lerp(0.7f, 1.15f, sum / n / 100f); }
     // Chance a review catches a bug: QA weight, available seniors and management, capped.
-    float ReviewCatchChance() { int seniors = 0; if (towers != null) foreach (var t in towers) if (t.hireLeft <= 0f && t.sickSprints == 0 && !t.onVacation && t.level >= 2) seniors++; return Mathf.Clamp(RoleWeight("QA") * 0.11f + seniors * 0.05f + MgmtReview(), 0f, MX_OFFROLE); }
+    float ReviewCatchChance() { int seniors = 0; if (towers != null) foreach (var t in towers) if (t.hireLeft <= 0f && t.sickSprints == 0 && !t.onVacation && t.level >= 2) seniors++; return Mathf.Clamp(RoleWeight("QA") * 0.11f + seniors * 0.05f + MgmtReview(), 0f, 0.65f); }
     // --- Sprint engine: commit & resolve ---
     // Velocity of available devs; agents count half.
     float TeamVelocity() { float v = 0f; if (towers != null) foreach (var t in towers) if (t.hireLeft <= 0f && !t.onVacation && t.sickSprints == 0 && t.trainLeft <= 0f) v += DevSkill(t) * (t.isAgent ? 0.5f : 1f); return v * 14f; }
@@ -109,7 +109,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         float s = spread * sens;
         // The clamp means a missing spec only ever raises effort. With spread 0.5 and sensitivity
         // 1, the mean multiplier is 1.3.
-        return Mathf.Clamp(1f + 0.6f * s + Gauss() * MX_VIBE_EXPERT * s, 1f, 1.8f);
+        return Mathf.Clamp(1f + 0.6f * s + Gauss() * 0.18f * s, 1f, 1.8f);
     }
     // Resolve target effort: data-first = plain effort; build = rolled effort when set.
     float Target(DevTask tk) => tk.isDataFirst ? tk.FeatureRef.effort : (tk.actualEffort > 0f ? tk.actualEffort : tk.FeatureRef.effort);
@@ -241,7 +241,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         }
     }
 
-    void BuyDocs() { if (!docsOwned && money >= Dom(START_USERS)) { money -= Dom(START_USERS); docsOwned = true; SetToast("Documentation & onboarding — knowledge stays even if a dev is poached"); } }
+    void BuyDocs() { if (!docsOwned && money >= Dom(100)) { money -= Dom(100); docsOwned = true; SetToast("Documentation & onboarding — knowledge stays even if a dev is poached"); } }
     void BuyGPU() { if (money >= Dom(120)) { money -= Dom(120); computeCapacity++; SetToast("GPU cluster expanded: capacity " + computeCapacity); } }
     void BuyCloud() { if (!cloudFailover && money >= Dom(200)) { money -= Dom(200); cloudFailover = true; SetToast("Cloud failover enabled — outages survivable"); } }
     /// <summary>
@@ -307,15 +307,15 @@ public partial class VibeTowerDefense : MonoBehaviour {
         string tag = curMission.tag;
         // Tags are tested in order and the first match wins, so a tag containing several keywords
         // gets the earliest peak.
-        if (tag.Contains("shop") || tag.Contains("marketplace")) { peakName = "BLACK FRIDAY"; peakDesc = "Massive shopping traffic — scale infra or drown in latency"; peakCat = PeakCategory.Infra; peakSurge = ROWS; peakUserBoost = 42; }
-        else if (tag.Contains("stream")) { peakName = "SEASON FINALE DROP"; peakDesc = "Everyone streams at once — bandwidth peak"; peakCat = PeakCategory.Perf; peakSurge = ROWS; peakUserBoost = 46; }
+        if (tag.Contains("shop") || tag.Contains("marketplace")) { peakName = "BLACK FRIDAY"; peakDesc = "Massive shopping traffic — scale infra or drown in latency"; peakCat = PeakCategory.Infra; peakSurge = 10; peakUserBoost = 42; }
+        else if (tag.Contains("stream")) { peakName = "SEASON FINALE DROP"; peakDesc = "Everyone streams at once — bandwidth peak"; peakCat = PeakCategory.Perf; peakSurge = 10; peakUserBoost = 46; }
         else if (tag.Contains("casino")) { peakName = "CHAMPIONSHIP FINAL"; peakDesc = "Bettors flood in at kickoff"; peakCat = PeakCategory.Infra; peakSurge = 11; peakUserBoost = 40; }
         else if (tag.Contains("social")) { peakName = "VIRAL MOMENT"; peakDesc = "A post blows up — a herd of new users hits at once"; peakCat = PeakCategory.Perf; peakSurge = 12; peakUserBoost = 52; }
         else if (tag.Contains("bank") || tag.Contains("crypto")) { peakName = "PAYDAY RUSH"; peakDesc = "End-of-month transaction spike"; peakCat = PeakCategory.Concurrency; peakSurge = 9; peakUserBoost = 30; }
         else if (tag.Contains("telco")) { peakName = "NEW PHONE LAUNCH"; peakDesc = "Activation storm across the network"; peakCat = PeakCategory.Infra; peakSurge = 11; peakUserBoost = 38; }
         else if (tag.Contains("health")) { peakName = "FLU SEASON SURGE"; peakDesc = "Patients flood the portal"; peakCat = PeakCategory.Infra; peakSurge = 9; peakUserBoost = 30; }
-        else if (tag.Contains("airline") || tag.Contains("aero")) { peakName = "HOLIDAY TRAVEL PEAK"; peakDesc = "Booking surge before the holidays"; peakCat = PeakCategory.Infra; peakSurge = ROWS; peakUserBoost = 36; }
-        else if (tag.Contains("government")) { peakName = "TAX DEADLINE"; peakDesc = "Citizens all file at the last minute"; peakCat = PeakCategory.Infra; peakSurge = ROWS; peakUserBoost = 28; }
+        else if (tag.Contains("airline") || tag.Contains("aero")) { peakName = "HOLIDAY TRAVEL PEAK"; peakDesc = "Booking surge before the holidays"; peakCat = PeakCategory.Infra; peakSurge = 10; peakUserBoost = 36; }
+        else if (tag.Contains("government")) { peakName = "TAX DEADLINE"; peakDesc = "Citizens all file at the last minute"; peakCat = PeakCategory.Infra; peakSurge = 10; peakUserBoost = 28; }
         else if (tag.Contains("military") || tag.Contains("space")) { peakName = "LIVE OPERATION"; peakDesc = "Mission-critical load spike — zero margin for error"; peakCat = PeakCategory.Perf; peakSurge = 11; peakUserBoost = 30; }
         else { peakName = "PRODUCT HUNT FEATURE"; peakDesc = "Front-page traffic spike"; peakCat = PeakCategory.Perf; peakSurge = 9; peakUserBoost = 35; }
     }

@@ -32,12 +32,12 @@ public partial class VibeTowerDefense : MonoBehaviour {
                     // Before launch a leak only adds tech debt, capped at 100: +1, or +3 for a
                     // boss.
                     if (!launched)
-                        techDebt = Mathf.Min(100f, techDebt + (e.kind.boss ? 3f : 1f));
+                        techDebt = Mathf.Min(100f, techDebt + (e.kind.boss ? LEAK_DEBT_PRE_BOSS : LEAK_DEBT_PRE));
                     else
                     {
                         // bugs in the product churn users — Bulkhead DR reduces the churn and a per-wave
                         // cap keeps one bad wave from collapsing the whole base.
-                        int churnAmt = Mathf.RoundToInt(((e.kind.boss ? ROWS : 2) + (techDebt >= 70 ? 2 : 0) + users * (e.kind.boss ? 0.02f : 0.007f)) * curMission.churnMult * (bulkheadOwned ? MX_OFFROLE : 1f) * (1f - Mathf.Min(0.45f, RoleWeight("AN") * RARE_BUG_DEBT)));
+                        int churnAmt = Mathf.RoundToInt(((e.kind.boss ? 10 : 2) + (techDebt >= 70 ? 2 : 0) + users * (e.kind.boss ? 0.02f : 0.007f)) * curMission.churnMult * (bulkheadOwned ? 0.65f : 1f) * (1f - Mathf.Min(0.45f, RoleWeight("AN") * 0.1f)));
                         // The wave cap is 45% of users at wave start, less what this wave has
                         // already churned. With 1000 users at start and 400 already gone, at most
                         // 50 more can churn. Max keeps the cap from going negative.
@@ -50,7 +50,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                         int hit = Dom(curMission.penaltyPerLeak * (e.kind.boss ? 3 : 1));
                         // Integer division, so an odd penalty rounds down.
                         if (e.kind.boss && cbOwned) hit /= 2;
-                        money -= hit; techDebt = Mathf.Min(100f, techDebt + (e.kind.boss ? 5f : LEAK_DEBT));
+                        money -= hit; techDebt = Mathf.Min(100f, techDebt + (e.kind.boss ? LEAK_DEBT_BOSS : LEAK_DEBT));
                         if (curMission.regLaw != "")
                         {
                             bool strict = curMission.regLaw == "Safety-critical" || curMission.regLaw == "Top secret" || curMission.regLaw == "Planetary safety";
@@ -152,7 +152,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                     if (t.localLlm) { if (computeCapacity <= 0 || ComputeUsed() > computeCapacity) rate *= 0.6f; }
                     else llmUse += Mathf.RoundToInt(AiNeed(t) * ReasonTokMul[aiReason]); // on-demand tokens
                 }
-                if (perkTimer > 0f) rate *= LEAK_DEBT;
+                if (perkTimer > 0f) rate *= 1.5f;
                 if (benefitsTeam > 0) rate *= 1f + 0.12f * benefitsTeam;     // S7 retention
                 if (posOff) rate *= 0.62f;
                 if (t.agentCount > 0) rate *= 1f + 0.35f * t.agentCount;     // AI swarm: +35% per agent
@@ -165,17 +165,17 @@ public partial class VibeTowerDefense : MonoBehaviour {
                 shots.Add(new Shot { src = t, Target2 = target, to = target.pos, life = 0.12f, maxLife = 0.12f, color = t.Kind.color });
                 if (shootSndCd <= 0f) { Play(sndShoot, 0.16f); shootSndCd = 0.05f; }
                 float dmg = TDamage(t) * (aiTw ? aiThrottle : 1f);
-                float kmul = 1f + (t.level < 2 ? bh * HW_RANGE_STEP : 0f);
+                float kmul = 1f + (t.level < 2 ? bh * 0.25f : 0f);
                 if (t.Kind.splash)
                 {
                     float sr = t.Kind.splashR * cell;
                     // wa is read before Damage so XP is given only for a kill made by this shot.
                     // Level 3 earns no more XP.
-                    foreach (var e in enemies) if (e.alive && Vector2.Distance(target.pos, e.pos) <= sr) { bool wa = e.alive; Damage(e, dmg * CatBonus(t, e) * RoleDmgMult(t, e)); if (wa && !e.alive && t.level < 3) t.xp += KillXp(e) * kmul; }
+                    foreach (var e in enemies) if (e.alive && Vector2.Distance(target.pos, e.pos) <= sr) { bool wa = e.alive; Damage(e, dmg * CatBonus(t, e) * RoleDmgMult(t, e)); if (wa && !e.alive && t.level < MAX_LEVEL) t.xp += KillXp(e) * kmul; }
                 }
                 else
                 {
-                    bool wa = target.alive; Damage(target, dmg * CatBonus(t, target) * RoleDmgMult(t, target)); if (wa && !target.alive && t.level < 3) t.xp += KillXp(target) * kmul;
+                    bool wa = target.alive; Damage(target, dmg * CatBonus(t, target) * RoleDmgMult(t, target)); if (wa && !target.alive && t.level < MAX_LEVEL) t.xp += KillXp(target) * kmul;
                 }
                 // Specials need level 2, an expired cooldown and a 45% roll, and they set a 6 s
                 // cooldown. At level 3 a special also chains.
@@ -187,10 +187,10 @@ public partial class VibeTowerDefense : MonoBehaviour {
                 if (doChain)
                 {
                     Enemy chained = null; float bd = float.MaxValue;
-                    // The chain takes the nearest other live bug within LEAK_DEBT cells of the
+                    // The chain takes the nearest other live bug within 1.5 cells of the
                     // target and deals half damage.
-                    foreach (var e in enemies) if (e.alive && e != target) { float d = Vector2.Distance(target.pos, e.pos); if (d <= LEAK_DEBT * cell && d < bd) { bd = d; chained = e; } }
-                    if (chained != null) { bool wa = chained.alive; Damage(chained, dmg * 0.5f); if (wa && !chained.alive && t.level < 3) t.xp += KillXp(chained) * kmul; if (doSlow && chained.alive) chained.slowTimer = 1.6f; shots.Add(new Shot { src = t, Target2 = chained, to = chained.pos, life = RARE_BUG_DEBT, maxLife = RARE_BUG_DEBT, color = t.Kind.color }); }
+                    foreach (var e in enemies) if (e.alive && e != target) { float d = Vector2.Distance(target.pos, e.pos); if (d <= 1.5f * cell && d < bd) { bd = d; chained = e; } }
+                    if (chained != null) { bool wa = chained.alive; Damage(chained, dmg * 0.5f); if (wa && !chained.alive && t.level < MAX_LEVEL) t.xp += KillXp(chained) * kmul; if (doSlow && chained.alive) chained.slowTimer = 1.6f; shots.Add(new Shot { src = t, Target2 = chained, to = chained.pos, life = 0.1f, maxLife = 0.1f, color = t.Kind.color }); }
                 }
                 if (t.Kind == vibeCoder && UnityEngine.Random.value < 0.05f)
                 {
@@ -198,8 +198,8 @@ public partial class VibeTowerDefense : MonoBehaviour {
                     int n = UnityEngine.Random.value < 0.3f ? 2 : 1;
                     // New bugs go to splitPending rather than enemies because enemies is being
                     // enumerated, and adding to a List during foreach throws. They start at a
-                    // random distance within the first LEAK_DEBT cells of PointAlong's route.
-                    for (int x = 0; x < n; x++) { EnemyType ib = InstabilityBug(); float dd = UnityEngine.Random.Range(0f, cell * LEAK_DEBT); splitPending.Add(new Enemy { kind = ib, maxHp = ib.hp, hp = ib.hp, dist = dd, pos = PointAlong(dd) }); }
+                    // random distance within the first 1.5 cells of PointAlong's route.
+                    for (int x = 0; x < n; x++) { EnemyType ib = InstabilityBug(); float dd = UnityEngine.Random.Range(0f, cell * 1.5f); splitPending.Add(new Enemy { kind = ib, maxHp = ib.hp, hp = ib.hp, dist = dd, pos = PointAlong(dd) }); }
                     SetToast(t.Kind.name + " 'fixed' it and spawned " + n + " new bug(s) — classic.");
                 }
             }
@@ -209,7 +209,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
     void Damage(Enemy e, float amt)
     {
         if (!e.alive) return;
-        if (BugHardened(e)) amt *= 0.32f; // bug taxonomy power scaling
+        if (BugHardened(e)) amt *= SHIELD_PENALTY; // bug taxonomy power scaling
         e.hp -= amt;
         if (e.hp <= 0f)
         {
@@ -265,7 +265,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         if (app == AppState.Briefing) { DrawBriefing(); MaybeDoubleClickFullscreen(); return; } // brief, then drop straight into the mission
         DrawBackground();
         DrawPath();
-        float gb = gridOrigin.y + 10f * cell + 1f;
+        float gb = gridOrigin.y + ROWS * cell + 1f;
         float gBot = viewHeight - BOTTOM;
         if (gBot > gb + 1f) { float v0 = 1f - gBot / viewHeight, v1 = 1f - gb / viewHeight; GUI.DrawTextureWithTexCoords(new Rect(0, gb, viewWidth, gBot - gb), grad, new Rect(0, v0, 1f, v1 - v0)); } // gentle green gradient (picture-matching)
         HandleInput();
@@ -333,7 +333,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         if (selectedTower != null)
         {
             float pw = 262f;
-            float ph = selectedTower.isAgent ? 178 : (isPE ? (Is247() ? 386 : 356) : (Is247() ? 350 : START_BUDGET)); // +36 for the L2/L3 PE branch pick
+            float ph = selectedTower.isAgent ? 178 : (isPE ? (Is247() ? 386 : 356) : (Is247() ? 350 : 320)); // +36 for the L2/L3 PE branch pick
             if (!selectedTower.isAgent && (selectedTower.Kind.badge == "PE" || selectedTower.Kind.badge == "VIBE")) ph += 50; // + ML-2 knowledge-switch row
             Vector2 c = CellCenter(selectedTower.cell);
             float px = c.x + cell * 0.7f;
@@ -391,7 +391,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
             if (e.keyCode == KeyCode.F5) SaveGame();
             // [ / ] change the Quick hire tier for specializations
             if (e.keyCode == KeyCode.LeftBracket) buyLevel = Mathf.Max(0, buyLevel - 1);
-            if (e.keyCode == KeyCode.RightBracket) buyLevel = Mathf.Min(3, buyLevel + 1);
+            if (e.keyCode == KeyCode.RightBracket) buyLevel = Mathf.Min(MAX_LEVEL, buyLevel + 1);
             if (e.keyCode >= KeyCode.Alpha1 && e.keyCode <= KeyCode.Alpha9)
             {
                 // Keys 1 to 9 map to indices 0 to 8. Keys past the last type are ignored.
@@ -448,9 +448,9 @@ public partial class VibeTowerDefense : MonoBehaviour {
             if (e.button == 1) { placingAgentFor = null; e.Use(); return; }
             if (e.button == 0 && towers.Contains(placingAgentFor))
             {
-                int agCost = Dom(START_USERS);
+                int agCost = Dom(100);
                 // D1 capacity: an AI agent occupies a GPU, so it can only be hosted up to the compute you own
-                if (GpuFree() < 3) { SetToast("No free GPU (" + ComputeUsed() + "/" + computeCapacity + ") — an AI agent runs on GPU. Buy GPU in Server/Infra first."); placingAgentFor = null; e.Use(); return; }
+                if (GpuFree() < AGENT_GPU) { SetToast("No free GPU (" + ComputeUsed() + "/" + computeCapacity + ") — an AI agent runs on GPU. Buy GPU in Server/Infra first."); placingAgentFor = null; e.Use(); return; }
                 if (AgentsOf(placingAgentFor) < AgentCap(placingAgentFor) && money >= agCost && !pathSet.Contains(hc) && !occupied.Contains(hc))
                 { money -= agCost; SpawnAgentAt(placingAgentFor, hc); placingAgentFor = null; e.Use(); return; } // seat it here (half its work)
                 SetToast("Pick an empty cell (need $" + agCost + " & free agent slot)."); placingAgentFor = null; e.Use(); return;
@@ -527,8 +527,8 @@ public partial class VibeTowerDefense : MonoBehaviour {
         bool canPlace = !pathSet.Contains(c) && !occupied.Contains(c)
                         && (freeRoster.Contains(t.badge) || money >= BuyCost(t, buyLevel)); // a free-hire is always placeable
         Vector2 p = CellCenter(c);
-        DrawDisc(p, t.range * cell, new Color(t.color.r, t.color.g, t.color.b, RARE_BUG_BASE));
+        DrawDisc(p, t.range * cell, new Color(t.color.r, t.color.g, t.color.b, 0.04f));
         DrawRing(p, t.range * cell, new Color(t.color.r, t.color.g, t.color.b, canPlace ? 0.5f : 0.3f));
-        DrawDisc(p, cell * 0.4f, new Color(canPlace ? 0.35f : BASE_FIREPOWER, canPlace ? BASE_FIREPOWER : 0.3f, 0.45f, 0.2f));
+        DrawDisc(p, cell * 0.4f, new Color(canPlace ? 0.35f : 0.95f, canPlace ? 0.95f : 0.3f, 0.45f, 0.2f));
     }
 }

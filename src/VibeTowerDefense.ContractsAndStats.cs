@@ -138,9 +138,9 @@ public partial class VibeTowerDefense : MonoBehaviour {
         // Resources ("where can the team do the project") — appropriate to size; biggest clients need real iron
         d.cpuNeed = Mathf.Clamp(1 + lvl / 2 + Random.Range(0, 2), 1, 16);
         d.ramNeed = d.cpuNeed * 16;
-        d.serverNeed = d.cpuNeed * COLS;
+        d.serverNeed = d.cpuNeed * 18;
         d.attack = EnemyForCat(ac); d.attackN = 1 + lvl / 2;
-        d.sla = false; d.slaRevenue = Mathf.RoundToInt(reward * MX_VIBE_EXPERT);
+        d.sla = false; d.slaRevenue = Mathf.RoundToInt(reward * 0.18f);
         // Certified agencies can land (and must survive) classified/enterprise work — bank-style builds with ZERO-DAY attacks
         if (certified && agencyLevel >= 3 && contractsDone >= 6 && Random.value < 0.4f) {
             d.client = GovClients[Random.Range(0, GovClients.Length)]; d.name = "CLASSIFIED #" + contractSeq;
@@ -150,8 +150,8 @@ public partial class VibeTowerDefense : MonoBehaviour {
             d.reward = Mathf.RoundToInt(d.reward * 2.7f); d.penalty = Mathf.RoundToInt(d.reward * 0.8f);
             // RAM and server needs are recomputed because the CPU need just rose. Leaving them
             // alone would keep the smaller sizes.
-            d.cpuNeed = Mathf.Clamp(d.cpuNeed + 3, 1, 16); d.ramNeed = d.cpuNeed * 16; d.serverNeed = d.cpuNeed * COLS;
-            d.attack = exploit; d.attackN += 2; d.deadline += 1; d.slaRevenue = Mathf.RoundToInt(d.reward * RARE_BUG_INSTA);
+            d.cpuNeed = Mathf.Clamp(d.cpuNeed + 3, 1, 16); d.ramNeed = d.cpuNeed * 16; d.serverNeed = d.cpuNeed * 18;
+            d.attack = exploit; d.attackN += 2; d.deadline += 1; d.slaRevenue = Mathf.RoundToInt(d.reward * 0.14f);
         }
         return d;
     }
@@ -263,7 +263,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         // full.
         money += c.reward; lastRevenue += c.reward;
         // chance a happy client signs an SLA (clean sprint and reputation help)
-        float complexity = SKILL_GAP_MUL + (leaksThisWave == 0 ? 0.2f : 0f) + popularity / 100f * HW_RANGE_STEP;
+        float complexity = 0.55f + (leaksThisWave == 0 ? 0.2f : 0f) + popularity / 100f * 0.25f;
         if (Random.value < Mathf.Clamp01(complexity)) {
             c.sla = true; liveContracts.Add(c);   // earns ongoing SLA revenue once the app is deployed AND used
             SetToast("Delivered & deployed " + c.name + "! +$" + c.reward + " — happy client signs SLA: +$" + c.slaRevenue + "/sprint");
@@ -279,8 +279,8 @@ public partial class VibeTowerDefense : MonoBehaviour {
     void StartInternal(string eff) {
         int lvl = 1 + contractsDone / 3;
         Contract c = new Contract { name = eff == "debt" ? "REFACTOR (pay tech-debt)" : "DOCUMENTATION", client = "internal", internalEffect = eff, reward = 0, penalty = 0, slaRevenue = 0, deadline = 999, serverNeed = 0, attack = null, attackN = 0, sla = false };
-        if (eff == "debt") { c.tasks.Add(new CTask{ name = "Refactor & clean up", requires = "", effort = 24 + lvl * 6 }); c.tasks.Add(new CTask{ name = "Pay down debt", requires = "DBA", effort = COLS + lvl * 5 }); }
-        else { c.tasks.Add(new CTask{ name = "Write docs", requires = "AN", effort = MAX_WAVES + lvl * 5 }); c.tasks.Add(new CTask{ name = "Architecture notes", requires = "ARC", effort = 16 + lvl * 4 }); }
+        if (eff == "debt") { c.tasks.Add(new CTask{ name = "Refactor & clean up", requires = "", effort = 24 + lvl * 6 }); c.tasks.Add(new CTask{ name = "Pay down debt", requires = "DBA", effort = 18 + lvl * 5 }); }
+        else { c.tasks.Add(new CTask{ name = "Write docs", requires = "AN", effort = 20 + lvl * 5 }); c.tasks.Add(new CTask{ name = "Architecture notes", requires = "ARC", effort = 16 + lvl * 4 }); }
         foreach (var t in c.tasks) c.effort += t.effort;
         c.prio = NextPrio();
         activeContracts.Add(c);
@@ -291,7 +291,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
     void StartStartup() {
         int lvl = 1 + contractsDone / 3;
         PeakCategory[] cats = { PeakCategory.AI, PeakCategory.Perf, PeakCategory.Logic, PeakCategory.Security }; PeakCategory ac = cats[Random.Range(0, cats.Length)];
-        activeContracts.Add(new Contract { name = "OWN STARTUP", client = "your product", isStartup = true, reward = 0, penalty = 0, slaRevenue = 30 + lvl * ROWS, effort = 90 + lvl * 25, progress = 0f, deadline = 999, cpuNeed = 2 + lvl / 2, ramNeed = (2 + lvl / 2) * 16, serverNeed = (2 + lvl / 2) * COLS, attack = EnemyForCat(ac), attackN = 1 + lvl / 2, sla = false, prio = NextPrio() });
+        activeContracts.Add(new Contract { name = "OWN STARTUP", client = "your product", isStartup = true, reward = 0, penalty = 0, slaRevenue = 30 + lvl * 10, effort = 90 + lvl * 25, progress = 0f, deadline = 999, cpuNeed = 2 + lvl / 2, ramNeed = (2 + lvl / 2) * 16, serverNeed = (2 + lvl / 2) * 18, attack = EnemyForCat(ac), attackN = 1 + lvl / 2, sla = false, prio = NextPrio() });
         foreach (var t in towers) t.mood = Mathf.Min(100f, t.mood + 6f);   // building your own product = passion
         SetToast("R&D started: your own product! No client — ship it, then pitch investors. Pulls dev capacity off contracts.");
     }
@@ -314,12 +314,12 @@ public partial class VibeTowerDefense : MonoBehaviour {
 
     float TDamage(Tower t) {
         // damage = BASE_FIREPOWER × tower base × promotion level × training × prompt level × courses × (AI model × reasoning while AI is on)
-        return BASE_FIREPOWER * t.Kind.damage * LvlDmg[t.level] * (1f + HW_RANGE_STEP * t.trained) * (1f + 0.2f * t.promptLevel) * (1f + 0.08f * CourseCount(t.coursesMask)) * (t.aiEnabled ? ModelPower[aiModel] * ReasonPower[aiReason] : 1f);
+        return BASE_FIREPOWER * t.Kind.damage * LvlDmg[t.level] * (1f + 0.25f * t.trained) * (1f + 0.2f * t.promptLevel) * (1f + 0.08f * CourseCount(t.coursesMask)) * (t.aiEnabled ? ModelPower[aiModel] * ReasonPower[aiReason] : 1f);
     }
     float CatBonus(Tower tw, Enemy e) {
         int lv = CatLevel(tw, e.kind.cat);
         if (lv <= 0) return 1f;
-        return 1f + 0.05f * lv;
+        return 1f + COURSE_CAT_BONUS * lv;
     }
     float RoleDmgMult(Tower tw, Enemy e) {
         // Bosses and investors take neutral damage from every role.
@@ -328,7 +328,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         // specialist on their own bug category
         if (tw.Kind.badge == role || tw.specialty == role) return MX_SPECIALIST;
         // Programmers google/copy for security — they're weak at it (real-world CWE data)
-        if (c == PeakCategory.Security || c == PeakCategory.AI) return tw.Kind.badge == "VIBE" ? MX_VIBE_EXPERT : 0.32f;
+        if (c == PeakCategory.Security || c == PeakCategory.AI) return tw.Kind.badge == "VIBE" ? MX_VIBE_EXPERT : MX_EXPERTONLY;
         if (c == PeakCategory.Concurrency || c == PeakCategory.Perf || c == PeakCategory.Infra) return MX_OFFROLE;
         return 1f;   // someone else's bug: passable with enough firepower
     }
@@ -342,12 +342,12 @@ public partial class VibeTowerDefense : MonoBehaviour {
     /// <summary>
     /// At level 3 the cost is 0, and Upgrade refuses anyway.
     /// </summary>
-    int UpgradeCost(Tower t) { return t.level >= 3 ? 0 : Dom(Mathf.RoundToInt(t.Kind.cost * (0.85f + MX_OFFROLE * (t.level + 1)) * StartupFpMul())); }
+    int UpgradeCost(Tower t) { return t.level >= MAX_LEVEL ? 0 : Dom(Mathf.RoundToInt(t.Kind.cost * (0.85f + 0.65f * (t.level + 1)) * StartupFpMul())); }
     int BuyCost(TowerType tt, int level) {
         int c = tt.cost;
         // Adds each promotion step to the base price. Once the level is 1 or more, the startup
         // multiplier applies to the whole total, including the base.
-        for (int k = 0; k < level; k++) c += Mathf.RoundToInt(tt.cost * (0.85f + MX_OFFROLE * (k + 1)));
+        for (int k = 0; k < level; k++) c += Mathf.RoundToInt(tt.cost * (0.85f + 0.65f * (k + 1)));
         if (level >= 1) c = Mathf.RoundToInt(c * StartupFpMul());
         return Dom(c);
     }
@@ -360,9 +360,9 @@ public partial class VibeTowerDefense : MonoBehaviour {
     float XpNeeded(int level) { return 30f + level * 30f; }
     // Experience per kill: small, capped at 8, boosted while building your own product
     float KillXp(Enemy e) { float v = Mathf.Min(8f, 1.6f + e.maxHp * 0.012f); return StartupMission() ? v * STARTUP_XP_MUL : v; }
-    bool ReadyToPromote(Tower t) { return !t.isAgent && t.level < 3 && t.xp >= XpNeeded(t.level); }
+    bool ReadyToPromote(Tower t) { return !t.isAgent && t.level < MAX_LEVEL && t.xp >= XpNeeded(t.level); }
     void Upgrade(Tower t) {
-        if (t.level >= 3 || !ReadyToPromote(t)) return; int c = UpgradeCost(t); if (money < c) return;
+        if (t.level >= MAX_LEVEL || !ReadyToPromote(t)) return; int c = UpgradeCost(t); if (money < c) return;
         // XP resets to zero, so any surplus over the threshold is lost.
         money -= c; t.invested += c; t.level++; t.xp = 0f; t.promoteWaitSprints = 0;
         t.mood = Mathf.Min(100f, t.mood + 15f);   // promoted = happier
@@ -381,9 +381,9 @@ public partial class VibeTowerDefense : MonoBehaviour {
     /// </summary>
     int BenefitsCost() { return Dom(Mathf.RoundToInt(benefitsTeam * Mathf.Max(5f, TeamCount() * 1f))); }   // +1/dev, min 5 when first applied
     /// <summary>
-    /// Counts only humans who are hired in and not on leave, paid COLS each.
+    /// Counts only humans who are hired in and not on leave, paid 18 each.
     /// </summary>
-    int OvertimePay() { if (overtime != 1) return 0; int a = 0; foreach (var t in towers) { if (!t.isAgent && t.hireLeft <= 0 && t.leaveSprints == 0) a += 1; } return a * COLS; }   // flat premium per working dev
+    int OvertimePay() { if (overtime != 1) return 0; int a = 0; foreach (var t in towers) { if (!t.isAgent && t.hireLeft <= 0 && t.leaveSprints == 0) a += 1; } return a * 18; }   // flat premium per working dev
     /// <summary>
     /// Each working human beyond 6 costs 3%. Seven gives 0.97, and from 14 on it stays at 0.78.
     /// </summary>

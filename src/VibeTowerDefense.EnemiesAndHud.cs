@@ -14,12 +14,12 @@ public partial class VibeTowerDefense : MonoBehaviour {
                 // Pulses between 0.35 and 0.85 of full alpha.
                 float hp2 = 0.6f + 0.25f * Mathf.Sin(Time.time * 3.5f);
                 DrawRing(e.pos, r * 1.28f, new Color(0.98f, 0.72f, 0.32f, 0.85f * hp2));
-                DrawRing(e.pos, r * 1.2f, new Color(0.85f, 0.5f, 0.2f, SKILL_GAP_MUL * hp2));
+                DrawRing(e.pos, r * 1.2f, new Color(0.85f, 0.5f, 0.2f, 0.55f * hp2));
             }
             DrawSprite(new Rect(e.pos.x - r, e.pos.y - r, r * 2, r * 2), e.kind.tex);
             float bw = r * 1.7f, bh = Mathf.Max(3f, cell * 0.07f);
             Rect br = new Rect(e.pos.x - bw / 2, e.pos.y - r - bh - 3, bw, bh);
-            DrawRect(br, new Color(0, 0, 0, SKILL_GAP_MUL));
+            DrawRect(br, new Color(0, 0, 0, 0.55f));
             // Clamped so the bar never exceeds its frame or goes negative. For 30/100 hp, h=0.3,
             // which draws yellow.
             float h = Mathf.Clamp01(e.hp / e.maxHp);
@@ -35,7 +35,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         foreach (var br in bursts) {
             float f = br.life / br.max, prog = 1f - f;
             DrawRing(br.Position, br.Radius * (0.4f + prog * 1.0f), new Color(br.Tint.r, br.Tint.g, br.Tint.b, 0.7f * f));
-            DrawDisc(br.Position, br.Radius * SKILL_GAP_MUL * f, new Color(1f, 1f, 1f, 0.5f * f));
+            DrawDisc(br.Position, br.Radius * 0.55f * f, new Color(1f, 1f, 1f, 0.5f * f));
             // pixel sparkles
             for (int k = 0; k < 6; k++) {
                 // 1.0472 is about π/3, so the six sparkles sit 60° apart in a full circle.
@@ -80,7 +80,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                     DrawLine(start, head, Mathf.Max(1.5f, cell * 0.05f), new Color(c.r, c.g, c.b, 0.3f * fade));
                     DrawDisc(head, cell * 0.13f, Lite(c, 0.2f));
                     // Impact ring appears only in the last 35% of flight.
-                    if (prog > 0.65f) DrawRing(endp, cell * (SKILL_GAP_MUL - 0.4f * fade), new Color(c.r, c.g, c.b, fade));
+                    if (prog > 0.65f) DrawRing(endp, cell * (0.55f - 0.4f * fade), new Color(c.r, c.g, c.b, fade));
                     break;
                 case 4: // white cross
                     DrawDisc(head, cell * 0.17f, new Color(c.r, c.g, c.b, 0.22f));
@@ -203,7 +203,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
             bool win = sprintTimer <= 0;
             // In 24/7 missions at night the bar measures against the night length, not SPRINT_LEN.
             // When the timer has run out the bar is shown full.
-            float full = (Is247() && isNight) ? (34f * NIGHT_FACTOR) : SPRINT_LEN;
+            float full = (Is247() && isNight) ? (SPRINT_LEN * NIGHT_FACTOR) : SPRINT_LEN;
             float frac = win ? 1f : Mathf.Clamp01(1f - sprintTimer / full);
             DrawRect(new Rect(0, TOP - 3, viewWidth, 3), new Color(1, 1, 1, 0.08f));
             Color sc = win ? new Color(0.96f, 0.6f, 0.3f) : (Is247() && isNight) ? new Color(0.42f, 0.5f, 0.88f) : new Color(0.35f, 0.85f, 0.95f);

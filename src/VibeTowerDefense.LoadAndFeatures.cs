@@ -283,9 +283,9 @@ public partial class VibeTowerDefense : MonoBehaviour
         float[] tEf = { 27f, 39f, 47f, 53f };
         int[] tBug = { 2, 3, 4, 4 };
         float[] tDeb = { 3f, 5f, 7f, 6f };
-        int[] tPen = { 66, 82, START_USERS, 112 };
+        int[] tPen = { 66, 82, 100, 112 };
         int[] tAtkN = { 1, 2, 3, 3 };
-        int[] tUsr = { ROWS, 15, COLS, 15 };
+        int[] tUsr = { 10, 15, 18, 15 };
         int[] tBud = { 0, 105, 145, 122 };
         // Tier 0 always yields users, even when budgetValue is set.
         bool isBudget = budgetValue && t > 0;

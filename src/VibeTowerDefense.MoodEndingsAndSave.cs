@@ -73,21 +73,21 @@ public partial class VibeTowerDefense : MonoBehaviour
             }
             if (phase == Phase.Prep)
             {
-                t.mood = Mathf.Min(100f, t.mood + (0.05f + benefitsTeam * RARE_BUG_BASE * 1f) * dt);
+                t.mood = Mathf.Min(100f, t.mood + (0.05f + benefitsTeam * 0.04f * 1f) * dt);
                 continue;
             }
             float delta;
             if (phase == Phase.Prep || !t.fighting)
-                delta = -0.05f - benefitsTeam * RARE_BUG_BASE;
+                delta = -0.05f - benefitsTeam * 0.04f;
             else
                 delta = 0.12f + techDebt * 0.006f + alive * 0.018f +
                         (t.aiEnabled && throttle ? 0.6f : 0f) - benefitsTeam * 0.16f;
             delta += PersonaMoodDelta(t);
-            if (phase != Phase.Prep) delta += sprintLoad * 0.05f + teamDrag;
+            if (phase != Phase.Prep) delta += sprintLoad * MORALE_WIP_PER_OVER + teamDrag;
             if (overtime > 0 && phase != Phase.Prep)
-                delta += overtime == 2 ? (t.gritty ? RARE_BUG_DEBT : 0.4f) : (t.gritty ? 0.02f : 0.16f);
+                delta += overtime == 2 ? (t.gritty ? 0.1f : 0.4f) : (t.gritty ? 0.02f : 0.16f);
             if (!t.isAgent && t.shift == 2 && Is247() && isNight && phase != Phase.Prep)
-                delta += t.gritty ? 0.06f : MX_VIBE_EXPERT;
+                delta += t.gritty ? 0.06f : 0.18f;
             delta -= MgmtMood();
             // delta is a drain, so a positive value lowers mood and a negative one raises it. Mood
             // is capped at 100 but not floored here, because the check below needs to see values
@@ -420,8 +420,8 @@ public partial class VibeTowerDefense : MonoBehaviour
             case "crypto":        return 2.2f;
             case "government":    return 0.8f;
             case "airline":       return 0.85f;
-            case "aerospace":     return BASE_FIREPOWER;
-            case "military":      return BASE_FIREPOWER;
+            case "aerospace":     return 0.95f;
+            case "military":      return 0.95f;
             case "space":         return 1.4f;
             default:              return 1f;
         }
@@ -565,7 +565,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         if (endless)
         {
             // The endless score is floored at 0. Money only adds to it when positive.
-            finalScore = Mathf.Max(0, contractsDone * START_USERS + wave * MAX_WAVES + Mathf.Max(0, money));
+            finalScore = Mathf.Max(0, contractsDone * 100 + wave * 20 + Mathf.Max(0, money));
             int prev = PlayerPrefs.GetInt("vtd_endless_best", 0);
             // The endless best is tracked by contracts done, not by finalScore. A tie is not a new
             // best.

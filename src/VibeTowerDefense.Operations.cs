@@ -40,7 +40,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 			// Three unit sines scaled by 0.05 keep the chord within ±0.15 before the extra layers
 			// are added.
 			num6 *= 0.05f;
-			num6 += RARE_BUG_BASE * Mathf.Sin((float)Math.PI * 2f * (array3[0] * 0.5f) * num4);
+			num6 += 0.04f * Mathf.Sin((float)Math.PI * 2f * (array3[0] * 0.5f) * num4);
 			num6 += 0.012f * Mathf.Sin((float)Math.PI * 2f * array3[2] * 2f * num4) * (0.5f + 0.5f * Mathf.Sin(num4 * 1.3f));
 			float num7 = num4 % 4f;
 			// Per-chord swell rises over the first 0.6 s and falls over the last 0.8 s of each 4 s
@@ -95,9 +95,9 @@ public partial class VibeTowerDefense : MonoBehaviour
 		ring = new Texture2D(num, num, TextureFormat.RGBA32, mipChain: false);
 		ring.wrapMode = TextureWrapMode.Clamp;
 		float num2 = (float)num / 2f;
-		// The outer ring radius is half the texture minus LEAK_DEBT; the inner radius sits 128 ×
+		// The outer ring radius is half the texture minus 1.5; the inner radius sits 128 ×
 		// 0.045 = 5.76 px further in.
-		float num3 = num2 - LEAK_DEBT;
+		float num3 = num2 - 1.5f;
 		float num4 = num3 - (float)num * 0.045f;
 		Color[] array = new Color[num * num];
 		for (int i = 0; i < num; i++)
@@ -183,7 +183,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 		selectedTower = null;
 		techDebt = 0f;
 		vibeCodersOnProject = 1;
-		computeCapacity = 5;
+		computeCapacity = START_COMPUTE;
 		aiThrottle = 1f;
 		tokens = 300;
 		ramCapacity = 32;
@@ -392,9 +392,8 @@ public partial class VibeTowerDefense : MonoBehaviour
 			launched = true;
 			launchWave = wave;
 			int num2 = featuresShipped * 14;
-			// E.g. a base of 40 with 3 features shipped gives 40 + 42 = 82 users, never fewer than
-			// MAX_WAVES.
-			users = Mathf.Max(MAX_WAVES, launchUserBase + num2);
+			// E.g. a base of 40 with 3 features shipped gives 40 + 42 = 82 users, never fewer than 20.
+			users = Mathf.Max(20, launchUserBase + num2);
 			// Capacity is raised to users + 30, so launch day never starts over capacity.
 			serverCapacity = Mathf.Max(serverCapacity, users + 30);
 			peakUsers = users;
@@ -536,7 +535,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 		// This campaign also causes churn through MktChurn.
 		if ((marketingMask & 8) != 0)
 		{
-			num += Mathf.RoundToInt((float)UnityEngine.Random.Range(3, ROWS) * popF);
+			num += Mathf.RoundToInt((float)UnityEngine.Random.Range(3, 10) * popF);
 		}
 		return num;
 	}
@@ -615,7 +614,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 
 	private float ComplianceCatch()
 	{
-		return Mathf.Clamp01((certified ? 0.35f : 0f) + (float)legalTeam * HW_RANGE_STEP + (fraudSysOwned ? 0.3f : 0f));
+		return Mathf.Clamp01((certified ? 0.35f : 0f) + (float)legalTeam * 0.25f + (fraudSysOwned ? 0.3f : 0f));
 	}
 
 	private bool FullyCompliant()
@@ -752,10 +751,10 @@ public partial class VibeTowerDefense : MonoBehaviour
 	{
 		return infraModel switch
 		{
-			1 => SKILL_GAP_MUL, 
+			1 => 0.55f, 
 			2 => 1.15f, 
 			3 => 1.45f, 
-			4 => MX_SPECIALIST, 
+			4 => 1.7f, 
 			_ => 1f, 
 		};
 	}
@@ -958,7 +957,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 			{
 				return 1f;
 			}
-			return MX_OFFROLE;
+			return 0.65f;
 		}
 		if (!(num >= 2f))
 		{
@@ -966,7 +965,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 			{
 				return 1f;
 			}
-			return MX_OFFROLE;
+			return 0.65f;
 		}
 		return 0.4f;
 	}

@@ -227,8 +227,8 @@ public partial class VibeTowerDefense
             else { DrawRect(new Rect(px, py, 3 + (i % 3), 3 + (i % 4)), new Color(ac.r, ac.g, ac.b, a * 0.8f)); }
         }
         // towers bouncing on win, sliding away and fading on fail
-        int tn = Mathf.Min(ROWS, towers != null ? towers.Count : 0);
-        // Only the first ROWS towers are shown, spaced 42px apart.
+        int tn = Mathf.Min(10, towers != null ? towers.Count : 0);
+        // Only the first 10 towers are shown, spaced 42px apart.
         for (int i = 0; i < tn; i++)
         {
             var tw = towers[i]; float base_x = viewWidth * 0.30f + i * 42f; float base_y = viewHeight * 0.80f;
@@ -287,7 +287,7 @@ public partial class VibeTowerDefense
         DrawDisc(new Vector2(viewWidth * (0.16f + 0.01f * Mathf.Sin(t)), viewHeight * 0.28f), viewHeight * 0.55f, new Color(0.45f, 0.2f, 0.85f, 0.06f));
         DrawDisc(new Vector2(viewWidth * (0.86f + 0.01f * Mathf.Cos(t)), viewHeight * 0.72f), viewHeight * 0.55f, new Color(0.12f, 0.6f, 0.85f, 0.06f));
         // The frame spans 18 by 10 cells, plus a 0.35-cell margin on every side.
-        var fr = new Rect(gridOrigin.x - cell * 0.35f, gridOrigin.y - cell * 0.35f, cell * 18f + cell * 0.7f, cell * 10f + cell * 0.7f);
+        var fr = new Rect(gridOrigin.x - cell * 0.35f, gridOrigin.y - cell * 0.35f, cell * COLS + cell * 0.7f, cell * ROWS + cell * 0.7f);
         DrawDisc(fr.center, fr.height * 0.62f, new Color(0.3f, 0.55f, 0.85f, 0.05f));
         DrawRect(fr, new Color(0.16f, 0.18f, 0.25f, 0.94f));
         Color grid = new Color(0.5f, 0.75f, 0.98f, 0.12f);

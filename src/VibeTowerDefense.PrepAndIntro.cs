@@ -31,7 +31,7 @@ public partial class VibeTowerDefense : MonoBehaviour
                 float pulse = 0.5f + 0.5f * Mathf.Sin(Time.time * 4f);
                 if (canLaunch)
                 {
-                    DrawRect(li, hi ? new Color(0.96f, 0.62f, 0.22f, 0.5f) : new Color(0.92f, SKILL_GAP_MUL, 0.20f, 0.28f + 0.14f * pulse));
+                    DrawRect(li, hi ? new Color(0.96f, 0.62f, 0.22f, 0.5f) : new Color(0.92f, 0.55f, 0.20f, 0.28f + 0.14f * pulse));
                     DrawOutline(li, new Color(1f, 0.74f, 0.34f, hi ? 1f : 0.8f), 2f);
                     // Shows the audience gained on launch. For example, a launchUserBase of 100
                     // with 3 features shipped gives "142u".
@@ -51,11 +51,11 @@ public partial class VibeTowerDefense : MonoBehaviour
             }
             bool vh = combined.Contains(Event.current.mousePosition);
             float p2 = 0.5f + 0.5f * Mathf.Sin(Time.time * 4f);
-            DrawRect(combined, vh ? new Color(0.3f, 0.85f, 0.45f, 0.45f) : new Color(0.22f, MX_OFFROLE, 0.38f, 0.28f + 0.12f * p2));
-            DrawOutline(combined, new Color(0.4f, BASE_FIREPOWER, SKILL_GAP_MUL, vh ? 1f : 0.7f), 2f);
+            DrawRect(combined, vh ? new Color(0.3f, 0.85f, 0.45f, 0.45f) : new Color(0.22f, 0.65f, 0.38f, 0.28f + 0.12f * p2));
+            DrawOutline(combined, new Color(0.4f, 0.95f, 0.55f, vh ? 1f : 0.7f), 2f);
             float cy2 = combined.center.y;
-            DrawLine(new Vector2(combined.x + 18f, cy2 - 9f), new Vector2(combined.x + SPRINT_LEN, cy2), 3f, new Color(0.78f, 1f, 0.84f));
-            DrawLine(new Vector2(combined.x + 18f, cy2 + 9f), new Vector2(combined.x + SPRINT_LEN, cy2), 3f, new Color(0.78f, 1f, 0.84f));
+            DrawLine(new Vector2(combined.x + 18f, cy2 - 9f), new Vector2(combined.x + 34f, cy2), 3f, new Color(0.78f, 1f, 0.84f));
+            DrawLine(new Vector2(combined.x + 18f, cy2 + 9f), new Vector2(combined.x + 34f, cy2), 3f, new Color(0.78f, 1f, 0.84f));
             DrawLine(new Vector2(combined.x + 18f, cy2 - 9f), new Vector2(combined.x + 18f, cy2 + 9f), 3f, new Color(0.78f, 1f, 0.84f));
             DrawLabel(new Rect(combined.x + 26f, combined.y, combined.width - 30f, combined.height), launched ? "START SPRINT\n(Space)" : "START SPRINT", new Color(0.78f, 1f, 0.84f), launched ? 16 : 14, FontStyle.Bold, TextAnchor.MiddleCenter);
             // Hover is tested against the rect drawn this pass, so a click always lands on the
@@ -67,7 +67,7 @@ public partial class VibeTowerDefense : MonoBehaviour
             // Sprint running — no launch / start buttons.
             Rect rp = new Rect(ax, ay + 4f, aw, rowH*2 + st);
             DrawRect(rp, new Color(0.20f, 0.30f, 0.50f, 0.25f));
-            DrawOutline(rp, new Color(0.45f, 0.70f, BASE_FIREPOWER, 0.5f), 1f);
+            DrawOutline(rp, new Color(0.45f, 0.70f, 0.95f, 0.5f), 1f);
             DrawLabel(new Rect(rp.x + 6f, rp.y, rp.width - 12f, rp.height*0.5f), "SPRINT RUNNING", new Color(0.7f, 0.85f, 1f), 13, FontStyle.Bold, TextAnchor.MiddleCenter);
             DrawLabel(new Rect(rp.x + 6f, rp.y + rp.height*0.42f, rp.width - 12f, rp.height*0.5f), "buy resources to deploy mid-sprint", new Color(0.62f, 0.72f, 0.86f), 10, FontStyle.Normal, TextAnchor.MiddleCenter);
         }
@@ -80,8 +80,8 @@ public partial class VibeTowerDefense : MonoBehaviour
             // row.
             Rect t = new Rect(rx + k * 124, ay - 20f, 120f, 17f);
             bool on = (prepTab == k); bool tv = t.Contains(Event.current.mousePosition);
-            DrawRect(t, on ? new Color(0.40f, 0.60f, BASE_FIREPOWER, 0.40f) : new Color(1f, 1f, 1f, tv ? 0.12f : 0.05f));
-            DrawOutline(t, on ? new Color(0.6f, 0.85f, 1f, 0.9f) : new Color(1f, 1f, 1f, MX_VIBE_EXPERT), on ? 2 : 1);
+            DrawRect(t, on ? new Color(0.40f, 0.60f, 0.95f, 0.40f) : new Color(1f, 1f, 1f, tv ? 0.12f : 0.05f));
+            DrawOutline(t, on ? new Color(0.6f, 0.85f, 1f, 0.9f) : new Color(1f, 1f, 1f, 0.18f), on ? 2 : 1);
             DrawLabel(t, tabs[k], on ? Color.white : new Color(0.72f, 0.77f, 0.86f), 11, FontStyle.Bold, TextAnchor.MiddleCenter);
             // prepTab changes before the option list below is built, so the new tab's options
             // appear in the same pass.
@@ -163,9 +163,9 @@ public partial class VibeTowerDefense : MonoBehaviour
         // In protect domains the colour follows popPct: above 50 is green, above 20 is amber,
         // otherwise red. In other domains it turns green only once a positive users goal is
         // reached.
-        Color bc = prot ? (popPct > 50 ? new Color(0.4f, BASE_FIREPOWER, 0.6f) : popPct > 20 ? new Color(0.97f, 0.72f, 0.32f) : new Color(0.97f, 0.36f, 0.32f))
-                        : (UsersGoal() > 0 && users >= UsersGoal() ? new Color(0.4f, BASE_FIREPOWER, 0.6f) : new Color(0.45f, 0.9f, BASE_FIREPOWER));
-        DrawRect(panel, new Color(0.06f, 0.08f, 0.12f, BASE_FIREPOWER));
+        Color bc = prot ? (popPct > 50 ? new Color(0.4f, 0.95f, 0.6f) : popPct > 20 ? new Color(0.97f, 0.72f, 0.32f) : new Color(0.97f, 0.36f, 0.32f))
+                        : (UsersGoal() > 0 && users >= UsersGoal() ? new Color(0.4f, 0.95f, 0.6f) : new Color(0.45f, 0.9f, 0.95f));
+        DrawRect(panel, new Color(0.06f, 0.08f, 0.12f, 0.95f));
         DrawOutline(panel, new Color(bc.r, bc.g, bc.b, 0.45f + 0.45f * pulse), 2f);
         DrawLabel(new Rect(panel.x + 8, panel.y + 3, panel.width - 16, 13), PopNoun().ToUpper(), new Color(0.72f, 0.86f, 0.96f), 9, FontStyle.Bold, TextAnchor.MiddleLeft);
         float frac; string numTxt; string line2; Color c2;
@@ -180,7 +180,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         if (!launched) { int rem = Mathf.Max(0, launchBy - wave); line2 = rem > 0 ? "Launch: " + rem + " spr left" : "LATE — launch now!"; c2 = rem > 0 ? new Color(0.8f, 0.84f, 0.94f) : new Color(0.98f, 0.6f, 0.4f); }
         else if (prot && Funded()) { line2 = "Grant " + FormatMoney(Mathf.RoundToInt(GrantBase() * Mathf.Max(0f, popPct) / 100f * GrantDelivery())) + "/spr"; c2 = new Color(0.7f, 0.92f, 0.72f); }
         else if (prot) { line2 = "keep them safe"; c2 = new Color(0.78f, 0.84f, 0.94f); }
-        else { line2 = "grow the audience"; c2 = new Color(0.6f, 0.9f, BASE_FIREPOWER); }
+        else { line2 = "grow the audience"; c2 = new Color(0.6f, 0.9f, 0.95f); }
         DrawLabel(new Rect(panel.x + 8, panel.y + 58, panel.width - 16, 14), line2, c2, 10, FontStyle.Bold, TextAnchor.MiddleLeft);
         // Progressive-path status line — current phase's shipped features vs its quota (multi-phase paths).
         if (pathCount > 1) {
@@ -205,10 +205,10 @@ public partial class VibeTowerDefense : MonoBehaviour
         int secs = Mathf.CeilToInt(startCountdown);
         float w = 520f, h = 48f;
         Rect b = new Rect((viewWidth - w) / 2f, TOP + 20f, w, h);
-        DrawRect(b, new Color(0.5f, MX_VIBE_EXPERT, 0.12f, 0.92f));
+        DrawRect(b, new Color(0.5f, 0.18f, 0.12f, 0.92f));
         DrawOutline(b, new Color(0.98f, 0.6f, 0.3f, 0.9f), 2f);
         DrawLabel(new Rect(b.x, b.y + 4f, b.width, 24f), "FIRST ATTACK IN " + secs + "s — place your free team!", new Color(1f, 0.92f, 0.8f), 18, FontStyle.Bold, TextAnchor.MiddleCenter);
-        DrawLabel(new Rect(b.x, b.y + 28f, b.width, 16f), "(or press START SPRINT / Space to begin now)", new Color(BASE_FIREPOWER, 0.8f, MX_OFFROLE), 11, FontStyle.Normal, TextAnchor.MiddleCenter);
+        DrawLabel(new Rect(b.x, b.y + 28f, b.width, 16f), "(or press START SPRINT / Space to begin now)", new Color(0.95f, 0.8f, 0.65f), 11, FontStyle.Normal, TextAnchor.MiddleCenter);
     }
 
     // ------------ INTRO / OBJECTIVES ------------
@@ -230,23 +230,23 @@ public partial class VibeTowerDefense : MonoBehaviour
         LabWrap(new Rect(p.x+18, p.y+44, p.width-36, 56), curMission.blurb, new Color(0.82f,0.85f,0.94f), 13);
         bool prot = ProtectDomain();
         string youJob = prot ? "YOUR JOB: protect " + PopNoun() + ". Every PROD bug is real — " + FailNoun() + "." : "YOUR JOB: win over " + PopNoun() + ". Ship features & keep it solid — PROD bugs churn them away.";
-        DrawLabel(new Rect(p.x+18, p.y+104, p.width-36, 18), youJob, prot ? new Color(0.98f,0.78f,SKILL_GAP_MUL) : new Color(0.6f,0.92f,BASE_FIREPOWER), 12, FontStyle.Bold, TextAnchor.MiddleLeft);
+        DrawLabel(new Rect(p.x+18, p.y+104, p.width-36, 18), youJob, prot ? new Color(0.98f,0.78f,0.55f) : new Color(0.6f,0.92f,0.95f), 12, FontStyle.Bold, TextAnchor.MiddleLeft);
         DrawLabel(new Rect(p.x+18, p.y+126, p.width-36, 16), "Build pre-launch → LAUNCH to PROD → defend it. Missing a role = more of that bug type.", new Color(0.74f,0.78f,0.88f), 11, FontStyle.Normal, TextAnchor.MiddleLeft);
         DrawLabel(new Rect(p.x+18, p.y+144, p.width-36, 16), Funded() ? "Funded project: your GRANT scales with the population you protect — lose them, lose your funding." : "Revenue = " + PopNoun() + " x how good the product is. Bankruptcy ends the run.", new Color(0.74f,0.78f,0.88f), 11, FontStyle.Normal, TextAnchor.MiddleLeft);
         Rect obj = new Rect(p.x+14, p.y+168, p.width-28, 40);
         DrawRect(obj, new Color(0.16f, 0.32f, 0.20f, 0.9f));
-        DrawOutline(obj, new Color(0.4f,0.9f,SKILL_GAP_MUL,0.7f), 1f);
+        DrawOutline(obj, new Color(0.4f,0.9f,0.55f,0.7f), 1f);
         DrawLabel(new Rect(obj.x+8, obj.y+4, obj.width-16, 16), "WIN: launch + survive all " + maxWaves + " sprints + finish with app stability >= " + Mathf.RoundToInt(WinStability()) + "%" + (UsersGoal() > 0 ? " + grow to " + UsersGoal() + " " + PopShort() : "") + ".", new Color(0.7f,0.98f,0.78f), 12, FontStyle.Bold, TextAnchor.MiddleLeft);
         DrawLabel(new Rect(obj.x+8, obj.y+21, obj.width-16, 15), UsersGoal() > 0 ? "(survive isn't enough — stay stable AND grow the audience to win.)" : "(this domain demands >= " + Mathf.RoundToInt(WinStability()) + "% — coasting on budget is NOT a win.)", new Color(0.6f,0.85f,0.68f), 11, FontStyle.Normal, TextAnchor.MiddleLeft);
         // Domain lesson — a short note on what the mission teaches.
         if (curMission.lesson != "") {
             Rect lp = new Rect(p.x+14, p.y+214, p.width-28, 46);
             DrawRect(lp, new Color(0.15f,0.19f,0.34f,0.92f));
-            DrawOutline(lp, new Color(0.5f,0.62f,BASE_FIREPOWER,0.7f), 1f);
+            DrawOutline(lp, new Color(0.5f,0.62f,0.95f,0.7f), 1f);
             DrawLabel(new Rect(lp.x+8, lp.y+3, lp.width-16, 14), ">> THIS MISSION TEACHES", new Color(0.66f,0.8f,1f), 11, FontStyle.Bold, TextAnchor.MiddleLeft);
             LabWrap(new Rect(lp.x+8, lp.y+18, lp.width-16, 26), curMission.lesson, new Color(0.84f,0.88f,0.98f), 11);
         }
-        Rect b = new Rect(p.center.x-155f, p.yMax-SPRINT_LEN, 310, 26);
+        Rect b = new Rect(p.center.x-155f, p.yMax-34f, 310, 26);
         GUI.backgroundColor = new Color(0.35f,0.8f,0.5f);
         // Dismissing the intro starts the 10-second auto-start countdown, except in endless mode,
         // and opens the backlog.
@@ -276,7 +276,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         float px = (viewWidth - pw)/2f, py = Mathf.Max(TOP+16f, (viewHeight - ph)/2f);
         Rect p = new Rect(px, py, pw, ph);
         appPanelRect = p;
-        Color gold = new Color(0.3f,0.85f,BASE_FIREPOWER);
+        Color gold = new Color(0.3f,0.85f,0.95f);
         // The scrim dims the whole view behind the modal panel.
         DrawRect(new Rect(0, 0, viewWidth, viewHeight), new Color(0f, 0f, 0f, 0.50f));                  // scrim
         DrawRect(new Rect(px+5f, py+6f, pw, ph), new Color(0f,0f,0f,0.4f));             // drop shadow

@@ -66,7 +66,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         DrawLabel(new Rect(x, y + 80f, w, 16f), Mathf.RoundToInt(t.mood) + "%", moodCol, 12, FontStyle.Bold, TextAnchor.MiddleRight);
         // Promote / progress
         Rect up = new Rect(x, y + 100f, w, 28f);
-        if (t.level < 3)
+        if (t.level < MAX_LEVEL)
         {
             if (ReadyToPromote(t))
             {
@@ -138,7 +138,7 @@ public partial class VibeTowerDefense : MonoBehaviour
                 t.onVacation = true; t.vacLeft = 10f;
                 // Every other human loses 3 mood, never dropping below 1; agents are not affected.
                 foreach (Tower o in towers)
-                    if (o != t && !o.isAgent) o.mood = Mathf.Max(1f, o.mood - 3f); // covering their work chips at the rest of the team
+                    if (o != t && !o.isAgent) o.mood = Mathf.Max(1f, o.mood - MORALE_VAC_RIPPLE); // covering their work chips at the rest of the team
                 SetToast(t.Kind.name + " is on vacation — the rest of the team covers their work.");
             }
             GUI.enabled = true;
@@ -186,13 +186,13 @@ public partial class VibeTowerDefense : MonoBehaviour
             Rect place = new Rect(x + w - 84f, y + 240f, 84f, 24f);
             // An agent needs 3 free GPU. Under the cap with fewer free, this slot becomes a GPU
             // purchase; at the cap it stays a disabled Place button.
-            if (used < cap && GpuFree() < 3) // no free GPU → place becomes a BUY-GPU that's gated by CASH
+            if (used < cap && GpuFree() < AGENT_GPU) // no free GPU → place becomes a BUY-GPU that's gated by CASH
             {
                 // Each unit of capacity above 5 adds 22 to a base of 110, scaled by hwMarket
                 // before Dom. At capacity 8 and hwMarket 1 that is 176.
                 int gpuCost = Dom(Mathf.RoundToInt((110 + Mathf.Max(0, computeCapacity - 5) * 22) * hwMarket));
                 GUI.enabled = money >= gpuCost;
-                if (GUI.Button(place, "+GPU " + FormatMoney(gpuCost))) { money -= gpuCost; computeCapacity += 1; SetToast(GpuFree() < 3 ? "GPU added (" + GpuFree() + "/3 free) — an agent needs 3 free GPU." : "GPU added — you can place an AI agent now."); }
+                if (GUI.Button(place, "+GPU " + FormatMoney(gpuCost))) { money -= gpuCost; computeCapacity += 1; SetToast(GpuFree() < AGENT_GPU ? "GPU added (" + GpuFree() + "/3 free) — an agent needs 3 free GPU." : "GPU added — you can place an AI agent now."); }
                 GUI.enabled = true;
             }
             else

@@ -22,7 +22,7 @@ public partial class VibeTowerDefense : MonoBehaviour
             // Own-role coverage rises 35% per course taken in the category. A level 1 human with
             // two such courses gives 1.5 * 1.7 = 2.55.
             if (own) cov += w * (1f + 0.35f * course);
-            else if (course > 0) cov += w * 0.45f * (0.5f + HW_RANGE_STEP * course);
+            else if (course > 0) cov += w * 0.45f * (0.5f + 0.25f * course);
         }
         return cov;
     }
@@ -84,7 +84,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         SetToast(pe.Kind.name + " placed a " + at.name + " AI agent (G" + AgentGpu(ag) + ").");
     }
     // GPU weight of one agent.
-    int AgentGpu(Tower agent) { return 3 + agent.promptLevel * 2; }
+    int AgentGpu(Tower agent) { return AGENT_GPU + agent.promptLevel * 2; }
 
     int RamFree() { return ramCapacity - RamUsed(); }
     // Usable shared-server capacity: base + Edge node + Cloud failover + infra-model bonus.
@@ -209,9 +209,9 @@ public partial class VibeTowerDefense : MonoBehaviour
             // Each extra agent adds one to power. A human with 2 agents working outside their
             // native area gives 3 * 0.45 = 1.35.
             float pow = 1 + t.agentCount;
-            if (t.isAgent) pow *= 0.5f;
-            if (t.Kind == vibeCoder) pow *= 0.3f;
-            if (!IsNativeForTask(t, reqOf(best))) pow *= 0.45f;
+            if (t.isAgent) pow *= AGENT_DEV;
+            if (t.Kind == vibeCoder) pow *= VIBE_DEV;
+            if (!IsNativeForTask(t, reqOf(best))) pow *= CROSS_SKILL;
             asgBuf[best]++;
             powBuf[best] += DevSkill(t) * pow;
             t.utilDev += dt;
@@ -235,10 +235,10 @@ public partial class VibeTowerDefense : MonoBehaviour
         if (towers != null) foreach (var t in towers) { if (t.hireLeft > 0f) continue; active++; if (t.level >= 3) high++; }
         if (active == 0) return 1f;
         // At least one senior is always allowed. With 8 active staff, 2 seniors are fine and 4
-        // seniors put 2 over. The penalty never drops below SKILL_GAP_MUL.
+        // seniors put 2 over. The penalty never drops below 0.55.
         int needSr = Mathf.Max(1, active / 4);
         int over = Mathf.Max(0, high - needSr);
-        return Mathf.Max(SKILL_GAP_MUL, 1f - over * RARE_BUG_INSTA);
+        return Mathf.Max(0.55f, 1f - over * 0.14f);
     }
     /// <summary>
     /// The tolerance below 1 keeps float rounding from marking a team as top-heavy.
@@ -264,7 +264,7 @@ public partial class VibeTowerDefense : MonoBehaviour
     /// <summary>
     /// The tier is clamped, so any int picks one of the four names.
     /// </summary>
-    static string SkillName(string badge, int tier) { return SkillPath(badge)[Mathf.Clamp(tier, 0, 3)]; }
+    static string SkillName(string badge, int tier) { return SkillPath(badge)[Mathf.Clamp(tier, 0, MAX_SKILL)]; }
     // Home category of each role.
     static PeakCategory RoleCat(string badge)
     {
@@ -302,7 +302,7 @@ public partial class VibeTowerDefense : MonoBehaviour
                 return new[] {
                     new Course("Javva / Sproing Cert", PeakCategory.Concurrency, 200),
                     new Course("Re-Yikes Developer Cert", PeakCategory.Logic, 180),
-                    new Course("System Design", PeakCategory.Perf, START_BUDGET),
+                    new Course("System Design", PeakCategory.Perf, 320),
                     new Course("AWZ Developer Assoc.", PeakCategory.Infra, 260),
                     new Course("Reactive / Async", PeakCategory.Concurrency, 240),
                 };
@@ -352,15 +352,15 @@ public partial class VibeTowerDefense : MonoBehaviour
                 return new[] {
                     new Course("Prompt Engineering", PeakCategory.AI, 140),
                     new Course("LangChained / RAG", PeakCategory.AI, 240),
-                    new Course("AI Safety / Evals", PeakCategory.Logic, START_BUDGET),
-                    new Course("Agentic AI", PeakCategory.AI, START_BUDGET),
+                    new Course("AI Safety / Evals", PeakCategory.Logic, 320),
+                    new Course("Agentic AI", PeakCategory.AI, 320),
                     new Course("Fine-tuning / LoRA", PeakCategory.AI, 420),
                 };
             case "VIBE":
                 return new[] {
                     new Course("YouTube University", PeakCategory.Logic, 40),
                     new Course("Stuck Overflow Platinum", PeakCategory.Concurrency, 60),
-                    new Course("Vibe Bootcramp", PeakCategory.Logic, START_USERS),
+                    new Course("Vibe Bootcramp", PeakCategory.Logic, 100),
                     new Course("Autopilot Certified", PeakCategory.AI, 120),
                     new Course("Cloud Quickstartled", PeakCategory.Infra, 140),
                 };
@@ -441,7 +441,7 @@ public partial class VibeTowerDefense : MonoBehaviour
     int PhaseQuota(int p) { return Mathf.Min(features != null ? features.Length : 99, 2 + p); }
     int PhaseGrant()
     {
-        return Dom(Mathf.RoundToInt(curMission.startBudget * (Funded() ? 0.85f : SKILL_GAP_MUL)));
+        return Dom(Mathf.RoundToInt(curMission.startBudget * (Funded() ? 0.85f : 0.55f)));
     }
     int CurPhase()
     {
@@ -588,8 +588,8 @@ public partial class VibeTowerDefense : MonoBehaviour
         sndShoot = Tone("shoot", 0.06f, t => 0.22f * Mathf.Sign(Mathf.Sin(TAU * 760f * t)));
         // The pitch sweeps from 520 Hz down to 130 Hz over the clip's 0.13 s.
         sndKill = Tone("kill", 0.13f, t => 0.3f * Mathf.Sin(TAU * Mathf.Lerp(520f, 130f, t / 0.13f) * t));
-        sndLeak = Tone("leak", 0.28f, t => 0.3f * Mathf.Sin(TAU * 90f * t) + MX_VIBE_EXPERT * Mathf.Sin(TAU * 138f * t));
-        sndUp = Tone("up", 0.2f, t => 0.28f * Mathf.Sin(TAU * (t < RARE_BUG_DEBT ? 520f : 790f) * t));
+        sndLeak = Tone("leak", 0.28f, t => 0.3f * Mathf.Sin(TAU * 90f * t) + 0.18f * Mathf.Sin(TAU * 138f * t));
+        sndUp = Tone("up", 0.2f, t => 0.28f * Mathf.Sin(TAU * (t < 0.1f ? 520f : 790f) * t));
         sndWave = Tone("wave", 0.22f, t => 0.22f * Mathf.Sign(Mathf.Sin(TAU * 300f * t)));
         musicSrc = srcs.Length > 1 ? srcs[1] : gameObject.AddComponent<AudioSource>();
         musicSrc.loop = true;

@@ -27,15 +27,15 @@ public partial class VibeTowerDefense : MonoBehaviour
         bool utilShown = sprintWorked > 0.5f;
         int online = 0;
         if (utilShown) foreach (Tower tv in towers) if (!tv.isAgent) online++;
-        // The block is a 22 header, plus one COLS-high slot per non-agent dev, plus 24 for the
+        // The block is a 22 header, plus one 18-high slot per non-agent dev, plus 24 for the
         // under-utilized footer. It is zero when the block is hidden, so the layout collapses.
-        float utilH = utilShown && online > 0 ? 22 + online * COLS + 24 : 0;
+        float utilH = utilShown && online > 0 ? 22 + online * 18 + 24 : 0;
 
         // This height must track every cy step drawn below: retro, utilization, plan header and
         // rows, features header, one 56-high row per unbuilt feature, and the quality grid. If a
         // section changes height without changing this sum, rows get clipped or blank space is
         // left at the bottom.
-        float boardH = 100f + utilH + 22f + (plan.Count == 0 ? COLS : plan.Count * 30) + 10f + 22f + 20f + unbuilt * 56 + 6f + 20f + 108f + 6f;
+        float boardH = 100f + utilH + 22f + (plan.Count == 0 ? 18 : plan.Count * 30) + 10f + 22f + 20f + unbuilt * 56 + 6f + 20f + 108f + 6f;
         // Clamps the scroll area to at least 120 px and to at most the space left after the header
         // row and footer padding.
         float boardViewH = Mathf.Clamp(boardH, 120f, availH - RowH - PadB);
@@ -44,18 +44,18 @@ public partial class VibeTowerDefense : MonoBehaviour
         Rect panel = new Rect((viewWidth - W) / 2f, y0, W, panelH);
         newsletterRect = panel;
         DrawRect(new Rect(panel.x + 5f, panel.y + 6f, panel.width, panel.height), new Color(0,0,0,0.35f));
-        DrawRect(panel, new Color(0.08f, 0.09f, RARE_BUG_INSTA, 0.98f));
-        DrawRect(new Rect(panel.x, panel.y, panel.width, 4f), new Color(0.5f, 0.8f, BASE_FIREPOWER));
+        DrawRect(panel, new Color(0.08f, 0.09f, 0.14f, 0.98f));
+        DrawRect(new Rect(panel.x, panel.y, panel.width, 4f), new Color(0.5f, 0.8f, 0.95f));
         DrawOutline(panel, new Color(1,1,1,0.08f), 1f);
 
         DrawLabel(new Rect(panel.x, panel.y + 8f, panel.width, 22f), "SPRINT PLANNING — Sprint " + wave, new Color(0.8f, 0.9f, 1f), 16, FontStyle.Bold, TextAnchor.MiddleCenter);
         // This returns before BeginScrollView, so no EndScrollView is needed here.
-        if (GUI.Button(new Rect(panel.xMax - SPRINT_LEN, panel.y + 6f, 26f, 24f), "✕")) { backlogOpen = false; return; }
+        if (GUI.Button(new Rect(panel.xMax - 34f, panel.y + 6f, 26f, 24f), "✕")) { backlogOpen = false; return; }
         DrawLabel(new Rect(panel.x + 16f, panel.y + 32f, panel.width - 32f, 16f), "Review last sprint below, then plan the next one.", new Color(0.62f, 0.68f, 0.8f), 11, FontStyle.Italic, TextAnchor.MiddleLeft);
         // Warns only after launch, and only while the peak sprint is still ahead.
         if (launched && peakWave > wave) {
             bool hitNext = peakWave == wave + 1;
-            DrawRect(new Rect(panel.x + 16f, panel.y + 51f, 11f, 11f), new Color(1f, 0.6f, HW_RANGE_STEP));
+            DrawRect(new Rect(panel.x + 16f, panel.y + 51f, 11f, 11f), new Color(1f, 0.6f, 0.25f));
             DrawLabel(new Rect(panel.x + 32f, panel.y + 50f, panel.width - 48f, 16f),
                 (hitNext ? peakName + " HITS NEXT SPRINT — " : peakName + " in sprint " + peakWave + " — ") + peakDesc,
                 hitNext ? new Color(1f, 0.62f, 0.32f) : new Color(0.98f, 0.78f, 0.45f), 10, FontStyle.Bold, TextAnchor.MiddleLeft);
@@ -76,11 +76,11 @@ public partial class VibeTowerDefense : MonoBehaviour
             { // === Retro: what the last sprint cost & what to fix ===
                 float retroH = 100f;
                 Rect retro = new Rect(8f, cy, cw - 16f, retroH - 6f);
-                DrawRect(retro, new Color(RARE_BUG_DEBT, 0.13f, MX_VIBE_EXPERT, BASE_FIREPOWER));
-                DrawOutline(retro, new Color(0.5f, 0.8f, BASE_FIREPOWER, 0.5f), 1f);
+                DrawRect(retro, new Color(0.1f, 0.13f, 0.18f, 0.95f));
+                DrawOutline(retro, new Color(0.5f, 0.8f, 0.95f, 0.5f), 1f);
                 // Example: revenue 5000 − payroll 3000 − power 800 − hosting 400 = net +800.
                 int net = lastRevenue - lastPayroll - lastElectricity - lastHosting;
-                Color netC = net >= 0 ? new Color(SKILL_GAP_MUL, BASE_FIREPOWER, 0.6f) : new Color(0.97f, SKILL_GAP_MUL, 0.5f);
+                Color netC = net >= 0 ? new Color(0.55f, 0.95f, 0.6f) : new Color(0.97f, 0.55f, 0.5f);
                 DrawLabel(new Rect(retro.x + 8f, cy + 3f, 320f, 16f), "LAST SPRINT — RETRO", new Color(0.8f, 0.9f, 1f), 12, FontStyle.Bold, TextAnchor.MiddleLeft);
                 DrawLabel(new Rect(retro.xMax - 200f, cy + 3f, 192f, 16f), "NET " + (net >= 0 ? "+" : "") + FormatMoney(net) + " / sprint", netC, 13, FontStyle.Bold, TextAnchor.MiddleRight);
                 DrawLabel(new Rect(retro.x + 8f, cy + 22f, retro.width - 16f, 15f),
@@ -99,8 +99,8 @@ public partial class VibeTowerDefense : MonoBehaviour
                     if (PersonaMoodDelta(t) > 0.12f) unmet++;
                     if (!t.metOneOnOne) needOneOnOne++;
                 }
-                DrawLabel(new Rect(retro.x + 8f, cy + 40f, retro.width - 16f, 15f), "TEAM:  " + motivated + " motivated · " + strained + " strained · " + absent + " away    |    " + ready + " want promote · " + unmet + " unmet wants · " + needOneOnOne + " need 1:1", new Color(0.78f, 0.86f, BASE_FIREPOWER), 11, FontStyle.Normal, TextAnchor.MiddleLeft);
-                DrawLabel(new Rect(retro.x + 8f, cy + 58f, retro.width - 16f, 15f), "PROD:  " + leaksThisWave + " leaks · " + defendedThisWave + " " + DefendNoun() + " · stability " + Mathf.RoundToInt(stability) + "% · popularity " + Mathf.RoundToInt(popularity) + "%", new Color(0.78f, 0.86f, BASE_FIREPOWER), 11, FontStyle.Normal, TextAnchor.MiddleLeft);
+                DrawLabel(new Rect(retro.x + 8f, cy + 40f, retro.width - 16f, 15f), "TEAM:  " + motivated + " motivated · " + strained + " strained · " + absent + " away    |    " + ready + " want promote · " + unmet + " unmet wants · " + needOneOnOne + " need 1:1", new Color(0.78f, 0.86f, 0.95f), 11, FontStyle.Normal, TextAnchor.MiddleLeft);
+                DrawLabel(new Rect(retro.x + 8f, cy + 58f, retro.width - 16f, 15f), "PROD:  " + leaksThisWave + " leaks · " + defendedThisWave + " " + DefendNoun() + " · stability " + Mathf.RoundToInt(stability) + "% · popularity " + Mathf.RoundToInt(popularity) + "%", new Color(0.78f, 0.86f, 0.95f), 11, FontStyle.Normal, TextAnchor.MiddleLeft);
                 // The first matching condition wins: promotions, then morale, then 1:1s, then more
                 // than two leaks, then steady.
                 string fix = ready > 0 ? "promote " + ready + " ready dev(s)" : strained > 0 ? "morale low — benefits / vacation" : needOneOnOne > 0 ? "run " + needOneOnOne + " 1:1(s) to learn what they want" : leaksThisWave > 2 ? "leaks high — hire QA/Security or schedule Quality tests" : "steady — keep shipping";
@@ -110,12 +110,12 @@ public partial class VibeTowerDefense : MonoBehaviour
             // === Team utilization: what every dev actually did last sprint ===
             if (utilShown && online > 0) {
                 Rect util = new Rect(8f, cy, cw - 16f, utilH - 4f);
-                DrawRect(util, new Color(RARE_BUG_DEBT, 0.13f, MX_VIBE_EXPERT, BASE_FIREPOWER));
-                DrawOutline(util, new Color(0.5f, 0.8f, BASE_FIREPOWER, 0.35f), 1f);
+                DrawRect(util, new Color(0.1f, 0.13f, 0.18f, 0.95f));
+                DrawOutline(util, new Color(0.5f, 0.8f, 0.95f, 0.35f), 1f);
                 Color devC  = new Color(0.45f, 0.85f, 0.5f);
                 Color fightC = new Color(0.96f, 0.62f, 0.3f);
                 Color idleC = new Color(0.5f, 0.53f, 0.6f);
-                Color awayC = new Color(MORALE_AWAY_DRAG, 0.26f, 0.32f);
+                Color awayC = new Color(0.24f, 0.26f, 0.32f);
                 int idlers = 0;
                 foreach (Tower tv in towers) {
                     if (tv.isAgent) continue;
@@ -124,8 +124,8 @@ public partial class VibeTowerDefense : MonoBehaviour
                     float fl = Mathf.Clamp01(tv.utilOnline / den);   // logged-on share of the sprint
                     float bu = Mathf.Clamp01((tv.utilDev + tv.utilFight) / den);
                     // A dev counts as idle when logged on for over half the sprint but with a busy
-                    // share below HW_RANGE_STEP.
-                    if (fl > 0.5f && bu < HW_RANGE_STEP) idlers++;
+                    // share below 0.25.
+                    if (fl > 0.5f && bu < 0.25f) idlers++;
                 }
                 DrawLabel(new Rect(util.x + 8f, cy + 3f, 300f, 15f), "TEAM UTILIZATION — last sprint", new Color(0.8f, 0.9f, 1f), 12, FontStyle.Bold, TextAnchor.MiddleLeft);
                 float lgx = util.xMax - 250f;
@@ -164,8 +164,8 @@ public partial class VibeTowerDefense : MonoBehaviour
                     if (wA > 0.5f) DrawRect(new Rect(bx, bar.y, wA, 10f), awayC);
                     bool joining = tv.hireLeft > 0f;
                     // The tag precedence is joining, then away, then idle, then percent busy.
-                    string utag = joining ? "joining" : (away ? "away" : (busyF < HW_RANGE_STEP ? "IDLE ⚠" : Mathf.RoundToInt(busyF * 100f) + "% busy"));
-                    DrawLabel(new Rect(bar.xMax + 6f, uy, 70f, 16f), utag, joining ? new Color(0.7f, 0.82f, 1f) : (away ? new Color(SKILL_GAP_MUL, 0.58f, 0.66f) : (busyF < HW_RANGE_STEP ? new Color(1f, 0.7f, 0.35f) : new Color(STARTUP_WAGE_MUL, 0.82f, 0.92f))), 10, (!away && busyF < HW_RANGE_STEP ? FontStyle.Bold : FontStyle.Normal), TextAnchor.MiddleLeft);
+                    string utag = joining ? "joining" : (away ? "away" : (busyF < 0.25f ? "IDLE ⚠" : Mathf.RoundToInt(busyF * 100f) + "% busy"));
+                    DrawLabel(new Rect(bar.xMax + 6f, uy, 70f, 16f), utag, joining ? new Color(0.7f, 0.82f, 1f) : (away ? new Color(0.55f, 0.58f, 0.66f) : (busyF < 0.25f ? new Color(1f, 0.7f, 0.35f) : new Color(0.75f, 0.82f, 0.92f))), 10, (!away && busyF < 0.25f ? FontStyle.Bold : FontStyle.Normal), TextAnchor.MiddleLeft);
                     uy += 18f;
                 }
                 if (idlers > 0) DrawLabel(new Rect(util.x + 8f, util.yMax - 17f, util.width - 16f, 14f), ">> " + idlers + " dev(s) under-utilized — wrong skills for this sprint's work, or no matching tasks. Re-skill or re-prioritize.", new Color(1f, 0.78f, 0.4f), 10, FontStyle.Italic, TextAnchor.MiddleLeft);
@@ -188,8 +188,8 @@ public partial class VibeTowerDefense : MonoBehaviour
                 // Contracts report their own fraction.
                 float pfrac = isT ? Mathf.Clamp01(task.progress / (task.isDataFirst ? DFNeed(task.FeatureRef) : Target(task))) : ContractFrac(ctr);
                 Rect pRow = new Rect(8f, cy, cw - 16f, 28f);
-                DrawRect(pRow, isQa ? new Color(0.12f, 0.20f, MORALE_AWAY_DRAG, BASE_FIREPOWER) : new Color(0.16f, 0.22f, MX_VIBE_EXPERT, BASE_FIREPOWER));
-                DrawOutline(pRow, isQa ? new Color(0.4f, 0.8f, BASE_FIREPOWER, 0.7f) : new Color(0.45f, 0.9f, SKILL_GAP_MUL, 0.8f), 1f);
+                DrawRect(pRow, isQa ? new Color(0.12f, 0.20f, 0.24f, 0.95f) : new Color(0.16f, 0.22f, 0.18f, 0.95f));
+                DrawOutline(pRow, isQa ? new Color(0.4f, 0.8f, 0.95f, 0.7f) : new Color(0.45f, 0.9f, 0.55f, 0.8f), 1f);
                 Rect prio = new Rect(pRow.x + 4f, pRow.y, 26f, 28f);
                 DrawLabel(prio, "P" + (i + 1), new Color(0.7f, 0.92f, 1f), 12, FontStyle.Bold, TextAnchor.MiddleCenter);
                 // Once the plan changes, the plan snapshot is stale, so drawing stops for this
@@ -205,17 +205,17 @@ public partial class VibeTowerDefense : MonoBehaviour
                               else { pstat = Mathf.RoundToInt(pfrac * 100f) + "% done" + (isT && EstimateSprints(task.FeatureRef) > 0 ? "  · ~" + EstimateSprints(task.FeatureRef) + " spr left" : ""); }
                 DrawLabel(pt, pstat, blocked ? new Color(1f, 0.72f, 0.4f) : new Color(0.72f, 0.8f, 0.9f), 10, blocked ? FontStyle.Bold : FontStyle.Normal, TextAnchor.MiddleLeft);
                 Rect pbr = new Rect(pRow.xMax - 118f, pRow.y + 11f, 78f, 6f);
-                DrawRect(pbr, new Color(1, 1, 1, RARE_BUG_DEBT));
-                DrawRect(new Rect(pbr.x, pbr.y, pbr.width * pfrac, pbr.height), isQa ? new Color(0.4f, 0.8f, BASE_FIREPOWER) : (pfrac >= 1f ? new Color(0.4f, BASE_FIREPOWER, 0.5f) : new Color(0.5f, 0.8f, 1f)));
+                DrawRect(pbr, new Color(1, 1, 1, 0.1f));
+                DrawRect(new Rect(pbr.x, pbr.y, pbr.width * pfrac, pbr.height), isQa ? new Color(0.4f, 0.8f, 0.95f) : (pfrac >= 1f ? new Color(0.4f, 0.95f, 0.5f) : new Color(0.5f, 0.8f, 1f)));
                 // Shows an overrun tick when Target exceeds the feature's effort by more than 0.5.
                 // Example: effort 20 and Target 30 put the tick at 2/3 of 78 px, which is 52 px.
                 if (isT && !task.isDataFirst && Target(task) > task.FeatureRef.effort + 0.5f) {
                     float otx = pbr.x + pbr.width * Mathf.Clamp01(task.FeatureRef.effort / Target(task));
-                    DrawRect(new Rect(otx, pbr.y - 2f, 2f, pbr.height + 4f), new Color(1f, 0.72f, 0.3f, BASE_FIREPOWER));
+                    DrawRect(new Rect(otx, pbr.y - 2f, 2f, pbr.height + 4f), new Color(1f, 0.72f, 0.3f, 0.95f));
                 }
                 // The tint applies only to the ✕ button. It is reset on the next line so later
                 // buttons draw normally.
-                GUI.backgroundColor = new Color(0.9f, SKILL_GAP_MUL, 0.5f);
+                GUI.backgroundColor = new Color(0.9f, 0.55f, 0.5f);
                 if (GUI.Button(new Rect(pRow.xMax - 28f, pRow.y + 3f, 22f, 22f), "✕")) { if (isT && task.isDataFirst) activeTasks.Remove(task); else if (isT) ToggleTask(task.FeatureRef); else activeContracts.Remove(ctr); GUI.EndScrollView(); return; }
                 GUI.backgroundColor = Color.white;
                 cy += 30f;
@@ -233,10 +233,10 @@ public partial class VibeTowerDefense : MonoBehaviour
                     // Example: 3 of 4 core features modeled gives 0.75, which shows the middle
                     // colour. Green needs at least 0.99.
                     float cfrac = (float)corePassed / (float)coreTotal;
-                    DrawLabel(new Rect(10f, cy, 250f, 14f), "Foundation (data model): " + corePassed + "/" + coreTotal + " core modeled", new Color(0.6f, 0.8f, BASE_FIREPOWER), 11, FontStyle.Bold, TextAnchor.MiddleLeft);
+                    DrawLabel(new Rect(10f, cy, 250f, 14f), "Foundation (data model): " + corePassed + "/" + coreTotal + " core modeled", new Color(0.6f, 0.8f, 0.95f), 11, FontStyle.Bold, TextAnchor.MiddleLeft);
                     Rect br = new Rect(255f, cy + 3f, cw - 20f - 255f - 44f, 8f);
-                    DrawRect(br, new Color(1f, 1f, 1f, RARE_BUG_DEBT));
-                    DrawRect(new Rect(br.x, br.y, br.width * cfrac, br.height), cfrac >= 0.99f ? new Color(0.4f, BASE_FIREPOWER, 0.5f) : (cfrac >= 0.5f ? new Color(0.82f, 0.85f, 0.5f) : new Color(BASE_FIREPOWER, 0.62f, 0.4f)));
+                    DrawRect(br, new Color(1f, 1f, 1f, 0.1f));
+                    DrawRect(new Rect(br.x, br.y, br.width * cfrac, br.height), cfrac >= 0.99f ? new Color(0.4f, 0.95f, 0.5f) : (cfrac >= 0.5f ? new Color(0.82f, 0.85f, 0.5f) : new Color(0.95f, 0.62f, 0.4f)));
                     Rect fp = new Rect(br.xMax + 4f, cy, 40f, 14f);
                     DrawLabel(fp, Mathf.RoundToInt(cfrac * 100f) + "%", new Color(0.82f, 0.86f, 0.92f), 11, FontStyle.Bold, TextAnchor.MiddleLeft);
                     cy += 18f;
@@ -245,11 +245,11 @@ public partial class VibeTowerDefense : MonoBehaviour
             foreach (Feature f in backlog) {
                 if (HasBuildTask(f)) continue;
                 { Rect r = new Rect(8f, cy, cw - 16f, 50f); bool core = f.required && !launched; bool locked = !DepMet(f);
-                  DrawRect(r, new Color(0.11f, 0.12f, 0.17f, BASE_FIREPOWER));
+                  DrawRect(r, new Color(0.11f, 0.12f, 0.17f, 0.95f));
                   DrawOutline(r, locked ? new Color(0.34f, 0.36f, 0.44f, 0.7f) : (core ? new Color(1f, 0.74f, 0.34f, 0.9f) : new Color(0.35f, 0.45f, 0.6f, 0.5f)), core && !locked ? 2 : 1);
                   // Dependency not shipped yet -> can't build it. Hard gate, no button.
                   if (locked) {
-                      DrawLabel(new Rect(r.x + 8f, r.y + 8f, 92f, SPRINT_LEN), "LOCKED", new Color(0.62f, 0.66f, 0.78f), 12, FontStyle.Bold, TextAnchor.MiddleCenter);
+                      DrawLabel(new Rect(r.x + 8f, r.y + 8f, 92f, 34f), "LOCKED", new Color(0.62f, 0.66f, 0.78f), 12, FontStyle.Bold, TextAnchor.MiddleCenter);
                       DrawLabel(new Rect(r.x + 108f, r.y + 2f, r.width - 116f, 16f), f.name + "   (" + (f.tier >= 3 ? "hardening" : (f.tier >= 2 ? "advanced" : "standard")) + " · effort " + Mathf.RoundToInt(f.effort) + ")", new Color(0.72f, 0.76f, 0.86f), 13, FontStyle.Bold, TextAnchor.MiddleLeft);
                       DrawLabel(new Rect(r.x + 108f, r.y + 18f, r.width - 116f, 15f), "ship " + DepLabel(f) + " first to unlock this — no foundation, no feature.", new Color(0.88f, 0.74f, 0.5f), 11, FontStyle.Italic, TextAnchor.MiddleLeft);
                       if (f.attack != null) { DrawRect(new Rect(r.x + 108f, r.y + 35f, 10f, 10f), CatColor(f.attack.cat));
@@ -278,9 +278,9 @@ public partial class VibeTowerDefense : MonoBehaviour
                       bool qd = HasPendingDataFirst(f);
                       if (GUI.Button(new Rect(r.x + 8f, r.y + 3f, 92f, 21f), qd ? "Queue build" : "Build now")) { ToggleTask(f); GUI.EndScrollView(); return; }
                       if (qd)
-                          DrawLabel(new Rect(r.x + 8f, r.y + 25f, 92f, 18f), "◇ data-first 1st", new Color(0.6f, 0.8f, BASE_FIREPOWER), 9, FontStyle.Italic, TextAnchor.MiddleCenter);
+                          DrawLabel(new Rect(r.x + 8f, r.y + 25f, 92f, 18f), "◇ data-first 1st", new Color(0.6f, 0.8f, 0.95f), 9, FontStyle.Italic, TextAnchor.MiddleCenter);
                       else {
-                          GUI.backgroundColor = new Color(SKILL_GAP_MUL, 0.78f, BASE_FIREPOWER);
+                          GUI.backgroundColor = new Color(0.55f, 0.78f, 0.95f);
                           if (GUI.Button(new Rect(r.x + 8f, r.y + 26f, 92f, 21f), "◇ Data-first")) { ToggleDataFirst(f); GUI.EndScrollView(); return; }
                           GUI.backgroundColor = Color.white;
                       }
@@ -292,7 +292,7 @@ public partial class VibeTowerDefense : MonoBehaviour
                   // The attack line reads as covered when the feature needs no role or the role is
                   // on the team.
                   if (f.attack != null) { bool okA = f.requires == "" || HaveRole(f.requires); DrawRect(new Rect(r.x + 108f, r.y + 35f, 10f, 10f), CatColor(f.attack.cat));
-                      DrawLabel(new Rect(r.x + 122f, r.y + 33f, r.width - 130f, 15f), CatName(f.attack.cat) + " attacks · needs " + f.requires + (okA ? " (on team)" : " (MISSING — slower)"), okA ? new Color(0.7f, 0.82f, BASE_FIREPOWER) : new Color(0.97f, 0.7f, 0.4f), 11, FontStyle.Bold, TextAnchor.MiddleLeft); }
+                      DrawLabel(new Rect(r.x + 122f, r.y + 33f, r.width - 130f, 15f), CatName(f.attack.cat) + " attacks · needs " + f.requires + (okA ? " (on team)" : " (MISSING — slower)"), okA ? new Color(0.7f, 0.82f, 0.95f) : new Color(0.97f, 0.7f, 0.4f), 11, FontStyle.Bold, TextAnchor.MiddleLeft); }
                   cy += 56f; }}}
             }
             cy += 4f;

@@ -506,5 +506,5 @@ public partial class VibeTowerDefense : MonoBehaviour
     /// <summary>
     /// Startup missions scale this value to 45%; all other missions leave it unchanged.
     /// </summary>
-    float StartupFpMul() { return StartupMission() ? 0.45f : 1f; }
+    float StartupFpMul() { return StartupMission() ? STARTUP_FP_MUL : 1f; }
 }

@@ -35,7 +35,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                     // scale by (1-sp), so a seed fades out as it rises.
                     float sp = (Time.time*.9f + k*.34f) % 1f;                      // seed: drifting up and fading
                     Vector2 sq = new Vector2(c.x + (k-1)*r*.42f, c.y - r*.5f - sp*r*1f);
-                    DrawDisc(sq, Mathf.Max(LEAK_DEBT, cell*.045f)*(1f-sp), new Color(1f,.9f,.5f,(1f-sp)*.85f));
+                    DrawDisc(sq, Mathf.Max(1.5f, cell*.045f)*(1f-sp), new Color(1f,.9f,.5f,(1f-sp)*.85f));
                 }
             }
             // GUI.color is global state, so it is restored after the sprite; otherwise the tint
@@ -47,7 +47,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
             GUI.color = preAbsent;
             // AI-assisted desks carry a small machine tag, red while AI use is throttled.
             if (t.aiEnabled && !remote) {
-                Color ac = aiThrottle < 1f ? new Color(.96f,.38f,.32f) : new Color(.35f,.85f,BASE_FIREPOWER);
+                Color ac = aiThrottle < 1f ? new Color(.96f,.38f,.32f) : new Color(.35f,.85f,0.95f);
                 Rect tag = new Rect(c.x + r*.36f, c.y + r*.34f, r*.62f, r*.5f);
                 DrawRect(tag, new Color(.1f,.11f,.16f,.98f));
                 DrawOutline(tag, ac, 1f);
@@ -97,7 +97,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                 // (hp stretch >= 1.2).
                 if (!t.isAgent && t.hwLevel==0 && curMission!=null && curMission.hpMult>=1.2f) {
                     float bp = .5f + .5f*Mathf.Sin(Time.time*4f + c.y);
-                    Color bc = new Color(.97f,.62f,HW_RANGE_STEP,.45f+.45f*bp);
+                    Color bc = new Color(.97f,.62f,0.25f,.45f+.45f*bp);
                     Vector2 bz = new Vector2(c.x - r*.6f, c.y + r*.46f);
                     float bb = cell*.12f;
                     DrawLine(new Vector2(bz.x-bb,bz.y-bb),new Vector2(bz.x,bz.y+bb),3f,bc);
@@ -109,9 +109,9 @@ public partial class VibeTowerDefense : MonoBehaviour {
             if (t.leaveSprints>0) DrawLabel(new Rect(c.x - cell, c.y - r - cell*.22f, cell*2f, cell*.22f), "parental leave " + t.leaveSprints, new Color(.75f,.85f,1f), Mathf.RoundToInt(cell*.15f), FontStyle.Bold, TextAnchor.MiddleCenter);
             else if (t.leaveNotice>0) DrawLabel(new Rect(c.x - r, c.y - r - cell*.22f, r*2f, cell*.22f), "leave in " + t.leaveNotice, new Color(.8f,.8f,.6f), Mathf.RoundToInt(cell*.15f), FontStyle.Bold, TextAnchor.MiddleCenter);
             else if (t.onVacation) DrawLabel(new Rect(c.x - cell, c.y - r - cell*.22f, cell*2f, cell*.22f), "on leave " + Mathf.CeilToInt(t.vacLeft) + "s", new Color(.55f,.9f,1f), Mathf.RoundToInt(cell*.15f), FontStyle.Bold, TextAnchor.MiddleCenter);
-            else if (t.sickSprints>0) DrawLabel(new Rect(c.x - cell, c.y - r - cell*.22f, cell*2f, cell*.22f), t.sickSprints>1?"sick (2 spr)":"sick", new Color(BASE_FIREPOWER,.7f,.5f), Mathf.RoundToInt(cell*.15f), FontStyle.Bold, TextAnchor.MiddleCenter);
+            else if (t.sickSprints>0) DrawLabel(new Rect(c.x - cell, c.y - r - cell*.22f, cell*2f, cell*.22f), t.sickSprints>1?"sick (2 spr)":"sick", new Color(0.95f,.7f,.5f), Mathf.RoundToInt(cell*.15f), FontStyle.Bold, TextAnchor.MiddleCenter);
             else if (remote) DrawLabel(new Rect(c.x - cell, c.y - r - cell*.22f, cell*2f, cell*.22f), "PE away — idle", new Color(.7f,.74f,.85f), Mathf.RoundToInt(cell*.15f), FontStyle.Bold, TextAnchor.MiddleCenter);
-            else if (t.agentCount>0) DrawLabel(new Rect(c.x - r, c.y - r - cell*.22f, r*2f, cell*.22f), "agents x" + t.agentCount, new Color(.4f,BASE_FIREPOWER,.85f), Mathf.RoundToInt(cell*.15f), FontStyle.Bold, TextAnchor.MiddleCenter);
+            else if (t.agentCount>0) DrawLabel(new Rect(c.x - r, c.y - r - cell*.22f, r*2f, cell*.22f), "agents x" + t.agentCount, new Color(.4f,0.95f,.85f), Mathf.RoundToInt(cell*.15f), FontStyle.Bold, TextAnchor.MiddleCenter);
             // Ready for promotion: a pulsing green arrow above the head.
             if (!working && ReadyToPromote(t)) {
                 float pulse = .5f+.5f*Mathf.Sin(Time.time*6f);
@@ -128,7 +128,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                 Rect mb = new Rect(c.x - mw/2f, c.y + r*.98f, mw, Mathf.Max(2f,cell*.055f));
                 DrawRect(mb, new Color(0,0,0,.55f));
                 // The gold band starts at 78, the same threshold as the happy aura above.
-                Color mc = t.mood>=78f ? new Color(1f, .82f, .3f) : t.mood>50f ? new Color(.35f,.9f,.45f) : t.mood>25f ? new Color(BASE_FIREPOWER,.8f,HW_RANGE_STEP) : new Color(BASE_FIREPOWER,.4f,.35f);
+                Color mc = t.mood>=78f ? new Color(1f, .82f, .3f) : t.mood>50f ? new Color(.35f,.9f,.45f) : t.mood>25f ? new Color(0.95f,.8f,0.25f) : new Color(0.95f,.4f,.35f);
                 // Clamp01 keeps mood below 0 or above 100 inside the bar frame.
                 DrawRect(new Rect(mb.x, mb.y, mb.width * Mathf.Clamp01(t.mood/100f), mb.height), mc);
             }
@@ -139,7 +139,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                 Vector2 cq = new Vector2(c.x - r*.6f, c.y - r*.62f);
                 float csz = r*.26f;
                 DrawDisc(cq, csz*1.25f, new Color(0.1f,0.11f,0.16f,.92f));
-                DrawRing(cq, csz*1.25f, new Color(1f,.7f,HW_RANGE_STEP,.6f+.4f*ep));
+                DrawRing(cq, csz*1.25f, new Color(1f,.7f,0.25f,.6f+.4f*ep));
                 DrawLabel(new Rect(cq.x-csz,cq.y-csz,csz*2,csz*2), "!", new Color(1f,.82f,.4f), Mathf.RoundToInt(cell*.20f), FontStyle.Bold, TextAnchor.MiddleCenter);
             } else if (!working && !t.isAgent && !t.metOneOnOne && t.hireLeft<=0f) {
                 float qp = 0.5f+0.5f*Mathf.Sin(Time.time*2.5f);
@@ -157,7 +157,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         if (selectedTower==null) return;
         Tower t = selectedTower;
         // TRange is scaled by cell, so the circle's radius is measured in cells.
-        DrawDisc(t.pos, TRange(t)*cell, new Color(t.Kind.color.r,t.Kind.color.g,t.Kind.color.b, RARE_BUG_BASE));
+        DrawDisc(t.pos, TRange(t)*cell, new Color(t.Kind.color.r,t.Kind.color.g,t.Kind.color.b, 0.04f));
         DrawRing(t.pos, TRange(t)*cell, new Color(t.Kind.color.r,t.Kind.color.g,t.Kind.color.b,.45f));
     }
 }

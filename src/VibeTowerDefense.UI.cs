@@ -174,7 +174,7 @@ if (e.type == EventType.MouseDown && e.button == 0)
     // buyLevel stays within 0..3, which LvlName indexing relies on. Consuming the click keeps it
     // from also reaching the cards or the field.
     if (onDn) { buyLevel = Mathf.Max(0, buyLevel - 1); e.Use(); }
-    else if (onUp) { buyLevel = Mathf.Min(3, buyLevel + 1); e.Use(); }
+    else if (onUp) { buyLevel = Mathf.Min(MAX_LEVEL, buyLevel + 1); e.Use(); }
 }
 
 int n = towerTypes.Length;

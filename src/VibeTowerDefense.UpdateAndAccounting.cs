@@ -206,7 +206,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         }
 
         // QA coverage decays every sprint — faster once the product is live.
-        for (int a = 0; a < qaCov.Length; a++) { qaCov[a] = Mathf.Max(0f, qaCov[a] - (launched ? STARTUP_XP_MUL : LEAK_DEBT)); }
+        for (int a = 0; a < qaCov.Length; a++) { qaCov[a] = Mathf.Max(0f, qaCov[a] - (launched ? 2.5f : 1.5f)); }
 
         foreach (Tower pt in towers)
         {
@@ -291,7 +291,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         if (open > 0) SetToast(open + " unresolved bug(s) carried into next sprint — they don't go away on their own.");
 
         // DevOps passively repairs overall app stability.
-        float dfQ = RoleWeight("DO"); if (dfQ > 0f) { stability = Mathf.Min(100f, stability + dfQ * LEAK_DEBT); }
+        float dfQ = RoleWeight("DO"); if (dfQ > 0f) { stability = Mathf.Min(100f, stability + dfQ * 1.5f); }
 
         // Deployment/release pipeline — with enough infra coverage the pipeline heals
         // and shores up app stability; without it the pipeline degrades (faster at tier 2).
@@ -303,7 +303,7 @@ public partial class VibeTowerDefense : MonoBehaviour
             // Decay scales with the coverage shortfall. Example: need 2, have 1 halves the rate.
             // The 0.01 floor guards against a zero need.
             if (haveD >= needD) { pipelineHealth = Mathf.Min(1f, pipelineHealth + 0.08f); }
-            else { pipelineHealth = Mathf.Max(0f, pipelineHealth - (deployStack == 2 ? RARE_BUG_DEBT : 0.06f) * Mathf.Clamp01((needD - haveD) / Mathf.Max(0.01f, needD))); }
+            else { pipelineHealth = Mathf.Max(0f, pipelineHealth - (deployStack == 2 ? 0.1f : 0.06f) * Mathf.Clamp01((needD - haveD) / Mathf.Max(0.01f, needD))); }
             if (pipelineHealth > 0.5f) { stability = Mathf.Min(100f, stability + (deployStack == 2 ? 2f : 1f)); }
             else if (deployStack == 2 && pipelineHealth < 0.3f) { stability = Mathf.Max(0f, stability - (0.3f - pipelineHealth) * 6f); }
             money -= DeployUpkeep();
@@ -357,7 +357,7 @@ public partial class VibeTowerDefense : MonoBehaviour
             // Popularity drives growth: clean sprints raise it, leaks lower it.
             if (leaksThisWave == 0) { popularity = Mathf.Min(100f, popularity + 4f); }
             else { popularity = Mathf.Max(0f, popularity - leaksThisWave * 1.2f); }
-            if (stability < 50f) { popularity = Mathf.Max(0f, popularity - LEAK_DEBT); }
+            if (stability < 50f) { popularity = Mathf.Max(0f, popularity - 1.5f); }
             // pGrowth ranges 0–2. Example: popularity 50 with 1 leak adds 5 users.
             float pGrowth = popularity / 50f;
             users += Mathf.RoundToInt(Mathf.Max(0f, 6f - leaksThisWave) * pGrowth);
@@ -419,7 +419,7 @@ public partial class VibeTowerDefense : MonoBehaviour
             // Grant model while funded; otherwise revenue comes from users.
             lastRevenue = Funded()
                 ? Mathf.RoundToInt(GrantBase() * Mathf.Max(0f, popPct) / 100f * GrantDelivery())
-                : Dom(Mathf.RoundToInt(users * 3 * (0.6f + popularity / 100f * 0.8f)));
+                : Dom(Mathf.RoundToInt(users * REV_PER_USER * (0.6f + popularity / 100f * 0.8f)));
         }
         else
         {
@@ -476,8 +476,8 @@ public partial class VibeTowerDefense : MonoBehaviour
             int sl = wave - launchWave;
             // Needs 4 sprints since launch, 4 consecutive loss sprints and low cash. The warning
             // fires a sprint earlier at a higher cash threshold.
-            if (sl >= 4 && profitFailSprints >= 4 && money < Dom(120)) { SetGameOver("FUNDING PULLED", "Months of red ink AND the bank account ran dry — investors walked. Game over."); return; }
-            if (sl >= 4 && profitFailSprints >= 3 && money < Dom(250)) { SetToast("Investors warning: sustained losses & low cash — turn a profit or funding gets pulled."); }
+            if (sl >= PROFIT_GRACE && profitFailSprints >= 4 && money < Dom(120)) { SetGameOver("FUNDING PULLED", "Months of red ink AND the bank account ran dry — investors walked. Game over."); return; }
+            if (sl >= PROFIT_GRACE && profitFailSprints >= 3 && money < Dom(250)) { SetToast("Investors warning: sustained losses & low cash — turn a profit or funding gets pulled."); }
         }
 
         if (money < 0) { SetGameOver("BANKRUPT", "Couldn't make payroll — the studio is in the red and insolvent. Game over."); return; }
@@ -496,7 +496,7 @@ public partial class VibeTowerDefense : MonoBehaviour
                 // run.
                 if (legalTeam > 0)
                 {
-                    int aiFee = Dom(Mathf.RoundToInt((MAX_WAVES + users / 5 + aiCnt * ROWS) / (1f + legalTeam)));
+                    int aiFee = Dom(Mathf.RoundToInt((20 + users / 5 + aiCnt * 10) / (1f + legalTeam)));
                     if (aiFee > 0) { money -= aiFee; SetToast("AI Act: Legal/Compliance handled oversight — reduced fine -" + FormatMoney(aiFee) + " (a Security Eng would remove it)."); }
                 }
                 else
@@ -505,7 +505,7 @@ public partial class VibeTowerDefense : MonoBehaviour
                     // a fine and a breach, which ends the run only once breaches exceed the
                     // mission limit.
                     if (aiCnt >= 2) { SetGameOver("EU AI Act VIOLATION", "A heavily AI-driven product in prod with zero security/compliance oversight — regulator shut you down. Game over."); return; }
-                    int fine = Dom(30 + users / 3 + aiCnt * MAX_WAVES);
+                    int fine = Dom(30 + users / 3 + aiCnt * 20);
                     money -= fine; breaches++; SetToast("EU AI Act fine -" + FormatMoney(fine) + " (AI in prod without Security Eng or Legal) — get oversight or the next audit shuts you down.");
                     if (breaches > curMission.breachLimit) { SetGameOver(BreachTitle(), BreachMsg()); return; }
                 }
@@ -577,7 +577,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         }
         // Computed from the existing user base even when no apps are deployed, and not passed
         // through Dom.
-        int usRev = Mathf.RoundToInt(users * 3 * (0.6f + popularity / 100f * 0.8f));
+        int usRev = Mathf.RoundToInt(users * REV_PER_USER * (0.6f + popularity / 100f * 0.8f));
         lastRevenue += sla + usRev;
 
         // payroll + electricity + hosting
@@ -605,7 +605,7 @@ public partial class VibeTowerDefense : MonoBehaviour
             float needD = DeployInfraNeed(deployStack);
             float haveD = covBuf[3];
             if (haveD >= needD) { pipelineHealth = Mathf.Min(1f, pipelineHealth + 0.08f); }
-            else { pipelineHealth = Mathf.Max(0f, pipelineHealth - (deployStack == 2 ? RARE_BUG_DEBT : 0.06f) * Mathf.Clamp01((needD - haveD) / Mathf.Max(0.01f, needD))); }
+            else { pipelineHealth = Mathf.Max(0f, pipelineHealth - (deployStack == 2 ? 0.1f : 0.06f) * Mathf.Clamp01((needD - haveD) / Mathf.Max(0.01f, needD))); }
             if (pipelineHealth > 0.5f) { stability = Mathf.Min(100f, stability + (deployStack == 2 ? 2f : 1f)); }
             else if (deployStack == 2 && pipelineHealth < 0.3f) { stability = Mathf.Max(0f, stability - (0.3f - pipelineHealth) * 6f); }
             money -= DeployUpkeep();
@@ -639,7 +639,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 
         // Paying below-market wages drags morale (raise wages to fix).
         float mktW = 1f + (agencyLevel - 1) * 0.2f;
-        wageWant = Mathf.MoveTowards(wageWant, mktW, RARE_BUG_BASE); // near-market
+        wageWant = Mathf.MoveTowards(wageWant, mktW, 0.04f); // near-market
         if (wagePaid < wageWant - 0.001f)
         {
             float short_ = wageWant - wagePaid;

@@ -59,7 +59,7 @@ public partial class VibeTowerDefense : MonoBehaviour
                 {
                     if (other != patient && !other.isAgent)
                     {
-                        other.mood = Mathf.Max(1f, other.mood - 3f);
+                        other.mood = Mathf.Max(1f, other.mood - MORALE_SICK_RIPPLE);
                     }
                 }
                 SetToast("EVENT: " + patient.Kind.name + (serious ? " is seriously ill — off sick for 2 sprints! Team picks up the slack." : " caught the autumn flu — off sick this sprint! Team covers for them."));
@@ -144,7 +144,7 @@ public partial class VibeTowerDefense : MonoBehaviour
                 }
                 else if (tower.level == 2)
                 {
-                    sloppiness += MX_VIBE_EXPERT;
+                    sloppiness += 0.18f;
                 }
                 else
                 {
@@ -160,7 +160,7 @@ public partial class VibeTowerDefense : MonoBehaviour
             {
                 roleGap += 0.3f;
             }
-            float debtFactor = 1f + techDebt / 100f * 0.3f;
+            float debtFactor = 1f + techDebt / 100f * DEBT_DEVBUG_MULT;
             // With two level-0 devs (1.7), openWork 2, no ARC or AN (1.75) and techDebt 50 (1.15):
             // 1.7*3*1.75*1.15 ≈ 10.3, so 10 bugs.
             int bugCount = Mathf.RoundToInt(sloppiness * (1f + openWork) * roleGap * debtFactor);
