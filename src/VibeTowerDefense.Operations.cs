@@ -1,10 +1,5 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
-using System.IO;
-using System.Runtime.CompilerServices;
-using System.Runtime.Versioning;
 using UnityEngine;
 
 public partial class VibeTowerDefense : MonoBehaviour
@@ -15,47 +10,47 @@ public partial class VibeTowerDefense : MonoBehaviour
 	/// </summary>
 	private AudioClip MakeMusic()
 	{
-		int num = 44100;
-		float num2 = 16f;
-		int num3 = (int)((float)num * num2);
-		float[] array = new float[num3];
-		float[][] array2 = new float[4][]
+		int rate = 44100;
+		float len = 16f;
+		int samples = (int)(rate * len);
+		float[] data = new float[samples];
+		float[][] chords = new float[4][]
 		{
 			new float[3] { 220f, 261.63f, 329.63f },
 			new float[3] { 174.61f, 220f, 261.63f },
 			new float[3] { 261.63f, 329.63f, 392f },
 			new float[3] { 196f, 246.94f, 293.66f }
 		};
-		for (int i = 0; i < num3; i++)
+		for (int i = 0; i < samples; i++)
 		{
-			float num4 = (float)i / (float)num;
+			float t = (float)i / rate;
 			// Chord index advances every 4 s and wraps at 4, e.g. t = 9.5 s picks row 2.
-			int num5 = (int)(num4 / 4f) % 4;
-			float num6 = 0f;
-			float[] array3 = array2[num5];
-			for (int j = 0; j < array3.Length; j++)
+			int chord = (int)(t / 4f) % 4;
+			float s = 0f;
+			float[] notes = chords[chord];
+			for (int j = 0; j < notes.Length; j++)
 			{
-				num6 += Mathf.Sin((float)Math.PI * 2f * array3[j] * num4);
+				s += Mathf.Sin((float)Math.PI * 2f * notes[j] * t);
 			}
 			// Three unit sines scaled by 0.05 keep the chord within ±0.15 before the extra layers
 			// are added.
-			num6 *= 0.05f;
-			num6 += 0.04f * Mathf.Sin((float)Math.PI * 2f * (array3[0] * 0.5f) * num4);
-			num6 += 0.012f * Mathf.Sin((float)Math.PI * 2f * array3[2] * 2f * num4) * (0.5f + 0.5f * Mathf.Sin(num4 * 1.3f));
-			float num7 = num4 % 4f;
+			s *= 0.05f;
+			s += 0.04f * Mathf.Sin((float)Math.PI * 2f * (notes[0] * 0.5f) * t);
+			s += 0.012f * Mathf.Sin((float)Math.PI * 2f * notes[2] * 2f * t) * (0.5f + 0.5f * Mathf.Sin(t * 1.3f));
+			float inChord = t % 4f;
 			// Per-chord swell rises over the first 0.6 s and falls over the last 0.8 s of each 4 s
 			// chord; at 0.3 s in it is 0.5.
-			float num8 = Mathf.Clamp01(Mathf.Min(num7 / 0.6f, (4f - num7) / 0.8f));
+			float swell = Mathf.Clamp01(Mathf.Min(inChord / 0.6f, (4f - inChord) / 0.8f));
 			// Maps the swell to a 0.6–1.0 gain, so a chord never drops to silence between changes.
-			num6 *= 0.6f + 0.4f * num8;
+			s *= 0.6f + 0.4f * swell;
 			// A 0.4 s fade at both ends of the clip starts and ends it at zero amplitude, so the
 			// loop seam has no jump.
-			float num9 = Mathf.Clamp01(Mathf.Min(num4, num2 - num4) / 0.4f);
-			array[i] = num6 * num9 * 0.8f;
+			float fade = Mathf.Clamp01(Mathf.Min(t, len - t) / 0.4f);
+			data[i] = s * fade * 0.8f;
 		}
-		AudioClip audioClip = AudioClip.Create("vtd-music", num3, 1, num, stream: false);
-		audioClip.SetData(array, 0);
-		return audioClip;
+		AudioClip clip = AudioClip.Create("vtd-music", samples, 1, rate, stream: false);
+		clip.SetData(data, 0);
+		return clip;
 	}
 
 	/// <summary>
@@ -63,19 +58,19 @@ public partial class VibeTowerDefense : MonoBehaviour
 	/// </summary>
 	private AudioClip Tone(string name, float dur, Func<float, float> wave)
 	{
-		int num = 44100;
+		int rate = 44100;
 		// At least one sample, because AudioClip.Create rejects a zero length.
-		int num2 = Mathf.Max(1, (int)((float)num * dur));
-		float[] array = new float[num2];
-		for (int i = 0; i < num2; i++)
+		int samples = Mathf.Max(1, (int)(rate * dur));
+		float[] data = new float[samples];
+		for (int i = 0; i < samples; i++)
 		{
-			float num3 = (float)i / (float)num;
-			float num4 = Mathf.Clamp01(1f - num3 / dur);
-			array[i] = wave(num3) * num4;
+			float t = (float)i / rate;
+			float env = Mathf.Clamp01(1f - t / dur);
+			data[i] = wave(t) * env;
 		}
-		AudioClip audioClip = AudioClip.Create(name, num2, 1, num, stream: false);
-		audioClip.SetData(array, 0);
-		return audioClip;
+		AudioClip clip = AudioClip.Create(name, samples, 1, rate, stream: false);
+		clip.SetData(data, 0);
+		return clip;
 	}
 
 	private void Play(AudioClip c, float vol = 1f)
@@ -91,62 +86,62 @@ public partial class VibeTowerDefense : MonoBehaviour
 	/// </summary>
 	private void MakeFx()
 	{
-		int num = 128;
-		ring = new Texture2D(num, num, TextureFormat.RGBA32, mipChain: false);
+		int size = 128;
+		ring = new Texture2D(size, size, TextureFormat.RGBA32, mipChain: false);
 		ring.wrapMode = TextureWrapMode.Clamp;
-		float num2 = (float)num / 2f;
+		float half = size / 2f;
 		// The outer ring radius is half the texture minus 1.5; the inner radius sits 128 ×
 		// 0.045 = 5.76 px further in.
-		float num3 = num2 - 1.5f;
-		float num4 = num3 - (float)num * 0.045f;
-		Color[] array = new Color[num * num];
-		for (int i = 0; i < num; i++)
+		float outer = half - 1.5f;
+		float inner = outer - size * 0.045f;
+		Color[] px = new Color[size * size];
+		for (int i = 0; i < size; i++)
 		{
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < size; j++)
 			{
 				// Distance is measured from pixel centres (+0.5), so the ring stays symmetric
 				// about the texture centre.
-				float num5 = Vector2.Distance(new Vector2((float)j + 0.5f, (float)i + 0.5f), new Vector2(num2, num2));
+				float d = Vector2.Distance(new Vector2(j + 0.5f, i + 0.5f), new Vector2(half, half));
 				// Alpha is the distance inside the nearer ring edge, clamped, giving a roughly
 				// one-pixel soft edge on both sides.
-				float a = Mathf.Clamp01(Mathf.Min(num3 - num5, num5 - num4));
-				array[i * num + j] = new Color(1f, 1f, 1f, a);
+				float a = Mathf.Clamp01(Mathf.Min(outer - d, d - inner));
+				px[i * size + j] = new Color(1f, 1f, 1f, a);
 			}
 		}
-		ring.SetPixels(array);
+		ring.SetPixels(px);
 		ring.Apply();
-		Color color = new Color(0.063f, 0.047f, 0.133f);
-		Color end = new Color(0.118f, 0.075f, 0.196f);
-		int num6 = 256;
-		grad = new Texture2D(1, num6, TextureFormat.RGBA32, mipChain: false);
+		Color top = new Color(0.063f, 0.047f, 0.133f);
+		Color bottom = new Color(0.118f, 0.075f, 0.196f);
+		int gradH = 256;
+		grad = new Texture2D(1, gradH, TextureFormat.RGBA32, mipChain: false);
 		grad.wrapMode = TextureWrapMode.Clamp;
-		Color[] array2 = new Color[num6];
-		for (int k = 0; k < num6; k++)
+		Color[] gradPx = new Color[gradH];
+		for (int k = 0; k < gradH; k++)
 		{
 			// Dividing by 255 makes t reach exactly 1 on the last row. Unity's row 0 is the
 			// bottom, so the first colour lands at the top.
-			array2[k] = Color.Lerp(end, color, (float)k / ((float)num6 - 1f));
+			gradPx[k] = Color.Lerp(bottom, top, k / (gradH - 1f));
 		}
-		grad.SetPixels(array2);
+		grad.SetPixels(gradPx);
 		grad.Apply();
-		int num7 = 128;
-		vig = new Texture2D(num7, num7, TextureFormat.RGBA32, mipChain: false);
+		int vigSize = 128;
+		vig = new Texture2D(vigSize, vigSize, TextureFormat.RGBA32, mipChain: false);
 		vig.wrapMode = TextureWrapMode.Clamp;
-		Color[] array3 = new Color[num7 * num7];
-		float num8 = (float)num7 / 2f;
-		float num9 = num8 * 1.32f;
-		for (int l = 0; l < num7; l++)
+		Color[] vigPx = new Color[vigSize * vigSize];
+		float vigHalf = vigSize / 2f;
+		float vigR = vigHalf * 1.32f;
+		for (int l = 0; l < vigSize; l++)
 		{
-			for (int m = 0; m < num7; m++)
+			for (int m = 0; m < vigSize; m++)
 			{
 				// Distance is normalised by 1.32 × half-size, so the corners reach about 1.07 and
 				// get the full 0.34 darkening, while the centre stays clear.
-				float num10 = Vector2.Distance(new Vector2((float)m + 0.5f, (float)l + 0.5f), new Vector2(num8, num8)) / num9;
-				float b = Mathf.Clamp01(Mathf.SmoothStep(0.68f, 1.05f, num10)) * 0.34f;
-				array3[l * num7 + m] = new Color(0f, 0f, 0f, b);
+				float d = Vector2.Distance(new Vector2(m + 0.5f, l + 0.5f), new Vector2(vigHalf, vigHalf)) / vigR;
+				float b = Mathf.Clamp01(Mathf.SmoothStep(0.68f, 1.05f, d)) * 0.34f;
+				vigPx[l * vigSize + m] = new Color(0f, 0f, 0f, b);
 			}
 		}
-		vig.SetPixels(array3);
+		vig.SetPixels(vigPx);
 		vig.Apply();
 	}
 
@@ -156,20 +151,19 @@ public partial class VibeTowerDefense : MonoBehaviour
 	/// </summary>
 	private void ResetGame()
 	{
-		Mission mission = curMission;
 		// pathCount must be set before BuildRoutes.
 		pathCount = PathCount();
 		spawnPathRot = 0;
 		BuildRoutes();
-		money = Dom(mission.startBudget);
+		money = Dom(curMission.startBudget);
 		users = 0;
-		maxWaves = mission.waves + 8;
+		maxWaves = curMission.waves + 8;
 		launched = false;
 		launchWave = 0;
-		launchUserBase = mission.startUsers;
+		launchUserBase = curMission.startUsers;
 		wave = 0;
 		selectedIndex = 0;
-		lastRevenue = (lastPayroll = (lastElectricity = (lastHosting = (leaksThisWave = 0))));
+		lastRevenue = lastPayroll = lastElectricity = lastHosting = leaksThisWave = 0;
 		towers.Clear();
 		enemies.Clear();
 		shots.Clear();
@@ -179,7 +173,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 		spawnQueue.Clear();
 		pendingExtras.Clear();
 		phase = Phase.Prep;
-		gameOver = (won = false);
+		gameOver = won = false;
 		selectedTower = null;
 		techDebt = 0f;
 		vibeCodersOnProject = 1;
@@ -214,28 +208,28 @@ public partial class VibeTowerDefense : MonoBehaviour
 		rateLimiterOwned = false;
 		autoscalerOwned = false;
 		appPanelOpen = false;
-		marketingTeam = (salesTeam = 0);
+		marketingTeam = salesTeam = 0;
 		perkTimer = 0f;
-		benefitsTeam = (legalTeam = 0);
+		benefitsTeam = legalTeam = 0;
 		fraudSysOwned = false;
 		onPremLLM = false;
-		nightShift = (outsourceTeam = 0);
+		nightShift = outsourceTeam = 0;
 		isNight = false;
 		outsourceTimer = 0f;
 		agentWorkTimer = 0f;
 		aiModel = 0;
 		aiReason = 1;
-		tokenPanelOpen = (skillTreeOpen = (hwPanelOpen = (swPanelOpen = (mgmtPanelOpen = false))));
+		tokenPanelOpen = skillTreeOpen = hwPanelOpen = swPanelOpen = mgmtPanelOpen = false;
 		mgmtScroll = Vector2.zero;
-		specPanelOpen = (infraPanelOpen = (pipelinePanelOpen = (depPanelOpen = (rolloutPanelOpen = (legalPanelOpen = (benefitsPanelOpen = false))))));
+		specPanelOpen = infraPanelOpen = pipelinePanelOpen = depPanelOpen = rolloutPanelOpen = legalPanelOpen = benefitsPanelOpen = false;
 		benefitsMask = 0;
 		prepTab = 0;
-		marketingMask = (salesMask = 0);
-		marketingPanelOpen = (salesPanelOpen = false);
+		marketingMask = salesMask = 0;
+		marketingPanelOpen = salesPanelOpen = false;
 		breaches = 0;
 		overTitle = (overMsg = "");
-		debtMult = (wageMult = 1f);
-		featuresShipped = (finalScore = (bestScore = (maxTechDebt = 0)));
+		debtMult = wageMult = 1f;
+		featuresShipped = finalScore = bestScore = maxTechDebt = 0;
 		newBest = false;
 		activeTasks.Clear();
 		backlog.Clear();
@@ -248,22 +242,22 @@ public partial class VibeTowerDefense : MonoBehaviour
 		contractBoard.Clear();
 		activeContracts.Clear();
 		liveContracts.Clear();
-		contractsDone = (contractSeq = (deployedApps = 0));
+		contractsDone = contractSeq = deployedApps = 0;
 		agencyLevel = 1;
-		wageWant = (wagePaid = 1f);
+		wageWant = wagePaid = 1f;
 		crContract = null;
 		crNewTask = null;
 		crCooldown = 14f;
 		docsOwned = false;
 		codeQuality = 0f;
-		prodSprints = (prodLeakSprints = (gpuBurned = (profitFailSprints = 0)));
-		defended = (gotThrough = (defendedThisWave = 0));
+		prodSprints = prodLeakSprints = gpuBurned = profitFailSprints = 0;
+		defended = gotThrough = defendedThisWave = 0;
 		popPct = 100f;
 		finalDestroyPct = -1f;
 		// Depends on maxWaves set above: a 10-wave mission gives 18 waves and a launch deadline of
 		// round(7.2) = 7, with a floor of 3.
-		launchBy = Mathf.Max(3, Mathf.RoundToInt((float)maxWaves * 0.4f));
-		milestonePhase = (phaseLeakAcc = (milestoneOverdue = (milestoneScore = 0)));
+		launchBy = Mathf.Max(3, Mathf.RoundToInt(maxWaves * 0.4f));
+		milestonePhase = phaseLeakAcc = milestoneOverdue = milestoneScore = 0;
 		qaCov = new float[7];
 		qualityPanelOpen = false;
 		profitFailSprints = 0;
@@ -282,40 +276,40 @@ public partial class VibeTowerDefense : MonoBehaviour
 		startCountdown = 0f;
 		freeRoster.Clear();
 		// The match is case-sensitive; any strategy without "Move fast" gets the FSE hire.
-		string text = (selStrat.name.Contains("Move fast") ? "VIBE" : "FSE");
+		string firstHire = selStrat.name.Contains("Move fast") ? "VIBE" : "FSE";
 		if (endless)
 		{
 			freeHireLevel = 1;
 		}
 		else
 		{
-			int num = Mathf.Clamp(selMission, 0, 15);
+			int tier = Mathf.Clamp(selMission, 0, 15);
 			// Missions 0–2 give hire level 0, 3–7 give level 1, and 8 and up give level 2.
-			freeHireLevel = ((num < 3) ? 0 : ((num < 8) ? 1 : 2));
+			freeHireLevel = tier < 3 ? 0 : (tier < 8 ? 1 : 2);
 			// Free roster size: missions 0–3 get 1, 4–7 get 2, 8–11 get 3, 12–15 get 4, taken from
-			// the front of the list.
-			int val = Mathf.Clamp(1 + num / 4, 1, 4);
-			List<string> list = new List<string> { text, "QA", "ARC", "DO", "AN", "DBA" };
+			// the front of the roster.
+			int rosterSize = Mathf.Clamp(1 + tier / 4, 1, 4);
+			List<string> roster = new List<string> { firstHire, "QA", "ARC", "DO", "AN", "DBA" };
 			if (curMission.regLaw != "" || curMission.breachLimit < 999 || curMission.aiActNeedsSecurity)
 			{
-				list.Insert(1, "SEC");
+				roster.Insert(1, "SEC");
 			}
 			// breachLimit ≤ 6 also meets the test above, so strict missions get two SEC entries
 			// near the front.
 			if (curMission.breachLimit <= 6)
 			{
-				list.Insert(2, "SEC");
+				roster.Insert(2, "SEC");
 			}
-			for (int i = 0; i < val && i < list.Count; i++)
+			for (int i = 0; i < rosterSize && i < roster.Count; i++)
 			{
-				freeRoster.Add(list[i]);
+				freeRoster.Add(roster[i]);
 			}
 		}
 		if (selStrat.freeTower != "")
 		{
 			PlaceFreeTower(selStrat.freeTower);
 		}
-		peakUsers = (waitingUsers = 0);
+		peakUsers = waitingUsers = 0;
 		serverCapacity = 40;
 		diskCapacity = 4;
 		lastHosting = 0;
@@ -331,19 +325,19 @@ public partial class VibeTowerDefense : MonoBehaviour
 
 	private int RequiredRemaining()
 	{
-		int num = 0;
+		int left = 0;
 		// A null feature list counts as nothing required, which lets the launch pass this gate.
 		if (features != null)
 		{
 			foreach (Feature feature in features)
 			{
-				if (feature.@required && !deployedFeatures.Contains(feature))
+				if (feature.required && !deployedFeatures.Contains(feature))
 				{
-					num++;
+					left++;
 				}
 			}
 		}
-		return num;
+		return left;
 	}
 
 	private int LaunchMinFeatures()
@@ -369,15 +363,15 @@ public partial class VibeTowerDefense : MonoBehaviour
 
 	private void GoLive()
 	{
-		if (launched || phase != 0)
+		if (launched || phase != Phase.Prep)
 		{
 			return;
 		}
 		// Gates are checked in order and only the first failure is reported.
-		int num = RequiredRemaining();
-		if (num > 0)
+		int left = RequiredRemaining();
+		if (left > 0)
 		{
-			SetToast("Can't launch — " + num + " required MVP task(s) still undelivered. Ship the REQUIRED features in the backlog first.");
+			SetToast("Can't launch — " + left + " required MVP task(s) still undelivered. Ship the REQUIRED features in the backlog first.");
 		}
 		else if (deployedFeatures.Count < LaunchMinFeatures())
 		{
@@ -391,9 +385,9 @@ public partial class VibeTowerDefense : MonoBehaviour
 		{
 			launched = true;
 			launchWave = wave;
-			int num2 = featuresShipped * 14;
+			int shippedUsers = featuresShipped * 14;
 			// E.g. a base of 40 with 3 features shipped gives 40 + 42 = 82 users, never fewer than 20.
-			users = Mathf.Max(20, launchUserBase + num2);
+			users = Mathf.Max(20, launchUserBase + shippedUsers);
 			// Capacity is raised to users + 30, so launch day never starts over capacity.
 			serverCapacity = Mathf.Max(serverCapacity, users + 30);
 			peakUsers = users;
@@ -415,30 +409,30 @@ public partial class VibeTowerDefense : MonoBehaviour
 	{
 		// Defaults (40 servers, 4 disks, 32 RAM, no add-ons) give 6 + 12 + 8 = 26 before the model
 		// multiplier.
-		float num = 6f + (float)serverCapacity * 0.3f * (curMission.lowLatency ? 1.05f : 1f) + (float)diskCapacity * 2f + (float)Mathf.Max(0, ramCapacity - 32) * 0.4f + (edgeOwned ? 10f : 0f) + (certified ? 12f : 0f) + (autoscalerOwned ? 12f : 0f);
+		float baseCost = 6f + serverCapacity * 0.3f * (curMission.lowLatency ? 1.05f : 1f) + diskCapacity * 2f + Mathf.Max(0, ramCapacity - 32) * 0.4f + (edgeOwned ? 10f : 0f) + (certified ? 12f : 0f) + (autoscalerOwned ? 12f : 0f);
 		// The serverless surge charge is 0.12 per user above capacity (1.3× for low latency) and
 		// is not scaled by InfraCostMult. For example, 140 users on 40 capacity adds 12.
-		float num2 = ((infraModel == 1) ? ((float)Mathf.Max(0, users - serverCapacity) * 0.12f * (curMission.lowLatency ? 1.3f : 1f)) : 0f);
-		return Dom(Mathf.RoundToInt(num * InfraCostMult() + num2));
+		float surge = infraModel == 1 ? Mathf.Max(0, users - serverCapacity) * 0.12f * (curMission.lowLatency ? 1.3f : 1f) : 0f;
+		return Dom(Mathf.RoundToInt(baseCost * InfraCostMult() + surge));
 	}
 
 	private int RamUsed()
 	{
 		// Users take 1 RAM unit per 120, rounded up, on top of the fixed load from features or
 		// contracts.
-		int num = Mathf.CeilToInt((float)users / 120f);
+		int ram = Mathf.CeilToInt(users / 120f);
 		if (endless)
 		{
 			foreach (Contract liveContract in liveContracts)
 			{
-				num += Mathf.Max(liveContract.ramNeed, 1);
+				ram += Mathf.Max(liveContract.ramNeed, 1);
 			}
 		}
 		else
 		{
-			num += deployedFeatures.Count * 6;
+			ram += deployedFeatures.Count * 6;
 		}
-		return num;
+		return ram;
 	}
 
 	private int MaxUsersByRam()
@@ -449,23 +443,23 @@ public partial class VibeTowerDefense : MonoBehaviour
 		}
 		// Must mirror the fixed load in RamUsed. E.g. 32 RAM with 2 features leaves 20 × 120 =
 		// 2400 users; serverless has no RAM cap.
-		int num = (endless ? 0 : (deployedFeatures.Count * 6));
+		int reserved = (endless ? 0 : (deployedFeatures.Count * 6));
 		if (endless)
 		{
 			foreach (Contract liveContract in liveContracts)
 			{
-				num += Mathf.Max(liveContract.ramNeed, 1);
+				reserved += Mathf.Max(liveContract.ramNeed, 1);
 			}
 		}
-		return Mathf.Max(0, ramCapacity - num) * 120;
+		return Mathf.Max(0, ramCapacity - reserved) * 120;
 	}
 
 	private void ScaleInfra()
 	{
-		int num = Dom(Mathf.RoundToInt(70f * InfraScale()));
-		if (money >= num)
+		int cost = Dom(Mathf.RoundToInt(70f * InfraScale()));
+		if (money >= cost)
 		{
-			money -= num;
+			money -= cost;
 			serverCapacity += Mathf.RoundToInt(45f * InfraScale());
 			SetToast("Scaled infra: capacity " + serverCapacity + " " + PopShort() + " (hosting bill rises)");
 		}
@@ -493,51 +487,51 @@ public partial class VibeTowerDefense : MonoBehaviour
 
 	private int MarketingCost()
 	{
-		int num = 0;
+		int total = 0;
 		// Bits 0–3 of the mask each select one campaign, priced from MktCost at the same index.
 		for (int i = 0; i < 4; i++)
 		{
 			if ((marketingMask & (1 << i)) != 0)
 			{
-				num += MktCost[i];
+				total += MktCost[i];
 			}
 		}
-		return Dom(num);
+		return Dom(total);
 	}
 
 	private int SalesCost()
 	{
-		int num = 0;
+		int total = 0;
 		for (int i = 0; i < 4; i++)
 		{
 			if ((salesMask & (1 << i)) != 0)
 			{
-				num += SalCost[i];
+				total += SalCost[i];
 			}
 		}
-		return Dom(num);
+		return Dom(total);
 	}
 
 	private int MktUsers(float popF)
 	{
-		int num = 0;
-		bool flag = curMission != null && (curMission.regLaw != "" || curMission.aiActNeedsSecurity);
+		int gained = 0;
+		bool regulated = curMission != null && (curMission.regLaw != "" || curMission.aiActNeedsSecurity);
 		if ((marketingMask & 1) != 0)
 		{
 			// The int Random.Range upper bound is exclusive, so this gives 2–6 users, times 1.6 on
 			// regulated missions.
-			num += Mathf.RoundToInt((float)UnityEngine.Random.Range(2, 7) * (flag ? 1.6f : 1f));
+			gained += Mathf.RoundToInt(UnityEngine.Random.Range(2, 7) * (regulated ? 1.6f : 1f));
 		}
 		if ((marketingMask & 2) != 0)
 		{
-			num += Mathf.RoundToInt((float)UnityEngine.Random.Range(6, 13) * popF);
+			gained += Mathf.RoundToInt(UnityEngine.Random.Range(6, 13) * popF);
 		}
 		// This campaign also causes churn through MktChurn.
 		if ((marketingMask & 8) != 0)
 		{
-			num += Mathf.RoundToInt((float)UnityEngine.Random.Range(3, 10) * popF);
+			gained += Mathf.RoundToInt(UnityEngine.Random.Range(3, 10) * popF);
 		}
-		return num;
+		return gained;
 	}
 
 	private float MktPop()
@@ -561,25 +555,25 @@ public partial class VibeTowerDefense : MonoBehaviour
 
 	private int SalUsers()
 	{
-		int num = 0;
+		int gained = 0;
 		if ((salesMask & 1) != 0)
 		{
-			num += Mathf.RoundToInt(popularity / 100f * (float)UnityEngine.Random.Range(3, 8));
+			gained += Mathf.RoundToInt(popularity / 100f * UnityEngine.Random.Range(3, 8));
 		}
 		if ((salesMask & 2) != 0)
 		{
-			num += UnityEngine.Random.Range(3, 7);
+			gained += UnityEngine.Random.Range(3, 7);
 		}
 		if ((salesMask & 4) != 0)
 		{
 			// This channel pays off almost only when certified: 8–15 users versus 0–1 otherwise.
-			num += (certified ? UnityEngine.Random.Range(8, 16) : UnityEngine.Random.Range(0, 2));
+			gained += (certified ? UnityEngine.Random.Range(8, 16) : UnityEngine.Random.Range(0, 2));
 		}
 		if ((salesMask & 8) != 0)
 		{
-			num += UnityEngine.Random.Range(2, 5);
+			gained += UnityEngine.Random.Range(2, 5);
 		}
-		return num;
+		return gained;
 	}
 
 	private int BenefitsHireCost()
@@ -614,7 +608,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 
 	private float ComplianceCatch()
 	{
-		return Mathf.Clamp01((certified ? 0.35f : 0f) + (float)legalTeam * 0.25f + (fraudSysOwned ? 0.3f : 0f));
+		return Mathf.Clamp01((certified ? 0.35f : 0f) + legalTeam * 0.25f + (fraudSysOwned ? 0.3f : 0f));
 	}
 
 	private bool FullyCompliant()
@@ -623,25 +617,25 @@ public partial class VibeTowerDefense : MonoBehaviour
 		{
 			return false;
 		}
-		int num = 0;
+		int secStaff = 0;
 		// Only human SEC staff count; agents with the badge are ignored.
 		foreach (Tower tower in towers)
 		{
 			if (!tower.isAgent && tower.Kind.badge == "SEC")
 			{
-				num++;
+				secStaff++;
 			}
 		}
-		bool flag = curMission.regLaw == "Safety-critical" || curMission.regLaw == "Top secret" || curMission.regLaw == "Planetary safety" || curMission.aiActNeedsSecurity;
-		int num2 = (flag ? 2 : 1);
-		int num3 = (flag ? 3 : 2);
+		bool critical = curMission.regLaw == "Safety-critical" || curMission.regLaw == "Top secret" || curMission.regLaw == "Planetary safety" || curMission.aiActNeedsSecurity;
+		int needSec = (critical ? 2 : 1);
+		int needLegal = (critical ? 3 : 2);
 		// Standard missions need 1 SEC and 2 Legal; high-stakes ones need 2 SEC and 3 Legal. A
 		// fraud system stands in for the last Legal hire.
-		if (num >= num2)
+		if (secStaff >= needSec)
 		{
-			if (legalTeam < num3)
+			if (legalTeam < needLegal)
 			{
-				if (legalTeam >= num3 - 1)
+				if (legalTeam >= needLegal - 1)
 				{
 					return fraudSysOwned;
 				}
@@ -720,16 +714,16 @@ public partial class VibeTowerDefense : MonoBehaviour
 
 	private int PublicExposureCount()
 	{
-		int num = InfraExposure();
+		int count = InfraExposure();
 		if (CloudLLMActive())
 		{
-			num++;
+			count++;
 		}
 		if (edgeOwned)
 		{
-			num++;
+			count++;
 		}
-		return num;
+		return count;
 	}
 
 	private int InfraExposure()
@@ -774,18 +768,18 @@ public partial class VibeTowerDefense : MonoBehaviour
 
 	private float OpsBurden()
 	{
-		float num = ((infraModel == 4) ? 1.4f : ((infraModel == 3) ? 1f : ((infraModel == 2) ? 0.5f : 0f)));
+		float burden = ((infraModel == 4) ? 1.4f : ((infraModel == 3) ? 1f : ((infraModel == 2) ? 0.5f : 0f)));
 		// This is a one-time 0.6 reduction, not per hire. A healthy GitOps pipeline takes off 0.3
 		// more, floored at 0.
 		if (HaveRole("DO") || HaveRole("ARC"))
 		{
-			num -= 0.6f;
+			burden -= 0.6f;
 		}
 		if (deployStack == 2 && pipelineHealth > 0.5f)
 		{
-			num -= 0.3f;
+			burden -= 0.3f;
 		}
-		return Mathf.Max(0f, num);
+		return Mathf.Max(0f, burden);
 	}
 
 	private int DeployUnlock(int tr)
@@ -807,7 +801,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 	{
 		if (tr != 0)
 		{
-			return Dom(Mathf.RoundToInt((float)new int[3] { 0, 180, 420 }[Mathf.Clamp(tr, 0, 2)] * InfraScale()));
+			return Dom(Mathf.RoundToInt(new int[3] { 0, 180, 420 }[Mathf.Clamp(tr, 0, 2)] * InfraScale()));
 		}
 		return 0;
 	}
@@ -817,7 +811,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 		if (deployStack != 0)
 		{
 			// deployStack indexes the array without a clamp; BuyDeployTier keeps it within 0–2.
-			return Dom(Mathf.RoundToInt((float)new int[3] { 0, 14, 30 }[deployStack] * InfraScale()));
+			return Dom(Mathf.RoundToInt(new int[3] { 0, 14, 30 }[deployStack] * InfraScale()));
 		}
 		return 0;
 	}
@@ -860,10 +854,10 @@ public partial class VibeTowerDefense : MonoBehaviour
 		// Being short of money fails silently.
 		if (!depBotOwned && (endless || !(DomainSensitivity() > 0f) || HaveRole("SEC") || HaveRole("DO") || covBuf[4] >= 1f))
 		{
-			int num = DepBotCost();
-			if (money >= num)
+			int cost = DepBotCost();
+			if (money >= cost)
 			{
-				money -= num;
+				money -= cost;
 				depBotOwned = true;
 				// Buying the bot caps existing dependency rot at 20.
 				depRot = Mathf.Min(depRot, 20f);
@@ -929,10 +923,10 @@ public partial class VibeTowerDefense : MonoBehaviour
 		}
 		else if (endless || selMission >= DeployUnlock(tr))
 		{
-			int num = DeploySetupCost(tr);
-			if (money >= num)
+			int cost = DeploySetupCost(tr);
+			if (money >= cost)
 			{
-				money -= num;
+				money -= cost;
 				deployStack = Mathf.Clamp(tr, 0, 2);
 				// A new pipeline starts at 0.6 health or better. Lacking money or unlock does
 				// nothing.
@@ -950,18 +944,18 @@ public partial class VibeTowerDefense : MonoBehaviour
 		}
 		// Canary needs infra coverage of at least 1. Flags need 2 for the full 0.4, and fall back
 		// to the canary value at 1.
-		float num = covBuf[3];
+		float cov = covBuf[3];
 		if (rolloutTier == 1)
 		{
-			if (!(num >= 1f))
+			if (!(cov >= 1f))
 			{
 				return 1f;
 			}
 			return 0.65f;
 		}
-		if (!(num >= 2f))
+		if (!(cov >= 2f))
 		{
-			if (!(num >= 1f))
+			if (!(cov >= 1f))
 			{
 				return 1f;
 			}
@@ -989,7 +983,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 	{
 		if (tr != 0)
 		{
-			return Dom(Mathf.RoundToInt((float)new int[3] { 0, 160, 420 }[Mathf.Clamp(tr, 0, 2)] * InfraScale()));
+			return Dom(Mathf.RoundToInt(new int[3] { 0, 160, 420 }[Mathf.Clamp(tr, 0, 2)] * InfraScale()));
 		}
 		return 0;
 	}
@@ -998,7 +992,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 	{
 		if (rolloutTier != 0)
 		{
-			return Dom(Mathf.RoundToInt((float)new int[3] { 0, 12, 28 }[rolloutTier] * InfraScale()));
+			return Dom(Mathf.RoundToInt(new int[3] { 0, 12, 28 }[rolloutTier] * InfraScale()));
 		}
 		return 0;
 	}
@@ -1035,10 +1029,10 @@ public partial class VibeTowerDefense : MonoBehaviour
 		}
 		else if (endless || selMission >= RolloutUnlock(tr))
 		{
-			int num = RolloutSetupCost(tr);
-			if (money >= num)
+			int cost = RolloutSetupCost(tr);
+			if (money >= cost)
 			{
-				money -= num;
+				money -= cost;
 				rolloutTier = Mathf.Clamp(tr, 0, 2);
 				SetToast("Set up " + RolloutName(tr) + " — needs DevOps/Infra coverage ≥ " + RolloutInfraNeed(tr).ToString("0.0") + " or regressions ship at full blast.");
 			}
@@ -1047,12 +1041,12 @@ public partial class VibeTowerDefense : MonoBehaviour
 
 	private int RecommendedModel()
 	{
-		float num = DomainSensitivity();
-		if (num >= 0.8f)
+		float sens = DomainSensitivity();
+		if (sens >= 0.8f)
 		{
 			return 4;
 		}
-		if (num > 0f)
+		if (sens > 0f)
 		{
 			return 3;
 		}
@@ -1079,7 +1073,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 
 	private int InfraSwitchCost(int m)
 	{
-		return Dom(Mathf.RoundToInt((float)InfraSwitchCapex[Mathf.Clamp(m, 0, 4)] * InfraScale()));
+		return Dom(Mathf.RoundToInt(InfraSwitchCapex[Mathf.Clamp(m, 0, 4)] * InfraScale()));
 	}
 
 	private string InfraShort(int m)
@@ -1103,7 +1097,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 	private int LlmBill()
 	{
 		// On-prem LLM use bills a flat 0.06 per unit whatever the selected model.
-		return Mathf.RoundToInt((float)llmUse * (onPremLLM ? 0.06f : ModelRate[aiModel]));
+		return Mathf.RoundToInt(llmUse * (onPremLLM ? 0.06f : ModelRate[aiModel]));
 	}
 
 	private void BuyFraudSystem()
@@ -1160,7 +1154,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 
 	private int NightCov()
 	{
-		int num = 0;
+		int count = 0;
 		if (towers != null)
 		{
 			foreach (Tower tower in towers)
@@ -1168,11 +1162,11 @@ public partial class VibeTowerDefense : MonoBehaviour
 				// Counts night-capable staff even on missions that aren't 24/7.
 				if (!tower.isAgent && (tower.shift == 1 || tower.shift == 2))
 				{
-					num++;
+					count++;
 				}
 			}
 		}
-		return num;
+		return count;
 	}
 
 	private int ShiftPremium()
@@ -1183,7 +1177,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 		{
 			return 0;
 		}
-		int num = 0;
+		int premium = 0;
 		if (towers != null)
 		{
 			foreach (Tower tower in towers)
@@ -1192,15 +1186,15 @@ public partial class VibeTowerDefense : MonoBehaviour
 				{
 					if (tower.shift == 1)
 					{
-						num += 8;
+						premium += 8;
 					}
 					else if (tower.shift == 2)
 					{
-						num += 14;
+						premium += 14;
 					}
 				}
 			}
 		}
-		return num;
+		return premium;
 	}
 }
