@@ -29,7 +29,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         foreach (var c in cands) {
             if (!pathSet.Contains(c) && !occupied.Contains(c)) {
                 // AI starts on only when the type is the same object as vibeCoder.
-                var tw = new Tower { Kind = tt, cell = c, pos = CellCenter(c), level = 0, invested = 0, mood = 100f, hireTime = 0f, hireLeft = 0f, aiEnabled = ((object)tt == (object)vibeCoder) };
+                var tw = new Tower { Kind = tt, cell = c, pos = CellCenter(c), level = 0, invested = 0, mood = 100f, hireTime = 0f, hireLeft = 0f, aiEnabled = tt == vibeCoder };
                 InitPersona(tw); towers.Add(tw); occupied.Add(c); return;
             }
         }

@@ -487,11 +487,11 @@ public partial class VibeTowerDefense : MonoBehaviour
         if (finalDestroyPct >= 0f) return;
         float readyFinal = FinalReadiness();
         // For example, readiness 0.71, a leaked boss and stability 80 give 46.15 + 0 + 4 = 50.15%.
-        finalDestroyPct = UnityEngine.Mathf.Clamp(readyFinal * 65f + (finalBossLeaked ? 0f : 30f) + stability * 0.05f, 0f, 100f);
+        finalDestroyPct = Mathf.Clamp(readyFinal * 65f + (finalBossLeaked ? 0f : 30f) + stability * 0.05f, 0f, 100f);
         // Continuing that example, 49.85% of the threat survives, which takes about 17.4 points
         // off popPct. popPct never drops below 0.
-        if (finalBossLeaked) popPct = UnityEngine.Mathf.Max(0f, popPct - (100f - finalDestroyPct) * 0.35f);
-        SetToast("FINAL THREAT " + UnityEngine.Mathf.RoundToInt(finalDestroyPct) + "% destroyed" + (finalBossLeaked ? " — the rest hit " + PopNoun() + "!" : " — fully neutralized!"));
+        if (finalBossLeaked) popPct = Mathf.Max(0f, popPct - (100f - finalDestroyPct) * 0.35f);
+        SetToast("FINAL THREAT " + Mathf.RoundToInt(finalDestroyPct) + "% destroyed" + (finalBossLeaked ? " — the rest hit " + PopNoun() + "!" : " — fully neutralized!"));
     }
 
     string PopFormat()

@@ -14,7 +14,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         // top row: LAUNCH (pre-launch only) + START SPRINT. Tab group and option buttons to the right.
         float ax = prepActionsRect.x, ay = prepActionsRect.y + 24f;
         float aw = 200f, bw = prepBw, rowH = 30, st = 8f;
-        if (phase == VibeTowerDefense.Phase.Prep)
+        if (phase == Phase.Prep)
         {
             // Once launched, the START SPRINT button fills both rows. Before launch it is moved to
             // the second row so LAUNCH can take the top one.
@@ -152,7 +152,7 @@ public partial class VibeTowerDefense : MonoBehaviour
     void DrawMissionStakes()
     {
         // The stakes panel is hidden in endless mode, and also once the run is over or won.
-        if (app != VibeTowerDefense.AppState.Playing || gameOver || won || endless) return;
+        if (app != AppState.Playing || gameOver || won || endless) return;
         float pw = 300f, pw2 = 152f;                         // palette height offset; panel width
         float px = viewWidth - pw2 - 6f, py = TOP + 6f + pw + 10f;  // just below the tower palette on the right edge
         // The panel is taller on multi-path missions to make room for the phase line at y+74.
@@ -199,7 +199,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         if (introOpen) return;
         // The countdown banner appears only before the first sprint, and only while the timer is
         // still running.
-        if (wave != 0 || phase != VibeTowerDefense.Phase.Prep || startCountdown <= 0f || gameOver || won) return;
+        if (wave != 0 || phase != Phase.Prep || startCountdown <= 0f || gameOver || won) return;
         // Rounds up, so 0.3s left reads "1s". It never shows 0, because the guard above returns
         // once the timer reaches 0.
         int secs = Mathf.CeilToInt(startCountdown);
@@ -270,7 +270,7 @@ public partial class VibeTowerDefense : MonoBehaviour
 
     void DrawAppPanel()
     {
-        if (!appPanelOpen || app != VibeTowerDefense.AppState.Playing) return;
+        if (!appPanelOpen || app != AppState.Playing) return;
         float pw = 480f, ph = 318f;
         // The panel is centred vertically but never placed above TOP+16 on short views.
         float px = (viewWidth - pw)/2f, py = Mathf.Max(TOP+16f, (viewHeight - ph)/2f);

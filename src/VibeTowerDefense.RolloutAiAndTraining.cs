@@ -20,7 +20,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         DrawOutline(card, new Color(accent.r, accent.g, accent.b, 0.7f), 2f);
         DrawLabel(new Rect(x + 14f, y + 9f, w - 60f, 22f), "PROGRESSIVE ROLLOUT — blast radius", Color.white, 15, FontStyle.Bold, TextAnchor.MiddleLeft);
         // The close button is drawn after the card so it sits on top and receives the click.
-        if (UnityEngine.GUI.Button(new Rect(card.xMax - 30f, y + 8f, 22f, 22f), "x")) rolloutPanelOpen = false;
+        if (GUI.Button(new Rect(card.xMax - 30f, y + 8f, 22f, 22f), "x")) rolloutPanelOpen = false;
         DrawLabel(new Rect(x + 14f, y + 32f, w - 28f, 15f),
             "Higher tier = fewer regressions reach PROD — but costs upkeep & needs DevOps/Infra.", new Color(0.66f, 0.72f, 0.84f));
 
@@ -58,12 +58,12 @@ public partial class VibeTowerDefense : MonoBehaviour
             {
                 bool downShift = t < rolloutTier;
                 // Downshifting is always allowed. Moving up needs enough money for the setup cost.
-                UnityEngine.GUI.enabled = downShift || money >= RolloutSetupCost(t);
+                GUI.enabled = downShift || money >= RolloutSetupCost(t);
                 string btn = downShift ? "Downshift" : (RolloutSetupCost(t) == 0 ? "Use" : FormatMoney(RolloutSetupCost(t)));
-                if (UnityEngine.GUI.Button(bb, btn)) BuyRolloutTier(t);
+                if (GUI.Button(bb, btn)) BuyRolloutTier(t);
                 // GUI.enabled is global IMGUI state and must be reset, or every later control in
                 // the frame stays greyed out.
-                UnityEngine.GUI.enabled = true;
+                GUI.enabled = true;
             }
         }
 
@@ -100,9 +100,9 @@ public partial class VibeTowerDefense : MonoBehaviour
         // The kill switch needs the feature-flags tier, a launched wave, Infra coverage of at
         // least 2, and no earlier use this wave. A disabled button ignores clicks.
         bool ksFree = rolloutTier == 2 && launched && covBuf[3] >= 2f && !killSwitchUsedThisWave;
-        UnityEngine.GUI.enabled = ksFree;
-        if (UnityEngine.GUI.Button(ks, killSwitchUsedThisWave ? "kill switch used this wave" : "KILL SWITCH — roll back now")) KillSwitch();
-        UnityEngine.GUI.enabled = true;
+        GUI.enabled = ksFree;
+        if (GUI.Button(ks, killSwitchUsedThisWave ? "kill switch used this wave" : "KILL SWITCH — roll back now")) KillSwitch();
+        GUI.enabled = true;
         DrawLabel(new Rect(ks.xMax + 10f, ty + 54f, w - 244f, 28f),
             rolloutTier == 2 ? "Despawns ~half of live regressions (once/wave)." : "Unlocks at the Feature-flags tier.", new Color(0.62f, 0.66f, 0.76f));
 
@@ -123,7 +123,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         DrawRect(new Rect(x, y, w, 4f), new Color(0.55f, 0.5f, 0.95f));
         DrawOutline(card, new Color(0.55f, 0.5f, 0.95f, 0.8f), 2f);
         DrawLabel(new Rect(x + 12f, y + 8f, w - 40f, 22f), "AI MODEL — power, reasoning & cost", new Color(0.86f, 0.84f, 1f), 14, FontStyle.Bold, TextAnchor.MiddleLeft);
-        if (UnityEngine.GUI.Button(new Rect(card.xMax - 26f, y + 6f, 20f, 20f), "x")) tokenPanelOpen = false;
+        if (GUI.Button(new Rect(card.xMax - 26f, y + 6f, 20f, 20f), "x")) tokenPanelOpen = false;
         DrawLabel(new Rect(x + 12f, y + 30f, w - 24f, 14f),
             "AI roles burn tokens each sprint — so far " + llmUse + " tok (~$" + Mathf.RoundToInt(llmUse * ModelRate[aiModel]) + "). " +
             "Eff. power x" + (ModelPower[aiModel] * ReasonPower[aiReason]).ToString("0.00") + ".", new Color(0.66f, 0.7f, 0.82f));
@@ -143,13 +143,13 @@ public partial class VibeTowerDefense : MonoBehaviour
                 ModelColor(i), 10, FontStyle.Bold, TextAnchor.MiddleRight);
             Rect b = new Rect(card.xMax - 86f, ry + 9f, 76f, 26f);
             // The active model's button is disabled, so reselecting it sends no toast.
-            UnityEngine.GUI.enabled = !act;
-            if (UnityEngine.GUI.Button(b, act ? "ACTIVE" : "Select"))
+            GUI.enabled = !act;
+            if (GUI.Button(b, act ? "ACTIVE" : "Select"))
             {
                 aiModel = i;
                 SetToast("LLM provider: " + ModelName[i] + " — AI power x" + ModelPower[i].ToString("0.0") + ", billed $" + ModelRate[i].ToString("0.00") + "/token used per sprint.");
             }
-            UnityEngine.GUI.enabled = true;
+            GUI.enabled = true;
         }
         // Hosting row sits below the four model rows: 48 + 4×48 + 2 = 242px from the top. The
         // reasoning row follows 48px lower and ends at 334 of the 360px card.
@@ -166,7 +166,7 @@ public partial class VibeTowerDefense : MonoBehaviour
             onPremLLM ? "no API bill, no data leaves perimeter (self-hosted GPU)" : (sensicom ? "⚠ classified data → 3rd-party API = attack surface" : "cheap & easy — fine for non-sensitive domains"),
             new Color(0.68f, 0.72f, 0.82f));
         // Switching hosting is free and instant in both directions.
-        if (UnityEngine.GUI.Button(new Rect(card.xMax - 86f, hy + 9f, 76f, 26f), onPremLLM ? "Cloud" : "On-prem")) { onPremLLM = !onPremLLM; SetToast(onPremLLM ? "Switched to ON-PREM / air-gapped LLM — no 3rd-party API, no exposure penalty. Runs on your GPU cluster." : "Switched to PUBLIC CLOUD LLM — cheaper/easier, but classified domains will attract extra attacks."); }
+        if (GUI.Button(new Rect(card.xMax - 86f, hy + 9f, 76f, 26f), onPremLLM ? "Cloud" : "On-prem")) { onPremLLM = !onPremLLM; SetToast(onPremLLM ? "Switched to ON-PREM / air-gapped LLM — no 3rd-party API, no exposure penalty. Runs on your GPU cluster." : "Switched to PUBLIC CLOUD LLM — cheaper/easier, but classified domains will attract extra attacks."); }
 
         // Reasoning effort (cost-vs-power).
         float ryy = y + 48f + 4 * 48f + 2f + 48f;
@@ -193,7 +193,7 @@ public partial class VibeTowerDefense : MonoBehaviour
             // The button has no content and the name label is drawn after it, so the text sits on
             // top of the button skin. Clicking the active level still re-sets it and sends a
             // toast.
-            if (UnityEngine.GUI.Button(b, UnityEngine.GUIContent.none)) { aiReason = i; SetToast("Reasoning effort: " + ReasonName[i] + " — AI power x" + ReasonPower[i].ToString("0.00") + ", " + (onPremLLM ? "GPU" : "token") + " usage x" + ReasonTokMul[i].ToString("0.0") + "."); }
+            if (GUI.Button(b, GUIContent.none)) { aiReason = i; SetToast("Reasoning effort: " + ReasonName[i] + " — AI power x" + ReasonPower[i].ToString("0.00") + ", " + (onPremLLM ? "GPU" : "token") + " usage x" + ReasonTokMul[i].ToString("0.0") + "."); }
             DrawLabel(b, ReasonName[i], act ? Color.white : new Color(0.8f, 0.83f, 0.9f), 12, act ? FontStyle.Bold : FontStyle.Normal, TextAnchor.MiddleCenter);
         }
     }
@@ -239,7 +239,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         DrawLabel(new Rect(x + 16f, y + 9f, w - 60f, 24f), tw.Kind.name + "  —  COURSES & CERTS", Color.white, 17, FontStyle.Bold, TextAnchor.MiddleLeft);
         DrawLabel(new Rect(x + 16f, y + 33f, w - 32f, 16f), "Courses send the dev OFFLINE in training (like leave) — +8% firepower & +5% vs its bug type.", new Color(0.68f, 0.73f, 0.85f), 11);
         // Closing returns to the management panel instead of the map.
-        if (UnityEngine.GUI.Button(new Rect(card.xMax - 30f, y + 8f, 22f, 22f), "x")) { skillTreeOpen = false; mgmtPanelOpen = true; }
+        if (GUI.Button(new Rect(card.xMax - 30f, y + 8f, 22f, 22f), "x")) { skillTreeOpen = false; mgmtPanelOpen = true; }
         bool busy = tw.trainLeft > 0f;
         for (int i = 0; i < n; i++)
         {
@@ -267,9 +267,9 @@ public partial class VibeTowerDefense : MonoBehaviour
             {
                 bool can = money >= co;
                 // Stays clickable and only tints — each refusal gets a reason toast.
-                Color keep = UnityEngine.GUI.color;
-                if (busy || !can) UnityEngine.GUI.color = new Color(1f, 0.72f, 0.6f, 1f);
-                if (UnityEngine.GUI.Button(b, can ? "Learn " + FormatMoney(co) : "Need " + FormatMoney(co)))
+                Color keep = GUI.color;
+                if (busy || !can) GUI.color = new Color(1f, 0.72f, 0.6f, 1f);
+                if (GUI.Button(b, can ? "Learn " + FormatMoney(co) : "Need " + FormatMoney(co)))
                 {
                     if (busy) SetToast(tw.Kind.name + " is already in training/onboarding this sprint — finish that first, then enroll in another course.");
                     else if (!can) SetToast(c.name + " costs " + FormatMoney(co) + " — you have " + FormatMoney(Mathf.RoundToInt(money)) + ". Not blocked, just not enough budget yet.");
@@ -286,7 +286,7 @@ public partial class VibeTowerDefense : MonoBehaviour
                         SetToast(tw.Kind.name + " sent to course: " + c.name + " — off the floor in training this sprint, back stronger vs " + CatName(c.cat) + ".");
                     }
                 }
-                UnityEngine.GUI.color = keep;
+                GUI.color = keep;
             }
         }
         string foot = busy ? tw.Kind.name + " is busy (in training / onboarding / on leave) — finish that first." : "Tip: a dev on a course is in training this sprint and won't fight at full strength.";
@@ -311,7 +311,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         DrawOutline(card, new Color(1f, 1f, 1f, 0.08f), 1f);
         DrawLabel(new Rect(x + 16f, y + 9f, w - 60f, 24f), tw.Kind.name + "  —  WORKSTATION", Color.white, 17, FontStyle.Bold, TextAnchor.MiddleLeft);
         DrawLabel(new Rect(x + 16f, y + 33f, w - 32f, 16f), "Better hardware = more range & damage. Upgrade one tier at a time.", new Color(0.68f, 0.73f, 0.85f), 11);
-        if (UnityEngine.GUI.Button(new Rect(card.xMax - 30f, y + 8f, 22f, 22f), "x")) { hwPanelOpen = false; mgmtPanelOpen = true; }
+        if (GUI.Button(new Rect(card.xMax - 30f, y + 8f, 22f, 22f), "x")) { hwPanelOpen = false; mgmtPanelOpen = true; }
         bool busy = false;
         for (int i = 0; i < n; i++)
         {
@@ -338,15 +338,15 @@ public partial class VibeTowerDefense : MonoBehaviour
             {
                 bool can = money >= co;
                 // Stays clickable and only tints — a refusal gets a reason toast.
-                Color keep = UnityEngine.GUI.color;
-                if (!can) UnityEngine.GUI.color = new Color(1f, 0.72f, 0.6f, 1f);
-                if (UnityEngine.GUI.Button(b, can ? "Buy " + FormatMoney(co) : "Need " + FormatMoney(co)))
+                Color keep = GUI.color;
+                if (!can) GUI.color = new Color(1f, 0.72f, 0.6f, 1f);
+                if (GUI.Button(b, can ? "Buy " + FormatMoney(co) : "Need " + FormatMoney(co)))
                 {
                     if (can) { money -= co; tw.invested += co; tw.hwLevel++; SetToast(tw.Kind.name + " got a " + HwName[i] + " — +range."); }
                     else SetToast(HwName[i] + " costs " + FormatMoney(co) + " — you have " + FormatMoney(Mathf.RoundToInt(money)) + ". Not blocked, just not enough budget yet (earn revenue or sell an idle dev).");
                 }
                 // Restore the tint so later widgets are not drawn reddened.
-                UnityEngine.GUI.color = keep;
+                GUI.color = keep;
             }
             else
             {

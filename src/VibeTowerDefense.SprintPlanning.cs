@@ -232,7 +232,7 @@ public partial class VibeTowerDefense : MonoBehaviour
                 if (coreTotal > 0) {
                     // Example: 3 of 4 core features modeled gives 0.75, which shows the middle
                     // colour. Green needs at least 0.99.
-                    float cfrac = (float)corePassed / (float)coreTotal;
+                    float cfrac = (float)corePassed / coreTotal;
                     DrawLabel(new Rect(10f, cy, 250f, 14f), "Foundation (data model): " + corePassed + "/" + coreTotal + " core modeled", new Color(0.6f, 0.8f, 0.95f), 11, FontStyle.Bold, TextAnchor.MiddleLeft);
                     Rect br = new Rect(255f, cy + 3f, cw - 20f - 255f - 44f, 8f);
                     DrawRect(br, new Color(1f, 1f, 1f, 0.1f));

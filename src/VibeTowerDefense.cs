@@ -5,44 +5,44 @@ using UnityEngine.Video;
 
 public partial class VibeTowerDefense : MonoBehaviour {
     // ---------- Static data tables ----------
-    VibeTowerDefense.TowerType[] towerTypes;
+    TowerType[] towerTypes;
 
-    VibeTowerDefense.TowerType vibeCoder;
-    VibeTowerDefense.EnemyType nullRef;
-    VibeTowerDefense.EnemyType race;
+    TowerType vibeCoder;
+    EnemyType nullRef;
+    EnemyType race;
 
-    VibeTowerDefense.EnemyType infLoop;
-    VibeTowerDefense.EnemyType memLeak;
-    VibeTowerDefense.EnemyType boss;
-    VibeTowerDefense.EnemyType latency;
-    VibeTowerDefense.EnemyType investor;
-    VibeTowerDefense.EnemyType cascade;
-    VibeTowerDefense.EnemyType herd;
-    VibeTowerDefense.EnemyType retry;
-    VibeTowerDefense.EnemyType backpressure;
-    VibeTowerDefense.EnemyType exploit;
+    EnemyType infLoop;
+    EnemyType memLeak;
+    EnemyType boss;
+    EnemyType latency;
+    EnemyType investor;
+    EnemyType cascade;
+    EnemyType herd;
+    EnemyType retry;
+    EnemyType backpressure;
+    EnemyType exploit;
 
-    VibeTowerDefense.EnemyType hallucination;
-    VibeTowerDefense.EnemyType bottleneck;
-    VibeTowerDefense.EnemyType heisenbug;
-    VibeTowerDefense.EnemyType glitch;
-    VibeTowerDefense.EnemyType deadlock;
-    VibeTowerDefense.EnemyType dataCorruption;
-    VibeTowerDefense.EnemyType blinker;
-    VibeTowerDefense.EnemyType legacyCode;
-    VibeTowerDefense.EnemyType injection;
-    VibeTowerDefense.EnemyType promptInject;
+    EnemyType hallucination;
+    EnemyType bottleneck;
+    EnemyType heisenbug;
+    EnemyType glitch;
+    EnemyType deadlock;
+    EnemyType dataCorruption;
+    EnemyType blinker;
+    EnemyType legacyCode;
+    EnemyType injection;
+    EnemyType promptInject;
 
-    VibeTowerDefense.EnemyType diskFull;
-    VibeTowerDefense.EnemyType ddos;
-    VibeTowerDefense.EnemyType configDrift;
-    VibeTowerDefense.EnemyType dataLoss;
-    VibeTowerDefense.EnemyType modelDrift;
+    EnemyType diskFull;
+    EnemyType ddos;
+    EnemyType configDrift;
+    EnemyType dataLoss;
+    EnemyType modelDrift;
 
-    VibeTowerDefense.EnemyType powerUser;
-    VibeTowerDefense.EnemyType hackerUser;
-    VibeTowerDefense.EnemyType enterpriseClient;
-    VibeTowerDefense.EnemyType[] personas;
+    EnemyType powerUser;
+    EnemyType hackerUser;
+    EnemyType enterpriseClient;
+    EnemyType[] personas;
 
     // ---------- Business state ----------
     int money, users;
@@ -56,9 +56,9 @@ public partial class VibeTowerDefense : MonoBehaviour {
     int defendedThisWave;
     int launchBy;
     bool finalBossLeaked;
-    VibeTowerDefense.AppState app;
-    VibeTowerDefense.Mission[] missions;
-    VibeTowerDefense.Mission curMission;
+    AppState app;
+    Mission[] missions;
+    Mission curMission;
     int selMission;
 
     // ---------- Settings ----------
@@ -96,19 +96,19 @@ public partial class VibeTowerDefense : MonoBehaviour {
     int milestoneOverdue;
     int milestoneScore;
 
-    VibeTowerDefense.Strat[] strats;
-    VibeTowerDefense.Feature[] features;
+    Strat[] strats;
+    Feature[] features;
     bool backlogOpen;
 
     bool endless;
-    VibeTowerDefense.Mission endlessMission;
+    Mission endlessMission;
 
     // ---------- Contract board ----------
     int contractsDone;
     int contractSeq;
     int deployedApps;
-    VibeTowerDefense.Contract crContract;
-    VibeTowerDefense.CTask crNewTask;
+    Contract crContract;
+    CTask crNewTask;
     float crTimer;
     Rect crRect;
     Vector2 boardScroll;
@@ -185,14 +185,14 @@ public partial class VibeTowerDefense : MonoBehaviour {
     float depRot;
     bool powerOutageNext;
     float outageTimer;
-    VibeTowerDefense.PeakCategory peakCat; int peakSurge, peakUserBoost;
+    PeakCategory peakCat; int peakSurge, peakUserBoost;
     bool peakHitThisWave;
 
     Tower selectedTower;
     int buyLevel;
     Rect panelRect;
     Rect prepActionsRect;
-    VibeTowerDefense.Phase phase;
+    Phase phase;
     float spawnTimer, spawnInterval, sprintTimer;
     bool paused, gameOver, won;
     Rect playRect;
@@ -207,8 +207,8 @@ public partial class VibeTowerDefense : MonoBehaviour {
     const float SKILL_GAP_MUL = 0.55f;
     float sprintWorked;
     const float AGENT_DEV = 0.5f;
-    VibeTowerDefense.Tower placingAgentFor;
-    VibeTowerDefense.Tower movingTower;
+    Tower placingAgentFor;
+    Tower movingTower;
     const int MAX_SKILL = 3;
     const float NIGHT_FACTOR = 1.18f;
     const float COURSE_CAT_BONUS = 0.05f;
@@ -483,7 +483,7 @@ const float RARE_BUG_BASE = 0.04f;
 
     // ---------- Virtual canvas ----------
     void ComputeCanvas() {
-        bool touchPlaying = touchUI && app == VibeTowerDefense.AppState.Playing;
+        bool touchPlaying = touchUI && app == AppState.Playing;
         float baseHeight = touchPlaying ? 700f : 720f;
         // Fits a virtual canvas of 720 px high (700 on touch during play) or 1200 px wide,
         // whichever scale is smaller. For example, a 1920x1080 screen gives min(1.5, 1.6) = 1.5,
@@ -537,7 +537,7 @@ const float RARE_BUG_BASE = 0.04f;
         // The endless mission is built here rather than in BuildMissions. startUsers is 0 and the
         // waves and breach limit are very large, so play continues until another end condition is
         // met.
-        endlessMission = new VibeTowerDefense.Mission {
+        endlessMission = new Mission {
             name = "Your Agency", tag = "software house",
             blurb = "Run a dev agency: take client contracts, ship them, get paid. Survive as long as you can.",
             theme = new Color(0.3f, 0.78f, 0.92f), hpMult = 1f, churnMult = 1f, waves = 99999,
@@ -561,6 +561,6 @@ const float RARE_BUG_BASE = 0.04f;
             }
         }
         // Every run starts at the menu, regardless of any state left from a previous session.
-        app = VibeTowerDefense.AppState.Menu;
+        app = AppState.Menu;
     }
 }
