@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 // Vibe Coding Tower Defense — Startup edition (Unity C# version).
-// Overhaul v2: Jira/Scrum sprints, infra & security, compute-powered AI towers, phases.
+// Jira/Scrum sprints, infra & security, compute-powered AI towers, phases.
 public partial class VibeTowerDefense : MonoBehaviour {
 
     // ---------------- Backlog (next feature to work) ----------------

@@ -76,10 +76,10 @@ public partial class VibeTowerDefense : MonoBehaviour {
     void UpdateTowers(float dt)
     {
         shootSndCd -= dt;
-        researchPower = 0f; // S10 R&D
+        researchPower = 0f; // R&D
         if (phase != Phase.Setup) sprintWorked += dt; // sprint compute% denominator (Mission Stakes)
 
-        // If the human position an agent was seated at is fired, the agent quits (S5 #12).
+        // If the human position an agent was seated at is fired, the agent quits.
         for (int i = towers.Count - 1; i >= 0; i--)
         {
             Tower a = towers[i];
@@ -112,7 +112,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                 continue;
             if (t.isAgent)
             {
-                researchPower += 1.3f * DevSkill(t) * 0.5f; // S10 R&D: AI agents count half an engineer
+                researchPower += 1.3f * DevSkill(t) * 0.5f; // R&D: AI agents count half an engineer
                 if (phase != Phase.Setup) t.utilOnline += dt;
                 continue;
             }
@@ -132,7 +132,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                 float d = Vector2.Distance(t.pos, e.pos);
                 if (d <= rng && d < best) { best = d; target = e; }
             }
-            // S10 R&D: an idle staffed tower publishes research (no combat power); AI agents publish more
+            // R&D: an idle staffed tower publishes research (no combat power); AI agents publish more
             researchPower += (target == null ? 1.3f : 0f) * DevSkill(t) * (1 + t.agentCount);
             t.fighting = target != null;
             if (t.fighting && phase != Phase.Setup) t.utilFight += dt; // overclock wear counts fighting sprints only
@@ -153,7 +153,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                     else llmUse += Mathf.RoundToInt(AiNeed(t) * ReasonTokMul[aiReason]); // on-demand tokens
                 }
                 if (perkTimer > 0f) rate *= 1.5f;
-                if (benefitsTeam > 0) rate *= 1f + 0.12f * benefitsTeam;     // S7 retention
+                if (benefitsTeam > 0) rate *= 1f + 0.12f * benefitsTeam;     // retention
                 if (posOff) rate *= 0.62f;
                 if (t.agentCount > 0) rate *= 1f + 0.35f * t.agentCount;     // AI swarm: +35% per agent
                 rate *= morale;                                           // team morale
@@ -267,7 +267,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         DrawPath();
         float gb = gridOrigin.y + ROWS * cell + 1f;
         float gBot = viewHeight - BOTTOM;
-        if (gBot > gb + 1f) { float v0 = 1f - gBot / viewHeight, v1 = 1f - gb / viewHeight; GUI.DrawTextureWithTexCoords(new Rect(0, gb, viewWidth, gBot - gb), grad, new Rect(0, v0, 1f, v1 - v0)); } // gentle green gradient (picture-matching)
+        if (gBot > gb + 1f) { float v0 = 1f - gBot / viewHeight, v1 = 1f - gb / viewHeight; GUI.DrawTextureWithTexCoords(new Rect(0, gb, viewWidth, gBot - gb), grad, new Rect(0, v0, 1f, v1 - v0)); } // gentle green gradient
         HandleInput();
         DrawHoverPreview();
         DrawSpawnAndExit();
@@ -334,7 +334,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         {
             float pw = 262f;
             float ph = selectedTower.isAgent ? 178 : (isPE ? (Is247() ? 386 : 356) : (Is247() ? 350 : 320)); // +36 for the L2/L3 PE branch pick
-            if (!selectedTower.isAgent && (selectedTower.Kind.badge == "PE" || selectedTower.Kind.badge == "VIBE")) ph += 50; // + ML-2 knowledge-switch row
+            if (!selectedTower.isAgent && (selectedTower.Kind.badge == "PE" || selectedTower.Kind.badge == "VIBE")) ph += 50; // + the role-note row
             Vector2 c = CellCenter(selectedTower.cell);
             float px = c.x + cell * 0.7f;
             // The panel sits to the right of the person and flips left if it would overflow. On
@@ -443,13 +443,13 @@ public partial class VibeTowerDefense : MonoBehaviour {
         if (!playRect.Contains(e.mousePosition)) { selectedTower = null; return; }
         Vector2Int hc = ScreenToCell(e.mousePosition);
         if (!InGrid(hc)) { if (e.button == 1) { placingAgentFor = null; movingTower = null; } return; }
-        if (placingAgentFor != null) // S5: clicking a cell seats the AI agent
+        if (placingAgentFor != null) // clicking a cell seats the AI agent
         {
             if (e.button == 1) { placingAgentFor = null; e.Use(); return; }
             if (e.button == 0 && towers.Contains(placingAgentFor))
             {
                 int agCost = Dom(100);
-                // D1 capacity: an AI agent occupies a GPU, so it can only be hosted up to the compute you own
+                // An AI agent occupies a GPU, so it can only be hosted up to the compute you own
                 if (GpuFree() < AGENT_GPU) { SetToast("No free GPU (" + ComputeUsed() + "/" + computeCapacity + ") — an AI agent runs on GPU. Buy GPU in Server/Infra first."); placingAgentFor = null; e.Use(); return; }
                 if (AgentsOf(placingAgentFor) < AgentCap(placingAgentFor) && money >= agCost && !pathSet.Contains(hc) && !occupied.Contains(hc))
                 { money -= agCost; SpawnAgentAt(placingAgentFor, hc); placingAgentFor = null; e.Use(); return; } // seat it here (half its work)

@@ -10,7 +10,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
 
 
     float SalesFactor() {
-        // industry & size pay (GDD §2.5): a bank/health contract closes bigger than a vanity niche
+        // industry & size pay: a bank/health contract closes bigger than a vanity niche
         switch (curMission.tag) {
             // Any tag not listed, including an empty one, falls to the 0.6 default.
             case "banking": case "government": case "health": case "telco": case "AI SaaS": case "aerospace": return 2.3f;

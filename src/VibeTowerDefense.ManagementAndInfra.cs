@@ -228,7 +228,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         activeContracts.Add(ic);
         SetToast("Scheduled " + PracName[p] + " — your " + RoleName(role) + " will work it this sprint.");
     }
-    // Run when the practice's internal contract completes (via internalEffect → ApplyInternalEffect).
+    // Run when the practice's internal contract completes (via internalEffect in DeliverContract).
     private void ApplyPractice(int p) {
         int cat = PracCat[p];
         if (p == 6) {                                                     // refactor — sheds tech-debt, adds stability and maintainability

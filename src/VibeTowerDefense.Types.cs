@@ -31,7 +31,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         public string specialty = "";
         public float trainLeft;
         public bool wasTraining;
-        // persona (S4 hiring gamble)
+        // persona (hiring gamble)
         public int aiPersona;
         public int wantBenefit = -1;              // benefit index wanted, -1 = none
         public bool prefersHandsOn, gritty;

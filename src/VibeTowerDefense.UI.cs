@@ -242,7 +242,7 @@ DrawLabel(new Rect(x, y + 24f, cw, 18f), "DMG " + t.damage + "    RNG " + t.rang
 // at the selected level.
 DrawLabel(new Rect(x, y + 44f, cw, 18f), freeRoster.Contains(t.badge) ? "FREE · " + LvlName[freeHireLevel] + " · salary " + MnyAbs(DisplayWageType(t, freeHireLevel)) + "/yr" : "Hire " + LvlName[buyLevel] + " " + FormatMoney(BuyCost(t, buyLevel)) + " · salary " + MnyAbs(DisplayWageType(t, buyLevel)) + "/yr · hire " + HireTimeFor(t, buyLevel).ToString("0.0") + "s", new Color(0.98f, 0.75f, 0.5f), 11, FontStyle.Bold, TextAnchor.MiddleLeft);
 DrawLabel(new Rect(x, y + 64f, cw, 18f), t.desc, new Color(0.7f, 0.72f, 0.8f), 12, FontStyle.Italic, TextAnchor.MiddleLeft);
-// Hiring read (S4) — an interview signal.
+// Hiring read — an interview signal.
 if (S4HiringGamble())
 {
     if (freeRoster.Contains(t.badge))
