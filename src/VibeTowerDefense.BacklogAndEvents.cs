@@ -47,7 +47,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
     }
 
     // Hiring gamble: open in endless mode or from mission 4 on.
-    bool S4HiringGamble() { return endless || selMission >= 4; }
+    bool HiringGamble() { return endless || selMission >= 4; }
 
     // Interview band per role badge: established roles tight, others wider.
     float InterviewBand(string badge) {

@@ -99,9 +99,9 @@ public partial class VibeTowerDefense : MonoBehaviour {
         aiThrottle = (used > computeCapacity && used > 0) ? (float)computeCapacity / used : 1f;
         bool posOff = Is247() && isNight && nightShift == 0 && phase != Phase.Setup;
         float morale = TeamMoraleMult();
-        // bh sums (level - 1) over fully hired staff at level 2 or higher. Levels 2 and 3 give 1 +
+        // seniorBoost sums (level - 1) over fully hired staff at level 2 or higher. Levels 2 and 3 give 1 +
         // 2 = 3. It raises kill XP only for level-1 staff.
-        int bh = 0; foreach (var t in towers) if (t.hireLeft <= 0 && t.level >= 2) bh += (t.level - 1);
+        int seniorBoost = 0; foreach (var t in towers) if (t.hireLeft <= 0 && t.level >= 2) seniorBoost += (t.level - 1);
         foreach (var t in towers)
         {
             // Position and the fighting flag are reset before any early continue, so absent or
@@ -162,20 +162,20 @@ public partial class VibeTowerDefense : MonoBehaviour {
                 rate *= MgmtFire();                                       // PgM priority feature (e.g. Stock Buybacks)
                 // Example: a rate of 2 gives a 0.5 s cooldown. Any negative leftover is dropped.
                 t.Cooldown = 1f / rate;
-                shots.Add(new Shot { src = t, Target2 = target, to = target.pos, life = 0.12f, maxLife = 0.12f, color = t.Kind.color });
+                shots.Add(new Shot { src = t, target = target, to = target.pos, life = 0.12f, maxLife = 0.12f, color = t.Kind.color });
                 if (shootSndCd <= 0f) { Play(sndShoot, 0.16f); shootSndCd = 0.05f; }
                 float dmg = TDamage(t) * (aiTw ? aiThrottle : 1f);
-                float kmul = 1f + (t.level < 2 ? bh * 0.25f : 0f);
+                float kmul = 1f + (t.level < 2 ? seniorBoost * 0.25f : 0f);
                 if (t.Kind.splash)
                 {
                     float sr = t.Kind.splashR * cell;
-                    // wa is read before Damage so XP is given only for a kill made by this shot.
+                    // wasAlive is read before Damage so XP is given only for a kill made by this shot.
                     // Level 3 earns no more XP.
-                    foreach (var e in enemies) if (e.alive && Vector2.Distance(target.pos, e.pos) <= sr) { bool wa = e.alive; Damage(e, dmg * CatBonus(t, e) * RoleDmgMult(t, e)); if (wa && !e.alive && t.level < MAX_LEVEL) t.xp += KillXp(e) * kmul; }
+                    foreach (var e in enemies) if (e.alive && Vector2.Distance(target.pos, e.pos) <= sr) { bool wasAlive = e.alive; Damage(e, dmg * CatBonus(t, e) * RoleDmgMult(t, e)); if (wasAlive && !e.alive && t.level < MAX_LEVEL) t.xp += KillXp(e) * kmul; }
                 }
                 else
                 {
-                    bool wa = target.alive; Damage(target, dmg * CatBonus(t, target) * RoleDmgMult(t, target)); if (wa && !target.alive && t.level < MAX_LEVEL) t.xp += KillXp(target) * kmul;
+                    bool wasAlive = target.alive; Damage(target, dmg * CatBonus(t, target) * RoleDmgMult(t, target)); if (wasAlive && !target.alive && t.level < MAX_LEVEL) t.xp += KillXp(target) * kmul;
                 }
                 // Specials need level 2, an expired cooldown and a 45% roll, and they set a 6 s
                 // cooldown. At level 3 a special also chains.
@@ -190,7 +190,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                     // The chain takes the nearest other live bug within 1.5 cells of the
                     // target and deals half damage.
                     foreach (var e in enemies) if (e.alive && e != target) { float d = Vector2.Distance(target.pos, e.pos); if (d <= 1.5f * cell && d < bd) { bd = d; chained = e; } }
-                    if (chained != null) { bool wa = chained.alive; Damage(chained, dmg * 0.5f); if (wa && !chained.alive && t.level < MAX_LEVEL) t.xp += KillXp(chained) * kmul; if (doSlow && chained.alive) chained.slowTimer = 1.6f; shots.Add(new Shot { src = t, Target2 = chained, to = chained.pos, life = 0.1f, maxLife = 0.1f, color = t.Kind.color }); }
+                    if (chained != null) { bool wasAlive = chained.alive; Damage(chained, dmg * 0.5f); if (wasAlive && !chained.alive && t.level < MAX_LEVEL) t.xp += KillXp(chained) * kmul; if (doSlow && chained.alive) chained.slowTimer = 1.6f; shots.Add(new Shot { src = t, target = chained, to = chained.pos, life = 0.1f, maxLife = 0.1f, color = t.Kind.color }); }
                 }
                 if (t.Kind == vibeCoder && UnityEngine.Random.value < 0.05f)
                 {
@@ -291,7 +291,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         DrawStartCountdown();  // first launch only: centered 3-2-1 start button
         DrawMissionStakes();   // in-world stakes + sprint compute bar above Hire Board
         DrawOpenTasksButton();
-        DrawNewsletter();
+        DrawBacklog();
         DrawChangeRequest();
         DrawPalette();
         DrawPrepActions();
@@ -413,7 +413,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         }
         if (backlogOpen)
         {
-            if (!newsletterRect.Contains(e.mousePosition)) { backlogOpen = false; e.Use(); }
+            if (!backlogRect.Contains(e.mousePosition)) { backlogOpen = false; e.Use(); }
             return; // the open board captures clicks (scroll/tabs inside; off-card closes)
         }
         if (introOpen) { if (e.button == 1) { selectedTower = null; placingAgentFor = null; } return; } // full-screen intro: left-click passes through to the scene
@@ -431,7 +431,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
         if (depPanelOpen && depPanelRect.Contains(e.mousePosition)) return;
         if (legalPanelOpen && legalPanelRect.Contains(e.mousePosition)) return;
         if (rolloutPanelOpen && rolloutPanelRect.Contains(e.mousePosition)) return;
-        if (backlogOpen && newsletterRect.Contains(e.mousePosition)) return;
+        if (backlogOpen && backlogRect.Contains(e.mousePosition)) return;
         if (crContract != null && crRect.Contains(e.mousePosition)) return; // the CR banner owns its buttons; clicks that miss shouldn't drop selections
         if (appPanelOpen || pipelinePanelOpen || depPanelOpen || legalPanelOpen || rolloutPanelOpen)
         {

@@ -263,8 +263,8 @@ public partial class VibeTowerDefense : MonoBehaviour {
         // full.
         money += c.reward; lastRevenue += c.reward;
         // chance a happy client signs an SLA (clean sprint and reputation help)
-        float complexity = 0.55f + (leaksThisWave == 0 ? 0.2f : 0f) + popularity / 100f * 0.25f;
-        if (Random.value < Mathf.Clamp01(complexity)) {
+        float slaChance = 0.55f + (leaksThisWave == 0 ? 0.2f : 0f) + popularity / 100f * 0.25f;
+        if (Random.value < Mathf.Clamp01(slaChance)) {
             c.sla = true; liveContracts.Add(c);   // earns ongoing SLA revenue once the app is deployed AND used
             SetToast("Delivered & deployed " + c.name + "! +$" + c.reward + " — happy client signs SLA: +$" + c.slaRevenue + "/sprint");
             return;

@@ -51,7 +51,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
             Vector2 start = (s.src != null) ? CellCenter(s.src.cell) : s.to;
             // Follows the target while it lives; once it dies the shot finishes at the stored end
             // point.
-            Vector2 endp = (s.Target2 != null && s.Target2.alive) ? s.Target2.pos : s.to;
+            Vector2 endp = (s.target != null && s.target.alive) ? s.target.pos : s.to;
             // prog runs 0 to 1 as life drains; fade runs the other way.
             float prog = 1f - (s.life / s.maxLife), fade = s.life / s.maxLife;
             Vector2 head = Vector2.Lerp(start, endp, prog);
@@ -141,8 +141,8 @@ public partial class VibeTowerDefense : MonoBehaviour {
         // Font size shrinks with title length and is clamped to 13..19. For 20 chars, 236/10.8
         // gives 21, clamped to 19. For 40 chars, 236/21.6 gives 10, clamped to 13. Max(1, ...)
         // keeps an empty title from dividing by zero.
-        int mid_f = Mathf.Clamp(Mathf.FloorToInt(236f / Mathf.Max(1, mtxt.Length * 0.54f)), 13, 19);
-        DrawLabel(new Rect(18, 0, 250, TOP), mtxt, new Color(0.86f, 0.78f, 1f), mid_f, FontStyle.Bold, TextAnchor.MiddleLeft);
+        int titleSize = Mathf.Clamp(Mathf.FloorToInt(236f / Mathf.Max(1, mtxt.Length * 0.54f)), 13, 19);
+        DrawLabel(new Rect(18, 0, 250, TOP), mtxt, new Color(0.86f, 0.78f, 1f), titleSize, FontStyle.Bold, TextAnchor.MiddleLeft);
 
         DrawDisc(new Vector2(286, mid), 8, new Color(1f, 0.82f, 0.3f));
         Rect moneyR = new Rect(300, 0, 150, TOP);

@@ -148,9 +148,9 @@ public partial class VibeTowerDefense : MonoBehaviour
             if (parentIdx >= 0 && parentIdx < towers.Count) towers[i].parent = towers[parentIdx];
         }
 
-        foreach (SContract sc in save.board) contractBoard.Add(FromS(sc));
-        foreach (SContract sc in save.active) activeContracts.Add(FromS(sc));
-        foreach (SContract sc in save.live) liveContracts.Add(FromS(sc));
+        foreach (SContract sc in save.board) contractBoard.Add(FromSerial(sc));
+        foreach (SContract sc in save.active) activeContracts.Add(FromSerial(sc));
+        foreach (SContract sc in save.live) liveContracts.Add(FromSerial(sc));
         foreach (int idx in save.deployedFeatures) deployedFeatures.Add(features[Mathf.Clamp(idx, 0, features.Length - 1)]);
 
         for (int i = 0; i < save.activeFeat.Count; i++)

@@ -15,7 +15,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         int alive = AliveCount();
         int tasks = activeTasks.Count;
         foreach (Contract c in activeContracts) if (c.internalEffect == "") tasks++;
-        int trainingNow = 0, awayNow = 0, countable = 0;
+        int trainedNow = 0, awayNow = 0, countable = 0;
         foreach (Tower m in towers)
             if (!m.isAgent && m.hireLeft <= 0f)
             {
@@ -23,15 +23,15 @@ public partial class VibeTowerDefense : MonoBehaviour
                 else
                 {
                     countable++;
-                    // Despite the name, this counts present staff whose training is finished,
-                    // which is the number that sprintLoad is measured against.
-                    if (m.trainLeft <= 0f) trainingNow++;
+                    // This counts present staff whose training is finished, which is the
+                    // number that sprintLoad is measured against.
+                    if (m.trainLeft <= 0f) trainedNow++;
                 }
             }
         // Load counts tasks beyond the staff who are free to work, never below zero. With at least
         // one such dev the divisor is at least 1, so 5 tasks and 2 free devs give a load of 3,
         // which drains 0.15 mood per second during sprints.
-        float sprintLoad = Mathf.Max(0, tasks - Mathf.Max(1, trainingNow));
+        float sprintLoad = Mathf.Max(0, tasks - Mathf.Max(1, trainedNow));
         // Drag grows with the share of the team that is away. With nobody countable it is zero,
         // which also avoids a division by zero.
         float teamDrag = countable > 0 ? MORALE_AWAY_DRAG * awayNow / countable : 0f;
@@ -623,7 +623,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         return sc;
     }
 
-    Contract FromS(SContract s)
+    Contract FromSerial(SContract s)
     {
         Contract c = new Contract
         {

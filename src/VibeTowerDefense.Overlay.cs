@@ -231,10 +231,10 @@ public partial class VibeTowerDefense
         // Only the first 10 towers are shown, spaced 42px apart.
         for (int i = 0; i < tn; i++)
         {
-            var tw = towers[i]; float base_x = viewWidth * 0.30f + i * 42f; float base_y = viewHeight * 0.80f;
+            var tw = towers[i]; float baseX = viewWidth * 0.30f + i * 42f; float baseY = viewHeight * 0.80f;
             float tx, ty;
-            if (win) { tx = base_x; ty = base_y - Mathf.Abs(Mathf.Sin(t * 4f + i)) * 16f; }
-            else { tx = base_x + e * e * 260f; ty = base_y; }
+            if (win) { tx = baseX; ty = baseY - Mathf.Abs(Mathf.Sin(t * 4f + i)) * 16f; }
+            else { tx = baseX + e * e * 260f; ty = baseY; }
             // Fading at 1.1× speed makes towers invisible by e ≈ 0.91, before the scene ends.
             float al = win ? 1f : Mathf.Clamp01(1f - e * 1.1f);
             DrawDisc(new Vector2(tx, ty), 9f, new Color(tw.Kind.color.r, tw.Kind.color.g, tw.Kind.color.b, al));
@@ -309,24 +309,24 @@ public partial class VibeTowerDefense
         int active = Mathf.Min(routes.Count, ActivePaths());
         for (int pi = 0; pi < routes.Count; pi++)
         {
-            var route = routes[pi]; var pw = route.pts;
+            var route = routes[pi]; var pts = route.pts;
             // A route needs at least two points to form a segment. Shorter ones are skipped.
-            if (pw == null || pw.Length < 2) continue;
+            if (pts == null || pts.Length < 2) continue;
             if (pi >= active)
             {
-                var lock2 = new Color(0.34f, 0.4f, 0.52f, 0.22f); var lockEdge = new Color(0.45f, 0.55f, 0.70f, 0.30f);
-                for (int i = 0; i < pw.Length - 1; i++) { DrawLine(pw[i], pw[i + 1], cell * 0.86f, lock2); DrawDisc(pw[i], cell * 0.43f, lock2); }
-                DrawDisc(pw[pw.Length - 1], cell * 0.43f, lock2);
-                var depth = new Color(0.95f, 0.72f, 0.25f, 0.32f);
+                var lockFill = new Color(0.34f, 0.4f, 0.52f, 0.22f); var lockEdge = new Color(0.45f, 0.55f, 0.70f, 0.30f);
+                for (int i = 0; i < pts.Length - 1; i++) { DrawLine(pts[i], pts[i + 1], cell * 0.86f, lockFill); DrawDisc(pts[i], cell * 0.43f, lockFill); }
+                DrawDisc(pts[pts.Length - 1], cell * 0.43f, lockFill);
+                var dash = new Color(0.95f, 0.72f, 0.25f, 0.32f);
                 // The route is split into 0.55-cell pieces, and only every other piece is drawn,
                 // which makes the dashes. n is at least 1, so a short route still gets one dash.
                 float seg = cell * 0.55f; int n = Mathf.Max(1, (int)(route.total / seg));
-                for (int i = 0; i < n; i += 2) { Vector2 a = PointAlongIdx(pi, i * seg), bnd = PointAlongIdx(pi, Mathf.Min(route.total, (i + 1) * seg)); DrawLine(a, bnd, cell * 0.1f, depth); }
+                for (int i = 0; i < n; i += 2) { Vector2 a = PointAlongIdx(pi, i * seg), bnd = PointAlongIdx(pi, Mathf.Min(route.total, (i + 1) * seg)); DrawLine(a, bnd, cell * 0.1f, dash); }
                 // Route index 0 is phase 1, so a locked route shows the phase number one above its
                 // index.
                 int phase = pi + 1;
-                Vector2 o = pw[0]; var eye = lockEdge;
-                DrawDisc(o, cell * 0.20f, new Color(0.10f, 0.12f, 0.18f, 0.85f)); DrawRing(o, cell * 0.20f, eye);
+                Vector2 o = pts[0];
+                DrawDisc(o, cell * 0.20f, new Color(0.10f, 0.12f, 0.18f, 0.85f)); DrawRing(o, cell * 0.20f, lockEdge);
                 DrawLabel(new Rect(o.x - cell * 1.4f, o.y - cell * 0.18f, cell * 2.8f, cell * 0.36f), "🔒 opens phase " + phase, new Color(0.78f, 0.84f, 0.95f, 0.9f), Mathf.RoundToInt(cell * 0.16f), FontStyle.Bold, TextAnchor.MiddleCenter);
                 continue;
             }
@@ -338,12 +338,12 @@ public partial class VibeTowerDefense
                 float w = pass == 0 ? cell * 0.98f : pass == 1 ? cell * 0.76f : cell * 0.6f;
                 var col = pass == 0 ? tube : pass == 1 ? glow : casing;
                 // Discs at each joint fill the wedge gaps left where two rotated segments meet.
-                for (int i = 0; i < pw.Length - 1; i++) { DrawLine(pw[i], pw[i + 1], w, col); DrawDisc(pw[i], w / 2f, col); }
-                DrawDisc(pw[pw.Length - 1], w / 2f, col);
+                for (int i = 0; i < pts.Length - 1; i++) { DrawLine(pts[i], pts[i + 1], w, col); DrawDisc(pts[i], w / 2f, col); }
+                DrawDisc(pts[pts.Length - 1], w / 2f, col);
             }
             // One pulse is placed per 1.7 cells of route, with at least one.
-            float along = cell * 1.7f; int L = Mathf.Max(1, (int)(route.total / along));
-            for (int i = 0; i < L; i++)
+            float along = cell * 1.7f; int pulses = Mathf.Max(1, (int)(route.total / along));
+            for (int i = 0; i < pulses; i++)
             {
                 // Max(1, total) keeps the modulo away from a zero divisor on a zero-length route.
                 // Pulses wrap back to the route start.

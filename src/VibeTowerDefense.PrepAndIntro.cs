@@ -153,11 +153,11 @@ public partial class VibeTowerDefense : MonoBehaviour
     {
         // The stakes panel is hidden in endless mode, and also once the run is over or won.
         if (app != AppState.Playing || gameOver || won || endless) return;
-        float pw = 300f, pw2 = 152f;                         // palette height offset; panel width
-        float px = viewWidth - pw2 - 6f, py = TOP + 6f + pw + 10f;  // just below the tower palette on the right edge
+        float paletteH = 300f, pw = 152f;                         // palette height offset; panel width
+        float px = viewWidth - pw - 6f, py = TOP + 6f + paletteH + 10f;  // just below the tower palette on the right edge
         // The panel is taller on multi-path missions to make room for the phase line at y+74.
         float ph = pathCount > 1 ? 94 : 76;
-        var panel = new Rect(px, py, pw2, ph);
+        var panel = new Rect(px, py, pw, ph);
         float pulse = 0.5f + 0.5f * Mathf.Sin(Time.time * 3f);
         bool prot = ProtectDomain();
         // In protect domains the colour follows popPct: above 50 is green, above 20 is amber,

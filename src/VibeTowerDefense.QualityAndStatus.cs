@@ -22,7 +22,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         DrawLabel(new Rect(px + 16, py + 9, pw - 60, 24), "QUALITY / TESTS — engineering hygiene", Color.white, 17, FontStyle.Bold);
         DrawLabel(new Rect(px + 16, py + 33, pw - 32, 16), "Each practice needs its specialist & is worked like a task. It kills a bug category — but coverage rots, so repeat it.", new Color(0.68f, 0.73f, 0.85f), 11);
         // Velocity is read once per frame and shared by every row's sprint estimate.
-        float team = TeamVelocity();
+        float velocity = TeamVelocity();
         // Closing takes effect next frame; the rows still draw for the rest of this one.
         if (GUI.Button(new Rect(panel.xMax - 30, py + 8, 22, 22), "x")) qualityPanelOpen = false;
         for (int i = 0; i < n; i++)
@@ -52,11 +52,11 @@ public partial class VibeTowerDefense : MonoBehaviour
             string eff = c >= 0 ? "~" + Mathf.RoundToInt(cov * 0.7f) + "% fewer " + CatName((PeakCategory)c) + " bugs" : "fewer bugs everywhere + bus factor";
             DrawLabel(new Rect(row.x + 322, ry + 18, 250, 14), (c >= 0 ? "cover " + cov.ToString("0") + "%  ·  " : "") + eff, new Color(0.72f, 0.86f, 0.95f), 10);
             // workload: how many sprints this practice would take
-            int weeks = team <= 0.01f ? 0 : Mathf.Max(1, Mathf.CeilToInt(PracEffort(i) / team));
+            int sprints = velocity <= 0.01f ? 0 : Mathf.Max(1, Mathf.CeilToInt(PracEffort(i) / velocity));
             // Zero sprints means team velocity is at or below 0.01 and shows "no devs!". Otherwise
             // effort is divided by velocity, rounded up and floored at 1. For example, effort 10
             // with velocity 3 gives ceil(3.33) = 4 sprints.
-            DrawLabel(new Rect(row.x + 322, ry + 30, 250, 12), "needs " + RoleName(role) + "  ·  ~" + (weeks == 0 ? "no devs!" : weeks + " sprint" + (weeks > 1 ? "s" : "")), has ? new Color(0.6f, 0.85f, 0.7f) : new Color(0.95f, 0.6f, 0.55f), 10, FontStyle.Bold);
+            DrawLabel(new Rect(row.x + 322, ry + 30, 250, 12), "needs " + RoleName(role) + "  ·  ~" + (sprints == 0 ? "no devs!" : sprints + " sprint" + (sprints > 1 ? "s" : "")), has ? new Color(0.6f, 0.85f, 0.7f) : new Color(0.95f, 0.6f, 0.55f), 10, FontStyle.Bold);
             Rect act = new Rect(row.xMax - 104, ry + 8, 94, 26);
             // Scheduled rows show a label in place of the button and skip the rest of the row.
             if (sched) { DrawLabel(act, "ON THE BOARD", new Color(0.55f, 0.9f, 0.95f), 11, FontStyle.Bold, TextAnchor.MiddleCenter); continue; }

@@ -163,11 +163,11 @@ public partial class VibeTowerDefense : MonoBehaviour
         // it.
         Color bc = lim >= 999 ? new Color(0.6f, 0.85f, 0.65f) : (breaches >= lim ? new Color(0.97f, 0.4f, 0.4f) : (breaches >= lim - 1 ? new Color(0.97f, 0.7f, 0.4f) : new Color(0.72f, 0.85f, 0.95f)));
         DrawLabel(new Rect(x + 14, y + 54, w - 28, 15), lim >= 999 ? ("Breaches so far: " + breaches + "  (no hard limit on this domain)") : ("Breaches: " + breaches + " / " + lim + " allowed before regulator SHUTDOWN"), bc, 12, FontStyle.Bold);
-        float cat = ComplianceCatch(); bool compliant = FullyCompliant();
+        float catchRate = ComplianceCatch(); bool compliant = FullyCompliant();
         DrawLabel(new Rect(x + 14, y + 76, 150, 14), "Incident catch rate", new Color(0.8f, 0.85f, 0.95f), 11, FontStyle.Bold);
         var bar = new Rect(x + 150, y + 78, 180, 10); DrawRect(bar, new Color(0, 0, 0, 0.35f));
-        DrawRect(new Rect(bar.x, bar.y, bar.width * cat, 10), compliant ? new Color(0.4f, 0.95f, 0.5f) : new Color(0.6f, 0.78f, 0.95f));
-        DrawLabel(new Rect(bar.xMax + 8, y + 76, 130, 14), Mathf.RoundToInt(cat * 100) + "% caught internally", new Color(0.8f, 0.85f, 0.9f), 10, FontStyle.Bold);
+        DrawRect(new Rect(bar.x, bar.y, bar.width * catchRate, 10), compliant ? new Color(0.4f, 0.95f, 0.5f) : new Color(0.6f, 0.78f, 0.95f));
+        DrawLabel(new Rect(bar.xMax + 8, y + 76, 130, 14), Mathf.RoundToInt(catchRate * 100) + "% caught internally", new Color(0.8f, 0.85f, 0.9f), 10, FontStyle.Bold);
 
         // Only non-agent towers with the SEC badge count toward compliance.
         int sec = 0; foreach (var t in towers) if (!t.isAgent && t.Kind.badge == "SEC") sec++;
@@ -231,14 +231,14 @@ public partial class VibeTowerDefense : MonoBehaviour
         // Rolls back half the live regressions, rounded with Mathf.RoundToInt's
         // round-half-to-even: 1 live gives 0, 3 give 2, 5 give 2. The spawn queue is purged of
         // every queued one regardless.
-        int flag = Mathf.RoundToInt(active * 0.5f);
+        int quota = Mathf.RoundToInt(active * 0.5f);
         int rolled = 0;
         foreach (var e in enemies)
         {
             // The quota is spent on the earliest matching entries in the enemies list.
-            if (flag <= 0) break;
+            if (quota <= 0) break;
             if (!e.alive) continue;
-            if (e.kind == infLoop || e.kind == race) { e.alive = false; flag--; rolled++; }
+            if (e.kind == infLoop || e.kind == race) { e.alive = false; quota--; rolled++; }
         }
         // also pull the same tags still waiting in the spawn queue
         spawnQueue.RemoveAll(x => x == infLoop || x == race);

@@ -31,11 +31,11 @@ public partial class VibeTowerDefense : MonoBehaviour
             bool act = rolloutTier == t;
             // Endless mode ignores mission unlocks. Otherwise tier t stays locked until selMission
             // reaches RolloutUnlock(t).
-            bool lock_ = !endless && selMission < RolloutUnlock(t);
+            bool locked = !endless && selMission < RolloutUnlock(t);
             Rect row = new Rect(x + 12f, ry, w - 24f, 44f);
-            DrawRect(row, act ? new Color(accent.r, accent.g, accent.b, 0.22f) : new Color(1f, 1f, 1f, lock_ ? 0.02f : 0.05f));
+            DrawRect(row, act ? new Color(accent.r, accent.g, accent.b, 0.22f) : new Color(1f, 1f, 1f, locked ? 0.02f : 0.05f));
             DrawOutline(row, act ? accent : new Color(1f, 1f, 1f, 0.12f), act ? 2 : 1);
-            DrawLabel(new Rect(row.x + 10f, ry + 3f, w - 150f, 18f), RolloutName(t), lock_ ? new Color(0.55f, 0.57f, 0.64f) : Color.white, 13, FontStyle.Bold, TextAnchor.MiddleLeft);
+            DrawLabel(new Rect(row.x + 10f, ry + 3f, w - 150f, 18f), RolloutName(t), locked ? new Color(0.55f, 0.57f, 0.64f) : Color.white, 13, FontStyle.Bold, TextAnchor.MiddleLeft);
             DrawLabel(new Rect(row.x + 10f, ry + 20f, w - 150f, 13f), desc[t], new Color(0.7f, 0.74f, 0.84f));
             // Upkeep base comes from {0, 12, 28} indexed by tier, then is scaled by InfraScale,
             // rounded, and passed through Dom. For example, tier 2 with InfraScale 1.5 gives 42
@@ -49,7 +49,7 @@ public partial class VibeTowerDefense : MonoBehaviour
             {
                 DrawLabel(bb, "ACTIVE", accent, 13, FontStyle.Bold, TextAnchor.MiddleCenter);
             }
-            else if (lock_)
+            else if (locked)
             {
                 // The mission index is shown 1-based, hence the +1.
                 DrawLabel(bb, "Unlocks M" + (RolloutUnlock(t) + 1), new Color(0.6f, 0.6f, 0.68f), 11, FontStyle.Bold, TextAnchor.MiddleCenter);
@@ -155,15 +155,15 @@ public partial class VibeTowerDefense : MonoBehaviour
         // reasoning row follows 48px lower and ends at 334 of the 360px card.
         float hy = y + 48f + 4 * 48f + 2f;
         Rect hr = new Rect(x + 8f, hy, w - 16f, 44f);
-        bool sensicom = DomainSensitivity() > 0f;
+        bool sensitive = DomainSensitivity() > 0f;
         DrawRect(hr, onPremLLM ? new Color(0.3f, 0.7f, 0.5f, 0.18f) : new Color(1f, 1f, 1f, 0.04f));
         // The outline turns orange when a sensitive domain uses cloud hosting.
-        DrawOutline(hr, onPremLLM ? new Color(0.4f, 0.85f, 0.6f, 0.9f) : new Color(sensicom ? 0.95f : 0.5f, sensicom ? 0.6f : 0.5f, 0.4f, 0.6f), onPremLLM ? 2 : 1);
+        DrawOutline(hr, onPremLLM ? new Color(0.4f, 0.85f, 0.6f, 0.9f) : new Color(sensitive ? 0.95f : 0.5f, sensitive ? 0.6f : 0.5f, 0.4f, 0.6f), onPremLLM ? 2 : 1);
         DrawLabel(new Rect(x + 18f, hy + 4f, w - 110f, 18f),
             onPremLLM ? "On-prem / air-gapped  • ACTIVE" : "Hosting: Public cloud API",
             onPremLLM ? new Color(0.7f, 0.95f, 0.78f) : Color.white, 13, FontStyle.Bold, TextAnchor.MiddleLeft);
         DrawLabel(new Rect(x + 18f, hy + 22f, w - 110f, 16f),
-            onPremLLM ? "no API bill, no data leaves perimeter (self-hosted GPU)" : (sensicom ? "⚠ classified data → 3rd-party API = attack surface" : "cheap & easy — fine for non-sensitive domains"),
+            onPremLLM ? "no API bill, no data leaves perimeter (self-hosted GPU)" : (sensitive ? "⚠ classified data → 3rd-party API = attack surface" : "cheap & easy — fine for non-sensitive domains"),
             new Color(0.68f, 0.72f, 0.82f));
         // Switching hosting is free and instant in both directions.
         if (GUI.Button(new Rect(card.xMax - 86f, hy + 9f, 76f, 26f), onPremLLM ? "Cloud" : "On-prem")) { onPremLLM = !onPremLLM; SetToast(onPremLLM ? "Switched to ON-PREM / air-gapped LLM — no 3rd-party API, no exposure penalty. Runs on your GPU cluster." : "Switched to PUBLIC CLOUD LLM — cheaper/easier, but classified domains will attract extra attacks."); }

@@ -30,8 +30,8 @@ public partial class VibeTowerDefense : MonoBehaviour
         // Familiarity below 1 appears as a learning percentage, so 0.45 shows as 45%.
         if (t.familiar < 1f) probTag += "  · learn " + Mathf.RoundToInt(t.familiar * 100) + "%";
         // Agents have already returned above, so this is always true here.
-        bool tplateAi = !t.isAgent;
-        bool aiOn = tplateAi && t.aiEnabled;
+        bool isHuman = !t.isAgent;
+        bool aiOn = isHuman && t.aiEnabled;
         // With AI on, the shown damage scales by aiThrottle and the shown rate by 1 + 0.6 ×
         // aiThrottle; at a throttle of 0.5 that is half the damage at 1.3× the rate.
         float shownDmg = TDamage(t) * (aiOn ? aiThrottle : 1f);
@@ -39,7 +39,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         DrawLabel(new Rect(x, y + 42f, w, 18f), "DMG " + shownDmg.ToString("0") + "  RNG " + TRange(t).ToString("0.0") + "  " + shownRate.ToString("0.0") + "/s" + (aiOn ? " (AI)" : "") + probTag, t.trueSkillMul < 0.9f && t.probation == 0 ? new Color(0.97f, 0.62f, 0.5f) : new Color(0.8f, 0.8f, 0.85f), probTag != "" ? 11 : 12, FontStyle.Normal, TextAnchor.MiddleLeft);
         // salary row + the AI toggle: enable it, then pick local or cloud.
         DrawLabel(new Rect(x, y + 60f, w * 0.62f, 18f), MnyAbs(DisplayWage(t)) + "/yr salary", new Color(0.98f, 0.72f, 0.5f), 12, FontStyle.Bold, TextAnchor.MiddleLeft);
-        if (tplateAi)
+        if (isHuman)
         {
             Rect arow = new Rect(x + w * 0.54f, y + 58f, w * 0.46f, 22f);
             if (!t.aiEnabled) { if (GUI.Button(arow, "Enable AI")) t.aiEnabled = true; }
@@ -209,11 +209,11 @@ public partial class VibeTowerDefense : MonoBehaviour
         // panel bottom in 24/7 mode to leave room for the shift row.
         if (t.Kind.badge == "PE" || t.Kind.badge == "VIBE")
         {
-            bool mktHF = t.Kind.badge == "PE";
-            Rect hfR = new Rect(x, moveY - 52f, w, 46f);
-            DrawRect(hfR, new Color(mktHF ? 0.42f : 0.55f, mktHF ? 0.6f : 0.5f, mktHF ? 0.95f : 0.42f, 0.13f));
-            DrawOutline(hfR, new Color(mktHF ? 0.5f : 0.72f, mktHF ? 0.72f : 0.6f, mktHF ? 0.98f : 0.4f, 0.45f), 1f);
-            LabWrap(new Rect(hfR.x + 5f, hfR.y + 3f, hfR.width - 10f, hfR.height - 6f), mktHF ? "AI ships fast — but only as good as the data you feed it. Model the domain first, or it ships confident garbage." : "Leans on AI without judgment: fast, fragile — can't model the domain or spot a hallucination.", mktHF ? new Color(0.74f, 0.84f, 1f) : new Color(0.96f, 0.8f, 0.52f), 10);
+            bool isPE = t.Kind.badge == "PE";
+            Rect noteR = new Rect(x, moveY - 52f, w, 46f);
+            DrawRect(noteR, new Color(isPE ? 0.42f : 0.55f, isPE ? 0.6f : 0.5f, isPE ? 0.95f : 0.42f, 0.13f));
+            DrawOutline(noteR, new Color(isPE ? 0.5f : 0.72f, isPE ? 0.72f : 0.6f, isPE ? 0.98f : 0.4f, 0.45f), 1f);
+            LabWrap(new Rect(noteR.x + 5f, noteR.y + 3f, noteR.width - 10f, noteR.height - 6f), isPE ? "AI ships fast — but only as good as the data you feed it. Model the domain first, or it ships confident garbage." : "Leans on AI without judgment: fast, fragile — can't model the domain or spot a hallucination.", isPE ? new Color(0.74f, 0.84f, 1f) : new Color(0.96f, 0.8f, 0.52f), 10);
         }
         Rect moveR = new Rect(x, moveY, w, 24f);
         {

@@ -6,7 +6,7 @@ using UnityEngine;
 public partial class VibeTowerDefense : MonoBehaviour
 {
     // ---------- wave UI ----------
-    void DrawNewsletter()
+    void DrawBacklog()
     {
         if (!backlogOpen || gameOver || won) return;
 
@@ -42,7 +42,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         float panelH = RowH + boardViewH + PadB;
 
         Rect panel = new Rect((viewWidth - W) / 2f, y0, W, panelH);
-        newsletterRect = panel;
+        backlogRect = panel;
         DrawRect(new Rect(panel.x + 5f, panel.y + 6f, panel.width, panel.height), new Color(0,0,0,0.35f));
         DrawRect(panel, new Color(0.08f, 0.09f, 0.14f, 0.98f));
         DrawRect(new Rect(panel.x, panel.y, panel.width, 4f), new Color(0.5f, 0.8f, 0.95f));

@@ -256,7 +256,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         float viewH = Mathf.Clamp(contentH, 80f, maxH - headerH - footerH);
         float h = headerH + viewH + footerH;
         Rect panel = new Rect((viewWidth - w) / 2f, y, w, h);
-        newsletterRect = panel;
+        backlogRect = panel;
 
         DrawRect(new Rect(panel.x + 5f, panel.y + 6f, panel.width, panel.height), new Color(0f, 0f, 0f, 0.4f));
         DrawRect(panel, new Color(0.08f, 0.09f, 0.14f, 0.99f));

@@ -12,19 +12,19 @@ public partial class VibeTowerDefense : MonoBehaviour {
             float r = cell*.44f;
             Color tc = t.Kind.color;
             // A hire is still clocking in: the desk stays empty, the agent spinning up.
-            bool working = t.hireLeft > 0f;
+            bool hiring = t.hireLeft > 0f;
             // An agent whose PE is away (sick, on leave or still being hired) stops producing.
-            bool remote = t.isAgent && t.parent != null && (t.parent.sickSprints > 0 || t.parent.onVacation || t.parent.leaveSprints > 0 || t.parent.hireLeft > 0f);
+            bool hostAway = t.isAgent && t.parent != null && (t.parent.sickSprints > 0 || t.parent.onVacation || t.parent.leaveSprints > 0 || t.parent.hireLeft > 0f);
             // Hiring or an away PE dims the aura and ring; the same two flags decide the sprite
             // tint further down.
-            bool absent = working || remote;
+            bool absent = hiring || hostAway;
             // The shadow disc is shifted down by a quarter radius so it shows below the body.
             DrawDisc(new Vector2(c.x, c.y + r*.24f), r*1.02f, new Color(0,0,0,.3f));
             DrawDisc(c, r*1.06f, new Color(tc.r,tc.g,tc.b,absent?.05f:.10f));
             DrawDisc(c, r, new Color(.13f,.14f,.2f));
             DrawRing(c, r, new Color(tc.r,tc.g,tc.b,absent?.40f:(selectedTower==t?1f:.85f)));
             // A happy PE glows: a pulsing gold aura and seeds of light drifting up around the body.
-            if (!working && !t.isAgent && !t.onVacation && t.sickSprints==0 && t.leaveSprints==0 && t.mood>=78f) {
+            if (!hiring && !t.isAgent && !t.onVacation && t.sickSprints==0 && t.leaveSprints==0 && t.mood>=78f) {
                 // The c.x term shifts each tower's phase, so neighbouring happy PEs don't pulse in
                 // step.
                 float lp = .5f+.5f*Mathf.Sin(Time.time*3f+c.x*0.05f);
@@ -40,13 +40,13 @@ public partial class VibeTowerDefense : MonoBehaviour {
             }
             // GUI.color is global state, so it is restored after the sprite; otherwise the tint
             // would leak into every later draw.
-            Color preAbsent = GUI.color;
+            Color prevColor = GUI.color;
             // Alpha is .3 while hiring, .42 while away, sick or on leave, and 1 otherwise.
-            GUI.color = new Color(1,1,1, working?.3f:(remote||t.onVacation||t.sickSprints>0||t.leaveSprints>0?.42f:1f));
+            GUI.color = new Color(1,1,1, hiring?.3f:(hostAway||t.onVacation||t.sickSprints>0||t.leaveSprints>0?.42f:1f));
             DrawSprite(new Rect(c.x - r*.92f, c.y - r*.98f, r*1.84f, r*1.84f), t.Kind.tex);
-            GUI.color = preAbsent;
+            GUI.color = prevColor;
             // AI-assisted desks carry a small machine tag, red while AI use is throttled.
-            if (t.aiEnabled && !remote) {
+            if (t.aiEnabled && !hostAway) {
                 Color ac = aiThrottle < 1f ? new Color(.96f,.38f,.32f) : new Color(.35f,.85f,0.95f);
                 Rect tag = new Rect(c.x + r*.36f, c.y + r*.34f, r*.62f, r*.5f);
                 DrawRect(tag, new Color(.1f,.11f,.16f,.98f));
@@ -54,7 +54,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                 for (int k = 0; k < 3; k++)
                     DrawRect(new Rect(tag.x + tag.width*.2f, tag.y + tag.height*(.22f + k*.26f), tag.width*.6f, Mathf.Max(1f, tag.height*.12f)), new Color(ac.r,ac.g,ac.b,.7f));
             }
-            if (working) {
+            if (hiring) {
                 Matrix4x4 prev = GUI.matrix;
                 // Translate to the origin, rotate, translate back: the spinner turns around the
                 // tower centre, not the screen origin. It is composed onto the existing matrix.
@@ -110,10 +110,10 @@ public partial class VibeTowerDefense : MonoBehaviour {
             else if (t.leaveNotice>0) DrawLabel(new Rect(c.x - r, c.y - r - cell*.22f, r*2f, cell*.22f), "leave in " + t.leaveNotice, new Color(.8f,.8f,.6f), Mathf.RoundToInt(cell*.15f), FontStyle.Bold, TextAnchor.MiddleCenter);
             else if (t.onVacation) DrawLabel(new Rect(c.x - cell, c.y - r - cell*.22f, cell*2f, cell*.22f), "on leave " + Mathf.CeilToInt(t.vacLeft) + "s", new Color(.55f,.9f,1f), Mathf.RoundToInt(cell*.15f), FontStyle.Bold, TextAnchor.MiddleCenter);
             else if (t.sickSprints>0) DrawLabel(new Rect(c.x - cell, c.y - r - cell*.22f, cell*2f, cell*.22f), t.sickSprints>1?"sick (2 spr)":"sick", new Color(0.95f,.7f,.5f), Mathf.RoundToInt(cell*.15f), FontStyle.Bold, TextAnchor.MiddleCenter);
-            else if (remote) DrawLabel(new Rect(c.x - cell, c.y - r - cell*.22f, cell*2f, cell*.22f), "PE away — idle", new Color(.7f,.74f,.85f), Mathf.RoundToInt(cell*.15f), FontStyle.Bold, TextAnchor.MiddleCenter);
+            else if (hostAway) DrawLabel(new Rect(c.x - cell, c.y - r - cell*.22f, cell*2f, cell*.22f), "PE away — idle", new Color(.7f,.74f,.85f), Mathf.RoundToInt(cell*.15f), FontStyle.Bold, TextAnchor.MiddleCenter);
             else if (t.agentCount>0) DrawLabel(new Rect(c.x - r, c.y - r - cell*.22f, r*2f, cell*.22f), "agents x" + t.agentCount, new Color(.4f,0.95f,.85f), Mathf.RoundToInt(cell*.15f), FontStyle.Bold, TextAnchor.MiddleCenter);
             // Ready for promotion: a pulsing green arrow above the head.
-            if (!working && ReadyToPromote(t)) {
+            if (!hiring && ReadyToPromote(t)) {
                 float pulse = .5f+.5f*Mathf.Sin(Time.time*6f);
                 Color ic = new Color(.45f,1f,.55f,.45f+.55f*pulse);
                 Vector2 ip = new Vector2(c.x, c.y - r - cell*.46f);
@@ -123,7 +123,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
                 DrawLine(new Vector2(ip.x,ip.y-isz),new Vector2(ip.x,ip.y+isz*1.5f),3f,ic);
             }
             // Mood bar under the desk.
-            if (!working && !t.isAgent) {
+            if (!hiring && !t.isAgent) {
                 float mw = r*1.5f;
                 Rect mb = new Rect(c.x - mw/2f, c.y + r*.98f, mw, Mathf.Max(2f,cell*.055f));
                 DrawRect(mb, new Color(0,0,0,.55f));
@@ -134,14 +134,14 @@ public partial class VibeTowerDefense : MonoBehaviour {
             }
             // 1:1 state: an amber "!" when the mood calls for a talk, a blue "?" while this
             // round's 1:1 is still open.
-            if (!working && PersonaUnhappy(t)) {
+            if (!hiring && PersonaUnhappy(t)) {
                 float ep = 0.5f+0.5f*Mathf.Sin(Time.time*4f);
                 Vector2 cq = new Vector2(c.x - r*.6f, c.y - r*.62f);
                 float csz = r*.26f;
                 DrawDisc(cq, csz*1.25f, new Color(0.1f,0.11f,0.16f,.92f));
                 DrawRing(cq, csz*1.25f, new Color(1f,.7f,0.25f,.6f+.4f*ep));
                 DrawLabel(new Rect(cq.x-csz,cq.y-csz,csz*2,csz*2), "!", new Color(1f,.82f,.4f), Mathf.RoundToInt(cell*.20f), FontStyle.Bold, TextAnchor.MiddleCenter);
-            } else if (!working && !t.isAgent && !t.metOneOnOne && t.hireLeft<=0f) {
+            } else if (!hiring && !t.isAgent && !t.metOneOnOne && t.hireLeft<=0f) {
                 float qp = 0.5f+0.5f*Mathf.Sin(Time.time*2.5f);
                 Vector2 qq = new Vector2(c.x - r*.6f, c.y - r*.62f);
                 float qsz = r*.26f;

@@ -139,7 +139,7 @@ public partial class VibeTowerDefense : MonoBehaviour
     class Shot
     {
         public Tower src;
-        public Enemy Target2;
+        public Enemy target;
         public Vector2 to;
         public Color color;
         public float life, maxLife;

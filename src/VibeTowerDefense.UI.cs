@@ -221,8 +221,8 @@ DrawPaletteTooltip(hoverIdx, yTop);
 private void DrawPaletteTooltip(int i, float paletteY)
 {
 TowerType t = towerTypes[i];
-// The extra 22px holds the interview line at y + 84, which only exists with S4HiringGamble.
-float tw = 344f, th = S4HiringGamble() ? 114f : 92f;
+// The extra 22px holds the interview line at y + 84, which only exists with HiringGamble.
+float tw = 344f, th = HiringGamble() ? 114f : 92f;
 // The tooltip is centred on the cursor but held 6px inside the view edges.
 float tipX = Mathf.Clamp(Event.current.mousePosition.x - tw / 2f, 6f, viewWidth - tw - 6f);
 // A non-zero width on prepActionsRect means that bar is showing, so the tooltip rises above it
@@ -243,7 +243,7 @@ DrawLabel(new Rect(x, y + 24f, cw, 18f), "DMG " + t.damage + "    RNG " + t.rang
 DrawLabel(new Rect(x, y + 44f, cw, 18f), freeRoster.Contains(t.badge) ? "FREE · " + LvlName[freeHireLevel] + " · salary " + MnyAbs(DisplayWageType(t, freeHireLevel)) + "/yr" : "Hire " + LvlName[buyLevel] + " " + FormatMoney(BuyCost(t, buyLevel)) + " · salary " + MnyAbs(DisplayWageType(t, buyLevel)) + "/yr · hire " + HireTimeFor(t, buyLevel).ToString("0.0") + "s", new Color(0.98f, 0.75f, 0.5f), 11, FontStyle.Bold, TextAnchor.MiddleLeft);
 DrawLabel(new Rect(x, y + 64f, cw, 18f), t.desc, new Color(0.7f, 0.72f, 0.8f), 12, FontStyle.Italic, TextAnchor.MiddleLeft);
 // Hiring read — an interview signal.
-if (S4HiringGamble())
+if (HiringGamble())
 {
     if (freeRoster.Contains(t.badge))
     {

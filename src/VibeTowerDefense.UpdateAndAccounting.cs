@@ -250,12 +250,12 @@ public partial class VibeTowerDefense : MonoBehaviour
                     // Over-delivery pays 22% of the start budget per extra feature, and a
                     // leak-free phase adds 25%. Example: budget 1000 with 2 extra features gives
                     // 440 plus 250, before Dom.
-                    int byng = extra > 0 ? Dom(extra * Mathf.RoundToInt(curMission.startBudget * 0.22f)) : 0;
-                    int cln = phaseLeakAcc == 0 ? Dom(Mathf.RoundToInt(curMission.startBudget * 0.25f)) : 0;
-                    money += byng + cln;
+                    int overBonus = extra > 0 ? Dom(extra * Mathf.RoundToInt(curMission.startBudget * 0.22f)) : 0;
+                    int cleanBonus = phaseLeakAcc == 0 ? Dom(Mathf.RoundToInt(curMission.startBudget * 0.25f)) : 0;
+                    money += overBonus + cleanBonus;
                     milestoneScore += extra * 50 + (phaseLeakAcc == 0 ? 80 : 0);
                     SetToast("PHASE " + (cp + 1) + "/" + pathCount + " — new front opens! Funding +" + FormatMoney(grant)
-                             + (byng > 0 ? " · over-delivery +" + FormatMoney(byng) : "") + (cln > 0 ? " · CLEAN +" + FormatMoney(cln) : ""));
+                             + (overBonus > 0 ? " · over-delivery +" + FormatMoney(overBonus) : "") + (cleanBonus > 0 ? " · CLEAN +" + FormatMoney(cleanBonus) : ""));
                     milestonePhase = cp; phaseLeakAcc = 0; milestoneOverdue = 0;
                 }
                 else if (HardMilestones())
@@ -291,7 +291,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         if (open > 0) SetToast(open + " unresolved bug(s) carried into next sprint — they don't go away on their own.");
 
         // DevOps passively repairs overall app stability.
-        float dfQ = RoleWeight("DO"); if (dfQ > 0f) { stability = Mathf.Min(100f, stability + dfQ * 1.5f); }
+        float doWeight = RoleWeight("DO"); if (doWeight > 0f) { stability = Mathf.Min(100f, stability + doWeight * 1.5f); }
 
         // Deployment/release pipeline — with enough infra coverage the pipeline heals
         // and shores up app stability; without it the pipeline degrades (faster at tier 2).
@@ -316,8 +316,8 @@ public partial class VibeTowerDefense : MonoBehaviour
         {
             // Complexity is clamped to 6–40. With complexity 12, no domain sensitivity and wave 0,
             // rot grows 1.8 per sprint; from wave 30 the wave factor raises that by ×1.6.
-            int cmpY = Mathf.Clamp(6 + featuresShipped + (onPremLLM ? 2 : 0), 6, 40);
-            float rotSpeed = 1.8f * (cmpY / 12f) * (1f + 0.5f * DomainSensitivity()) * (1f + Mathf.Clamp01(wave / 30f) * 0.6f);
+            int complexity = Mathf.Clamp(6 + featuresShipped + (onPremLLM ? 2 : 0), 6, 40);
+            float rotSpeed = 1.8f * (complexity / 12f) * (1f + 0.5f * DomainSensitivity()) * (1f + Mathf.Clamp01(wave / 30f) * 0.6f);
             float depNeed = DepHygieneNeed();
             float depHave = covBuf[4];
             // The bot counts only when it has some dependency coverage or a DevOps or Security
@@ -326,7 +326,7 @@ public partial class VibeTowerDefense : MonoBehaviour
             float mitig = (bot ? 14f : 0f) + (depHave >= depNeed ? 10f : 0f) + (HaveRole("SEC") ? 8f : 0f);
             depRot = Mathf.Clamp(depRot + rotSpeed - mitig, 0f, 100f);
             // Example: complexity 12 with rot 50 gives 0.05 + 0.072 + 0.1 = 0.222 per sprint.
-            float cveChance = Mathf.Clamp01(0.05f + cmpY * 0.006f + depRot * 0.002f);
+            float cveChance = Mathf.Clamp01(0.05f + complexity * 0.006f + depRot * 0.002f);
             // CVEs can land only in sensitive domains or after wave 12.
             if (DomainSensitivity() > 0f || wave > 12)
             {
@@ -442,7 +442,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         // Ping-Pong Tower: a "full ping-pongs" retention team keeps the whole crew comfier
         if (benefitsTeam > 0)
         {
-            foreach (Tower pgm in towers) { pgm.mood = Mathf.Min(100f, pgm.mood + benefitsTeam * 3f); }
+            foreach (Tower tw in towers) { tw.mood = Mathf.Min(100f, tw.mood + benefitsTeam * 3f); }
         }
         // electricityMult lasts one sprint and is reset to 1 right after it is billed.
         lastElectricity = Dom(Mathf.RoundToInt(PowerDraw() * electricityMult) + computeCapacity * 2 + LlmBill()); electricityMult = 1f;
@@ -584,7 +584,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         lastPayroll = TotalPayroll() + MarketingCost() + SalesCost() + BenefitsPay() + Dom(nightShift * 13 + outsourceTeam * 18 + legalTeam * 18 + OvertimePay() + ShiftPremium());
         if (benefitsTeam > 0)
         {
-            foreach (Tower pgm in towers) { pgm.mood = Mathf.Min(100f, pgm.mood + benefitsTeam * 3f); }
+            foreach (Tower tw in towers) { tw.mood = Mathf.Min(100f, tw.mood + benefitsTeam * 3f); }
         }
         lastElectricity = Dom(Mathf.RoundToInt(PowerDraw() * electricityMult) + computeCapacity * 2 + LlmBill()); electricityMult = 1f;
         llmUse = 0;
@@ -614,14 +614,14 @@ public partial class VibeTowerDefense : MonoBehaviour
         // ---- dependency rot (as in wave mode, without the CVE notice) ----
         if (launched || depBotOwned || HaveRole("SEC"))
         {
-            int cmpY = Mathf.Clamp(6 + featuresShipped + (onPremLLM ? 2 : 0), 6, 40);
-            float rotSpeed = 1.8f * (cmpY / 12f) * (1f + 0.5f * DomainSensitivity()) * (1f + Mathf.Clamp01(wave / 30f) * 0.6f);
+            int complexity = Mathf.Clamp(6 + featuresShipped + (onPremLLM ? 2 : 0), 6, 40);
+            float rotSpeed = 1.8f * (complexity / 12f) * (1f + 0.5f * DomainSensitivity()) * (1f + Mathf.Clamp01(wave / 30f) * 0.6f);
             float depNeed = DepHygieneNeed();
             float depHave = covBuf[4];
             bool bot = depBotOwned && (depHave >= 1f || HaveRole("DO") || HaveRole("SEC"));
             float mitig = (bot ? 14f : 0f) + (depHave >= depNeed ? 10f : 0f) + (HaveRole("SEC") ? 8f : 0f);
             depRot = Mathf.Clamp(depRot + rotSpeed - mitig, 0f, 100f);
-            float cveChance = Mathf.Clamp01(0.05f + cmpY * 0.006f + depRot * 0.002f);
+            float cveChance = Mathf.Clamp01(0.05f + complexity * 0.006f + depRot * 0.002f);
             if (DomainSensitivity() > 0f || wave > 12)
             {
                 if (UnityEngine.Random.value < cveChance)
@@ -642,11 +642,11 @@ public partial class VibeTowerDefense : MonoBehaviour
         wageWant = Mathf.MoveTowards(wageWant, mktW, 0.04f); // near-market
         if (wagePaid < wageWant - 0.001f)
         {
-            float short_ = wageWant - wagePaid;
+            float shortfall = wageWant - wagePaid;
             // Morale loss is the shortfall × 28. Example: being 10% behind costs 2.8 mood per
             // sprint.
-            foreach (Tower tw in towers) { if (!tw.isAgent) { tw.mood = Mathf.Max(0f, tw.mood - short_ * 28f); } }
-            if (wave % 3 == 0) SetToast("Team is underpaid vs the market (" + Mathf.RoundToInt(short_ * 100f) + "% behind) — morale slipping. Give raises in the prep menu.");
+            foreach (Tower tw in towers) { if (!tw.isAgent) { tw.mood = Mathf.Max(0f, tw.mood - shortfall * 28f); } }
+            if (wave % 3 == 0) SetToast("Team is underpaid vs the market (" + Mathf.RoundToInt(shortfall * 100f) + "% behind) — morale slipping. Give raises in the prep menu.");
         }
 
         // Insolvency is checked before new contracts are signed.

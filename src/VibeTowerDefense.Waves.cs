@@ -741,7 +741,7 @@ public partial class VibeTowerDefense : MonoBehaviour
         t.wantBenefit = Random.value < 0.6f ? Random.Range(0, BenefitName.Length) : -1;
         t.prefersHandsOn = Random.value < 0.3f;
         t.gritty = Random.value < 0.35f;
-        if (S4HiringGamble())
+        if (HiringGamble())
         {
             float skillRoll = Random.value;
             // 8% turn out weaker (0.74–0.86), 84% land near 1 (0.92–1.12), and 8% stronger

@@ -121,7 +121,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
 
     bool launched;
     int launchWave, launchUserBase;
-    Rect newsletterRect;
+    Rect backlogRect;
     int featuresShipped;
     int peakUsers, maxTechDebt;
     int finalScore, bestScore;
