@@ -355,8 +355,7 @@ public partial class VibeTowerDefense : MonoBehaviour {
             float needed = 248f;
             // Example: a viewWidth of 1400 gives (1020 - 248) / 6 ≈ 128.7 per button, within 96 to
             // 142.
-            float m = Mathf.Clamp((availW - needed) / 6f, 96f, 142f);
-            prepBw = m;
+            prepBw = Mathf.Clamp((availW - needed) / 6f, 96f, 142f);
         }
 
         // Six buttons plus fixed padding: at 142 that comes to 1100.

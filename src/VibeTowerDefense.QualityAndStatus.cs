@@ -60,10 +60,9 @@ public partial class VibeTowerDefense : MonoBehaviour
             Rect act = new Rect(row.xMax - 104, ry + 8, 94, 26);
             // Scheduled rows show a label in place of the button and skip the rest of the row.
             if (sched) { DrawLabel(act, "ON THE BOARD", new Color(0.55f, 0.9f, 0.95f), 11, FontStyle.Bold, TextAnchor.MiddleCenter); continue; }
-            bool ok = has;
             // Without the specialist role only a hire prompt is shown, so StartPractice is never
             // reachable.
-            if (!ok) { DrawLabel(act, "hire " + role, new Color(0.95f, 0.62f, 0.55f), 12, FontStyle.Bold, TextAnchor.MiddleCenter); continue; }
+            if (!has) { DrawLabel(act, "hire " + role, new Color(0.95f, 0.62f, 0.55f), 12, FontStyle.Bold, TextAnchor.MiddleCenter); continue; }
             if (GUI.Button(act, "+" + Mathf.RoundToInt(PracGain(i)) + "% cover")) StartPractice(i);
         }
         DrawLabel(new Rect(px + 16, panel.yMax - 22, pw - 32, 16), "Scheduling adds a task your idle devs work this sprint. No specialist = no progress. Tests rot ~3%/sprint as you ship.", new Color(0.66f, 0.7f, 0.8f), 11);
